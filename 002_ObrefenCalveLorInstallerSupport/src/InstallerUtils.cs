@@ -27,6 +27,11 @@ namespace Obrefen.CalveLor.Installer.Support
         #region allocations
 
         /// <summary>
+        /// The installer's private registry key (HKLM), where GlobalData keeps its saved settings.
+        /// </summary>
+        public const string InstallerKeyPrivate = Constants.KeyPrivate;
+
+        /// <summary>
         /// These are the enumerations for HKey.xxx().
         /// </summary>
         public enum HKey

@@ -16,7 +16,7 @@ namespace Obrefen.CalveLor.Installer.Support
 	///	<listheader><term>InstallUILevel{xx}</term>      <description>Source: msiquery.h</description></listheader>
 	///	</list>
 	/// </remarks>
-	internal sealed class Constants
+	public sealed class Constants
 	{
 		/// <summary>
 		/// Name of the Copyright Management Service search users group.
