@@ -275,9 +275,10 @@ namespace Obrefen.CalveLor.Installer.Support
         private string _installerStaging = "E:\\InstallerTempStaging";
         /// <summary>
         /// GetPathRoot returns the drive with its separator, for example "C:\", so the result is
-        /// "C:\CalveLorReinstallBackup" with no extra separator needed.
+        /// "C:\CalveLorReinstallBackup" with no extra separator needed. The trailing separator keeps
+        /// the argument a path where the Program Files folder is unknown (empty, as under Mono).
         /// </summary>
-        private string _reinstallBackupDirectory = Path.GetPathRoot(Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles)) + "CalveLorReinstallBackup";
+        private string _reinstallBackupDirectory = Path.GetPathRoot(Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + "\\") + "CalveLorReinstallBackup";
         private string _upgradeBackupDirectoryName = "UpgradeBackupDirectory";
 
         // install directories options
