@@ -2963,6 +2963,81 @@ namespace Obrefen.CalveLor.Installer.Support
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
         }
 
+        /// <summary>
+        /// This method sanitizes the log files of this run: every password the installer holds in
+        /// GlobalData is masked with "*****", as LOG.WriteLineSecure masks it in its own lines.
+        /// The logs of the tools the installer started (scripts, MSI logs, spools) may carry a
+        /// password in clear text. A log that contains one is written to a temporary copy, which is
+        /// then renamed to the log's name. Logs without a password are left untouched.
+        /// </summary>
+        public void SanitizeLogFiles()
+        {
+            LOG.TraceEnter(MethodInfo.GetCurrentMethod());
+
+            string[] secrets = new string[] { GD.XdlAdminAccountPassword, GD.ProcessManagerAdminAccountPassword, GD.CmsDBPassword, GD.CmsProxyPassword, GD.CurrentUserPassword };
+
+            // The logs of this run sit beside this log and start with its time prefix, as
+            // InstallerLog and CreateALogName name them.
+            string prefix = LOG.TimePrefix.ToString(LOG.PrefixFormat, CultureInfo.InvariantCulture);
+            string[] files = new string[0];
+            try
+            {
+                files = Directory.GetFiles(Path.GetDirectoryName(LOG.LogFilePath), prefix + "*.log", SearchOption.TopDirectoryOnly);
+            }
+            catch (Exception ex)
+            {
+                LOG.WriteLine(@"INFO: {0}", ex.ToString());
+            }
+
+            foreach (string file in files)
+            {
+                // This line is written before the file is read, so that it is kept when the file
+                // is this log itself.
+                LOG.WriteLine(@"Sanitizing log file: {0}", file);
+                string tempFile = file + ".tmp";
+                try
+                {
+                    string text;
+                    Encoding encoding;
+                    // The encoding found (BOM, or UTF-8 without one, as InstallerLog writes) is
+                    // kept for the copy.
+                    using (StreamReader reader = new StreamReader(file, new UTF8Encoding(false), true))
+                    {
+                        text = reader.ReadToEnd();
+                        encoding = reader.CurrentEncoding;
+                    }
+
+                    bool changed = false;
+                    foreach (string secret in secrets)
+                    {
+                        if (!String.IsNullOrEmpty(secret) && text.Contains(secret))
+                        {
+                            text = text.Replace(secret, "*****");
+                            changed = true;
+                        }
+                    }
+
+                    if (changed)
+                    {
+                        using (StreamWriter writer = new StreamWriter(tempFile, false, encoding))
+                        {
+                            writer.Write(text);
+                        }
+                        File.Delete(file);
+                        File.Move(tempFile, file);
+                        LOG.WriteLine(@"  Password text masked in: {0}", Path.GetFileName(file));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LOG.WriteLine(@"INFO: Unable to sanitize log file: {0}", file);
+                    LOG.WriteLine(@"INFO: {0}", ex.ToString());
+                }
+            }
+
+            LOG.TraceExit(MethodInfo.GetCurrentMethod());
+        }
+
         #endregion
 
         #region IIS

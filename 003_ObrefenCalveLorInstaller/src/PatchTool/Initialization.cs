@@ -68,7 +68,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
             }
 
             // Get the Current Version of this product
-            GD.PreviousVersion = IU.RegistryGetValue(InstallerUtils.HKey.HKLM, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "Version", string.Empty) as String;
+            GD.PreviousVersion = IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "Version", string.Empty) as String;
             // A missing registry value yields the empty default, which matches neither prefix. The
             // match ignores case, so a value starting "7.0O" is also mapped to 7.0.0.0.
             if (GD.PreviousVersion.StartsWith("7.0o", StringComparison.OrdinalIgnoreCase) || GD.PreviousVersion.StartsWith("7.0p", StringComparison.OrdinalIgnoreCase))
@@ -109,25 +109,25 @@ namespace Obrefen.CalveLor.Installer.PatchTool
             switch (ControlMode)
             {
                 case "MAIN":
-                    GD.ControllerMode = GlobalData.ControlMode.CalveLor;
+                    GD.ControllerMode = GlobalData.ControlMode.Main;
                     GD.ProductInstallerName = Resources.IDS_PATCH_NAME_MAIN;
                     LOG.WriteLine(" Controller mode = CalveLor Main.");
                     // GD.Configuration is only read here, so it must already be set when this page
                     // runs. Any other configuration leaves ProductName unchanged, and the other
                     // modes never set it.
-                    if (GD.Configuration == GlobalData.ProductConfiguration.PMCollocatedWithMain)
+                    if (GD.Configuration == GlobalData.Config.ProcessManager)
                     {
                         GD.ProductName = Resources.IDS_PRODUCT_NAME_PROCMGR;
                     }
-                    else if (GD.Configuration == GlobalData.ProductConfiguration.CMWithFFS)
+                    else if (GD.Configuration == GlobalData.Config.ProcessManagerMakeReady)
                     {
                         GD.ProductName = Resources.IDS_PRODUCT_NAME_PROCMGR_MR;
                     }
-                    else if (GD.Configuration == GlobalData.ProductConfiguration.ControllerWithClient)
+                    else if (GD.Configuration == GlobalData.Config.MakeReady)
                     {
                         GD.ProductName = Resources.IDS_PRODUCT_NAME_MR;
                     }
-                    else if (GD.Configuration == GlobalData.ProductConfiguration.Web)
+                    else if (GD.Configuration == GlobalData.Config.Web)
                     {
                         GD.ProductName = Resources.IDS_PRODUCT_NAME_WEB;
                     }
@@ -138,17 +138,17 @@ namespace Obrefen.CalveLor.Installer.PatchTool
                     LOG.WriteLine(" Controller mode = Print Manager.");
                     break;
                 case "FFPMAPP":
-                    GD.ControllerMode = GlobalData.ControlMode.FFPMApp;
+                    GD.ControllerMode = GlobalData.ControlMode.FFPMAPP;
                     GD.ProductInstallerName = Resources.IDS_PATCH_NAME_PMAPP;
                     LOG.WriteLine(" Controller mode = Print Manager APP.");
                     break;
                 case "RSC":
-                    GD.ControllerMode = GlobalData.ControlMode.RSC;
+                    GD.ControllerMode = GlobalData.ControlMode.RemoteClients;
                     GD.ProductInstallerName = Resources.IDS_PATCH_NAME_RSC;
                     LOG.WriteLine(" Controller mode = Standalone Remote Clients.");
                     break;
                 case "SARMS":
-                    GD.ControllerMode = GlobalData.ControlMode.RMS;
+                    GD.ControllerMode = GlobalData.ControlMode.RmsSA;
                     GD.ProductInstallerName = Resources.IDS_PATCH_NAME_SARMS;
                     LOG.WriteLine(" Controller mode = Standalone RMS.");
                     break;

@@ -144,7 +144,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			{
 				this.LOG.WriteLine(wx.ToString());
 				StatusCode.Instance.Code = 1620;
-				GD.InstallationMode = GlobalData.InstallMode.Aborted;
+				GD.InstallationMode = GlobalData.InstallMode.Abort;
 				this.SetActivePage("Finish");
 			}
 
@@ -436,7 +436,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			// Open up the InDesign settings folder...
 			this.ModifyIndesignDirectory();
 
-			if ((int)GD.ControllerMode == (int)GlobalData.Mode.RmsSA || (int)GD.ControllerMode == (int)GlobalData.Mode.RemoteClients)
+			if ((int)GD.ControllerMode == (int)GlobalData.ControlMode.RmsSA || (int)GD.ControllerMode == (int)GlobalData.ControlMode.RemoteClients)
 			{
 				this.LOG.WriteLine("INFO: Skipping Install ICC profiles: RemoteClients or RmsSA mode.");
 			}
@@ -916,7 +916,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			this.LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 			this.LOG.WriteLine("Job Options Directory: " + jobOptionsDirectory);
 
-			if (GD.OperatingSystem == GlobalData.OsType.Vista)
+			if (GD.OperatingSystem == GlobalData.OsProduct.Vista)
 			{
 				this.OverrideAdobeSecuritySettingsWindowsVista(jobOptionsDirectory);
 			}
@@ -1048,7 +1048,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			{
 				this.LOG.WriteLine("InDesign Directory: " + indesignDirectory);
 
-				if (GD.OperatingSystem == GlobalData.OsType.Vista)
+				if (GD.OperatingSystem == GlobalData.OsProduct.Vista)
 				{
 					this.OverrideAdobeSecuritySettingsWindowsVista(indesignDirectory);
 				}
@@ -1363,7 +1363,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			this.UpdateStatus(Resources.IDS_STATUS_COPY_LOCALIZED_FILES);
 			this.UpdateStatusDetail(string.Empty);
 
-			string localizedFilesDirectory = Path.Combine(GD.InstallationSourceDirectory, @"Resources\" + GD.ResourceCulture);
+			string localizedFilesDirectory = Path.Combine(GD.InstallationSourceDirectory, @"Resources\" + GD.ResourceLanguage);
 
 			if (Directory.Exists(localizedFilesDirectory))
 			{
@@ -1408,7 +1408,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			// Copy over FX localized files for CalveLor...
 			this.UpdateStatus(Resources.IDS_STATUS_COPY_FXLOCALIZED_FILES);
 			this.UpdateStatusDetail(string.Empty);
-			localizedFilesDirectory = Path.Combine(GD.InstallationSourceDirectory, @"ResourcesFX\" + GD.ResourceCulture);
+			localizedFilesDirectory = Path.Combine(GD.InstallationSourceDirectory, @"ResourcesFX\" + GD.ResourceLanguage);
 
 			if (Directory.Exists(localizedFilesDirectory))
 			{
