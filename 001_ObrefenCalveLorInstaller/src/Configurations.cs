@@ -86,8 +86,8 @@ namespace Obrefen.CalveLor.Installer
             // Only these two systems count as servers. Every other value, including an
             // unrecognized one, is treated as a workstation, so exactly one of the two flags is
             // true until developer mode sets both.
-            if (GD.OperatingSystem == GlobalData.OperatingSys.Win2K3Svr ||
-                GD.OperatingSystem == GlobalData.OperatingSys.Win2K8Svr)
+            if (GD.OperatingSystem == GlobalData.OsProduct.Server2003 ||
+                GD.OperatingSystem == GlobalData.OsProduct.Server2008)
             {
                 ServerPlatform = true;
                 WorkstationPlatform = false;
@@ -138,7 +138,7 @@ namespace Obrefen.CalveLor.Installer
             // and only if it also passed the checks above.
             if (GD.PreviousConfiguration != GlobalData.Config.None)
             {
-                makereadyRadioButton.Enabled = makereadyRadioButton.Enabled && GD.PreviousConfiguration == GlobalData.Config.Makeready;
+                makereadyRadioButton.Enabled = makereadyRadioButton.Enabled && GD.PreviousConfiguration == GlobalData.Config.MakeReady;
                 processManagerRadioButton.Enabled = processManagerRadioButton.Enabled && GD.PreviousConfiguration == GlobalData.Config.ProcessManager;
                 webRadioButton.Enabled = webRadioButton.Enabled && GD.PreviousConfiguration == GlobalData.Config.Web;
             }
@@ -220,23 +220,23 @@ namespace Obrefen.CalveLor.Installer
             // Otherwise, Oracle being found (OracleExists returns exactly 1) gives remote Oracle
             // for a full install and local Oracle for other modes, and any other result gives the
             // embedded database.
-            if (GD.InstallationMode == GlobalData.InstallType.SwUpgrade)
+            if (GD.InstallationMode == GlobalData.InstallMode.Upgrade)
             {
-                GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.UpgradeExistingDatabase;
+                GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.Upgrade;
             }
-            else if (GD.InstallationMode == GlobalData.InstallType.FullInstall)
+            else if (GD.InstallationMode == GlobalData.InstallMode.Install)
             {
                 if (IU.OracleExists() == 1)
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.RemoteOracle;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.Recreate;
                 else
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.EmbeddedDatabase;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.NewInstall;
             }
             else
             {
                 if (IU.OracleExists() == 1)
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.LocalOracle;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.Rerun;
                 else
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.EmbeddedDatabase;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.NewInstall;
             }
         }
 
@@ -245,23 +245,23 @@ namespace Obrefen.CalveLor.Installer
             GD.ProductName = RM.GetString("IDS_PRODUCT_NAME_PM_MR");
             GD.Configuration = GlobalData.Config.ProcessManagerMakeReady;
             // This uses the same database rule as the Process Manager option.
-            if (GD.InstallationMode == GlobalData.InstallType.SwUpgrade)
+            if (GD.InstallationMode == GlobalData.InstallMode.Upgrade)
             {
-                GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.UpgradeExistingDatabase;
+                GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.Upgrade;
             }
-            else if (GD.InstallationMode == GlobalData.InstallType.FullInstall)
+            else if (GD.InstallationMode == GlobalData.InstallMode.Install)
             {
                 if (IU.OracleExists() == 1)
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.RemoteOracle;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.Recreate;
                 else
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.EmbeddedDatabase;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.NewInstall;
             }
             else
             {
                 if (IU.OracleExists() == 1)
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.LocalOracle;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.Rerun;
                 else
-                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.EmbeddedDatabase;
+                    GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.NewInstall;
             }            
         }
 
@@ -276,7 +276,7 @@ namespace Obrefen.CalveLor.Installer
         private void makereadyRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             GD.ProductName = RM.GetString("IDS_PRODUCT_NAME_MR");
-            GD.Configuration = GlobalData.Config.Makeready;
+            GD.Configuration = GlobalData.Config.MakeReady;
             // Make Ready, like Web, sets no database configuration.
             GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.None;
         }

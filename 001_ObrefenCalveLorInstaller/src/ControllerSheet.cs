@@ -76,10 +76,10 @@ namespace Obrefen.CalveLor.Installer
 
             // Pages are shown in the order they are added. Removal gets its own short sequence
             // whatever the controller mode.
-            if (GD.InstallationMode != GlobalData.InstallType.RemoveOnly)
+            if (GD.InstallationMode != GlobalData.InstallMode.Uninstall)
             {
                 // SW Upgrade, SW Update,  & Copy Files
-                if (GD.ControllerMode == GlobalData.ControllerType.InstallGeneral)
+                if (GD.ControllerMode == GlobalData.ControlMode.Main)
                 {
                     // Only the general install offers the Configurations page. That page checks
                     // licenses each time it becomes active, so it follows the license pages.
@@ -108,7 +108,7 @@ namespace Obrefen.CalveLor.Installer
                     Pages.Add(new ProductFinalize());
                     Pages.Add(new Finish());
                 }
-                else if (GD.ControllerMode == GlobalData.ControllerType.InstallUf)
+                else if (GD.ControllerMode == GlobalData.ControlMode.FFPM)
                 {
                     Pages.Add(new Initialization());
                     Pages.Add(new StatusDisplay());
@@ -117,7 +117,7 @@ namespace Obrefen.CalveLor.Installer
                     // The other modes fix the configuration here, at construction, instead of
                     // asking the user. Its place among the page additions has no effect on when it
                     // runs.
-                    GD.Configuration = GlobalData.Config.Uf;
+                    GD.Configuration = GlobalData.Config.PrintManager;
                     Pages.Add(new TypeOfInstall());
                     Pages.Add(new DestinationFolder());
                     Pages.Add(new ReadyToInstall());
@@ -129,14 +129,14 @@ namespace Obrefen.CalveLor.Installer
                     Pages.Add(new ProductFinalize());
                     Pages.Add(new Finish());
                 }
-                else if (GD.ControllerMode == GlobalData.ControllerType.InstallXpress)
+                else if (GD.ControllerMode == GlobalData.ControlMode.FFPMAPP)
                 {
                     Pages.Add(new Initialization());
                     Pages.Add(new StatusDisplay());
                     Pages.Add(new Welcome());
                     Pages.Add(new LicenseTool.LicenseMgr(LOG, IU, true, "PrintManagerAppXX"));
                     Pages.Add(new LicenseTool.LicenseMgrEdit(LOG, IU));
-                    GD.Configuration = GlobalData.Config.Xpress;
+                    GD.Configuration = GlobalData.Config.PrintManagerApp;
                     Pages.Add(new TypeOfInstall());
                     Pages.Add(new DestinationFolder());
                     Pages.Add(new ReadyToInstall());
@@ -148,13 +148,13 @@ namespace Obrefen.CalveLor.Installer
                     Pages.Add(new ProductFinalize());
                     Pages.Add(new Finish());
                 }
-                else if (GD.ControllerMode == GlobalData.ControllerType.InstallPM)
+                else if (GD.ControllerMode == GlobalData.ControlMode.RemoteClients)
                 {
                     Pages.Add(new Initialization());
                     Pages.Add(new StatusDisplay());
                     Pages.Add(new Welcome());
                     Pages.Add(new TypeOfInstall());
-                    GD.Configuration = GlobalData.Config.ProcessManagerStandalone;
+                    GD.Configuration = GlobalData.Config.StandaloneRemoteClients;
                     Pages.Add(new PasswordService());
                     Pages.Add(new DestinationFolder());
                     Pages.Add(new ReadyToInstall());
@@ -166,13 +166,13 @@ namespace Obrefen.CalveLor.Installer
                     Pages.Add(new ProductFinalize());
                     Pages.Add(new Finish());
                 }
-                else if (GD.ControllerMode == GlobalData.ControllerType.InstallWeb)
+                else if (GD.ControllerMode == GlobalData.ControlMode.RmsSA)
                 {
                     Pages.Add(new Initialization());
                     Pages.Add(new StatusDisplay());
                     Pages.Add(new Welcome());
                     Pages.Add(new TypeOfInstall());
-                    GD.Configuration = GlobalData.Config.WebStandalone;
+                    GD.Configuration = GlobalData.Config.StandaloneRms;
                     Pages.Add(new DestinationFolder());
                     Pages.Add(new ReadyToInstall());
                     Pages.Add(new Preparation());
@@ -183,14 +183,14 @@ namespace Obrefen.CalveLor.Installer
                     Pages.Add(new ProductFinalize());
                     Pages.Add(new Finish());
                 }
-                else if (GD.ControllerMode == GlobalData.ControllerType.InstallMR)
+                else if (GD.ControllerMode == GlobalData.ControlMode.Express)
                 {
                     Pages.Add(new Initialization());
                     Pages.Add(new StatusDisplay());
                     Pages.Add(new Welcome());
                     Pages.Add(new Eula());
                     Pages.Add(new TypeOfInstall());
-                    GD.Configuration = GlobalData.Config.MakereadyStandalone;
+                    GD.Configuration = GlobalData.Config.Express;
                     Pages.Add(new PasswordService());
                     Pages.Add(new DestinationFolder());
                     Pages.Add(new ReadyToInstall());

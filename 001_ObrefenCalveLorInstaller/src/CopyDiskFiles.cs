@@ -198,7 +198,7 @@ namespace Obrefen.CalveLor.Installer
             string disk10SourcePath = Path.Combine(sourceRoot, @"CDSupp02");
 
             // Check for Oracle (additional files from Disk 2)
-            if (GD.DatabaseConfigurationMode == GlobalData.DbMode.FreeStandard)
+            if (GD.DatabaseConfigurationMode == GlobalData.DatabaseConfigMode.NewInstall)
             {
                 LOG.WriteLine("Disk Copy: Need database files, copy disk 2.");
 
@@ -230,7 +230,7 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // Check for embedded SQL Express (files from disk 3)
-            if (GD.CmsConfiguration == GlobalData.CmsCfg.SqlExpress && promptResult != DialogResult.Cancel)
+            if (GD.CmsConfiguration == GlobalData.CMSConfig.Server && promptResult != DialogResult.Cancel)
             {
                 LOG.WriteLine("Disk Copy: SqlExpress");
 
@@ -265,7 +265,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 string spFolder = string.Empty;
 
-                if (GD.OperatingSystem == GlobalData.OsId.Server2003)
+                if (GD.OperatingSystem == GlobalData.OsProduct.Server2003)
                 {
                     LOG.WriteLine("Disk Copy: Need Server 2003 Service Pack 2, copy from CD Supp02.");
                     spFolder = "Server2003SP";
@@ -313,11 +313,11 @@ namespace Obrefen.CalveLor.Installer
                 // The label file expected on the first disk depends on the controller mode.
                 switch (GD.ControllerMode)
                 {
-                    case GlobalData.ControlMode.RSC:
+                    case GlobalData.ControlMode.RemoteClients:
                         label1FileName = "rsc1.label";
                         break;
 
-                    case GlobalData.ControlMode.FFPM_APP:
+                    case GlobalData.ControlMode.FFPMAPP:
                         label1FileName = "ffpmapp1.label";
                         break;
 
@@ -325,11 +325,11 @@ namespace Obrefen.CalveLor.Installer
                         label1FileName = "ffpm1.label";
                         break;
 
-                    case GlobalData.ControlMode.SARMS:
+                    case GlobalData.ControlMode.RmsSA:
                         label1FileName = "sarms1.label";
                         break;
 
-                    case GlobalData.ControlMode.CalveLorExpress:
+                    case GlobalData.ControlMode.Express:
                         label1FileName = "Express1.label";
                         break;
 
@@ -386,7 +386,7 @@ namespace Obrefen.CalveLor.Installer
             switch (diskNum)
             {
                 case 1:
-                    if (GD.ControllerMode == GlobalData.ControlMode.RSC)
+                    if (GD.ControllerMode == GlobalData.ControlMode.RemoteClients)
                     {
                         labelFile = "rsc1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_RSC");
@@ -396,12 +396,12 @@ namespace Obrefen.CalveLor.Installer
                         labelFile = "ffpm1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_FFPM");
                     }
-                    else if (GD.ControllerMode == GlobalData.ControlMode.FFPM_APP)
+                    else if (GD.ControllerMode == GlobalData.ControlMode.FFPMAPP)
                     {
                         labelFile = "ffpmapp1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_FFPMAPP");
                     }
-                    else if (GD.ControllerMode == GlobalData.ControlMode.SARMS)
+                    else if (GD.ControllerMode == GlobalData.ControlMode.RmsSA)
                     {
                         labelFile = "sarms1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_SARMS");

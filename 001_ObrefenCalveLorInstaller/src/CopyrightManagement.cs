@@ -37,10 +37,10 @@ namespace Obrefen.CalveLor.Installer {
             SetWizardButtons(Obrefen.CalveLor.Installer.Wizard.WizardButtons.Back | Obrefen.CalveLor.Installer.Wizard.WizardButtons.Next | Obrefen.CalveLor.Installer.Wizard.WizardButtons.Cancel);
             EnableAllWizardButtons(true);
 
-            // Any configuration type other than CMS_TYPE_NONE skips this page.
+            // Any configuration type other than None skips this page.
             // skipAccountValidation is set before PressButton so the Next handler takes the skip
             // branch.
-            if (GD.CmsConfiguration != GlobalData.CmsConfigurationType.CMS_TYPE_NONE) {
+            if (GD.CmsConfiguration != GlobalData.CMSConfig.None) {
                 LOG.WriteLine("***** Skipping Copyright Management Server Configuration.");
                 skipAccountValidation = true;
                 EnableAllWizardButtons(true);
@@ -127,7 +127,7 @@ namespace Obrefen.CalveLor.Installer {
             // Validate the local user account's password, only if the user is installing the CMS (not re-configuring)
             if (skipAccountValidation) {
                 // Reached only after SetActive found a configuration type other than
-                // CMS_TYPE_NONE. In that case the password is cleared rather than taken from the
+                // None. In that case the password is cleared rather than taken from the
                 // boxes, even if the boxes were pre-filled from the ini file.
                 GD.CmsDBPassword = "";
             } else {

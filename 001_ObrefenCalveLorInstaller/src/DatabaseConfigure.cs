@@ -104,7 +104,7 @@ namespace Obrefen.CalveLor.Installer
                     break;
                 case Constants.ERROR_INSTALL_FAILURE:
                     StatusCode.Instance.Code = Constants.ERROR_INSTALL_FAILURE;
-                    GD.InstallationMode = GlobalData.InstallMode.Remove;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("ProductRemove");
                     break;
                 default:
@@ -163,10 +163,10 @@ namespace Obrefen.CalveLor.Installer
             // Set wizard buttons not including back.
             SetWizardButtons(WizardButtons.Cancel | WizardButtons.Help | WizardButtons.Next);
 
-            // Only the All and Configure modes run the tool; every other mode skips the page by
-            // pressing Next.
-            if (GD.Configuration == GlobalData.ConfigMode.All ||
-                GD.Configuration == GlobalData.ConfigMode.Configure)
+            // Only the Process Manager configurations run the tool; every other configuration skips
+            // the page by pressing Next.
+            if (GD.Configuration == GlobalData.Config.ProcessManagerMakeReady ||
+                GD.Configuration == GlobalData.Config.ProcessManager)
             {
                 // Do the configure and update database now.
                 EnableAllWizardButtons(false);
@@ -187,7 +187,7 @@ namespace Obrefen.CalveLor.Installer
 
                     // If the worker has already run, need to tell the user it was not successful.
                     StatusCode.Instance.Code = Constants.ERROR_INSTALL_FAILURE;
-                    GD.InstallationMode = GlobalData.InstallMode.Remove;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     this.SetActivePage("ProductRemove");
                 }
             }

@@ -102,7 +102,7 @@ namespace Obrefen.CalveLor.Installer
                     break;
                 case Constants.ERROR_INSTALL_FAILURE:
                     StatusCode.Instance.Code = Constants.ERROR_INSTALL_FAILURE;
-                    GD.InstallationMode = GlobalData.InstallMode.Remove;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("ProductRemove");
                     break;
                 default:
@@ -159,9 +159,9 @@ namespace Obrefen.CalveLor.Installer
             // Set wizard buttons not including back.
             SetWizardButtons(WizardButtons.Cancel | WizardButtons.Help | WizardButtons.Next);
 
-            // The tool runs only in Install mode; in any other mode the page presses Next and is
+            // The tool runs only in NewInstall mode; in any other mode the page presses Next and is
             // passed.
-            if (GD.DatabaseConfigurationMode == GlobalData.DBMode.Install)
+            if (GD.DatabaseConfigurationMode == GlobalData.DatabaseConfigMode.NewInstall)
             {
                 // Do the install of the database now.
                 EnableAllWizardButtons(false);
@@ -180,7 +180,7 @@ namespace Obrefen.CalveLor.Installer
 
                     // If the worker has already run, need to tell the user it was not successful.
                     StatusCode.Instance.Code = Constants.ERROR_INSTALL_FAILURE;
-                    GD.InstallationMode = GlobalData.InstallMode.Remove;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     this.SetActivePage("ProductRemove");
                 }
             }
@@ -218,7 +218,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 StringBuilder command = new StringBuilder();
                 // The numeric value of DatabaseConfigurationMode is passed here, and this code is
-                // reached only in Install mode, so -install always carries the Install value.
+                // reached only in NewInstall mode, so -install always carries the NewInstall value.
                 command.Append(" -install=" + (int)GD.DatabaseConfigurationMode);
                 command.Append(" -lf=Database.Install");
                 command.Append(" -lt=\"" + LOG.TimePrefix.Ticks.ToString() + "\"");

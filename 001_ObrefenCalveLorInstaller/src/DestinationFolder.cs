@@ -304,7 +304,7 @@ namespace Obrefen.CalveLor.Installer
             cpaInstallDirectory.Text = GD.CPAdminInstallDirectory;
 
             // If an upgrade then disable because its already set
-            if (GD.InstallationMode == InstallerModes.AddOn || GD.InstallationMode == InstallerModes.Add)
+            if (GD.InstallationMode == GlobalData.InstallMode.Upgrade || GD.InstallationMode == GlobalData.InstallMode.Reinstall)
             {
                 groupBox1.Enabled = false;
             }
@@ -323,7 +323,7 @@ namespace Obrefen.CalveLor.Installer
             diskSpaceTemp = 250;
 
             // Base Clean Install echo disk space requirements
-            if (GD.InstallationMode == InstallerModes.CleanInstall)
+            if (GD.InstallationMode == GlobalData.InstallMode.Install)
             {
                 if (GD.IsAProcessManagerConfig)
                 {
@@ -356,21 +356,21 @@ namespace Obrefen.CalveLor.Installer
             }
             // other disk space requirements
             if ((GD.DatabaseConfigurationMode != GlobalData.DatabaseConfigMode.None) &&
-                (GD.DatabaseConfigurationMode == GlobalData.DatabaseConfigMode.Normal))
+                (GD.DatabaseConfigurationMode == GlobalData.DatabaseConfigMode.NewInstall))
             {
                 diskSpaceFixed += 1;
                 diskSpaceStaging += 650;
                 diskSpaceConfiguration += 2500;
                 diskSpaceTemp = Math.Max(diskSpaceTemp, 500);
             }
-            if (GD.CmsConfiguration == CmsConfiguration.Server)
+            if (GD.CmsConfiguration == GlobalData.CMSConfig.Server)
             {
                 diskSpaceFixed += 300;
                 diskSpaceFixed += 600;
                 diskSpaceTemp = Math.Max(diskSpaceTemp, 300);
             }
-            if (GD.ScannerSelection.Type == GlobalData.ScannerType.Network ||
-                GD.ScannerSelection.Type == GlobalData.ScannerType.Software)
+            if (GD.ScannerSelection.Type == GlobalData.ScannerType.FireStar112 ||
+                GD.ScannerSelection.Type == GlobalData.ScannerType.FireStar16)
             {
                 diskSpaceFixed += 90;
                 diskSpaceTemp = Math.Max(diskSpaceTemp, 150);

@@ -48,19 +48,19 @@ namespace Obrefen.CalveLor.Installer
 			label1.Cursor = Cursors.WaitCursor;
 			richTextBox1.Cursor = Cursors.WaitCursor;
 
-			if( GD.InstallationMode == InstallationMode.INSTALL_MODE_REMOVE ||
-                GD.InstallationMode == InstallationMode.INSTALL_MODE_REINSTALL  )
+			if( GD.InstallationMode == GlobalData.InstallMode.Uninstall ||
+                GD.InstallationMode == GlobalData.InstallMode.Reinstall  )
 			{
 				// Only remove and reinstall drop the stored installation key; other modes keep it.
-				IU.RegistryDeleteSubKeyTree( InstallerUtils.HKey.HKEY_LOCAL_MACHINE, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation");
+				IU.RegistryDeleteSubKeyTree( InstallerUtils.HKey.LocalMachine, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation");
 			}
 
 			if( GD.RebootRequired )
 			{
 				// On XP outside embedded mode, the user is warned before the forced restart
 				// begins.
-				if( GD.OperatingSystem == InstallerUtils.OS.TypeWinXP &&
-					GlobalData.Instance.ControllerMode != InstallerUtils.ControllerMode.EMBEDDED )
+				if( GD.OperatingSystem == GlobalData.OsProduct.XP &&
+					GlobalData.Instance.ControllerMode != GlobalData.ControlMode.Restart )
 				{
 					MessageBox.Show( this, RM.GetString( "IDS_FINISH_REBOOT_LOGON" ), GD.ProductInstallerName,
 						MessageBoxButtons.OK, MessageBoxIcon.Warning );
@@ -104,11 +104,11 @@ namespace Obrefen.CalveLor.Installer
 			EnableAllWizardButtons( false );
 			SetTopmostWindow( true );
 
-            if (GlobalData.Instance.ControllerMode != InstallerUtils.ControllerMode.EMBEDDED)
+            if (GlobalData.Instance.ControllerMode != GlobalData.ControlMode.Restart)
 			{
 				// Status 1610 is treated as a user cancel here. It skips the XML save and the
 				// diagnostic dumps, and removal never saves XML.
-				if( (GD.InstallationMode != InstallationMode.INSTALL_MODE_REMOVE) && (SC.Code != 1610) )
+				if( (GD.InstallationMode != GlobalData.InstallMode.Uninstall) && (SC.Code != 1610) )
 				{
 					// Save global data to XML
 					GD.SaveToXml( LOG, IU );
@@ -144,7 +144,7 @@ namespace Obrefen.CalveLor.Installer
 					bmp.MakeTransparent(Color.Magenta);
 					pictureBox1.Image = bmp;
 
-					if( GD.InstallationMode == InstallationMode.INSTALL_MODE_REMOVE )
+					if( GD.InstallationMode == GlobalData.InstallMode.Uninstall )
 					{
 						label1.Text = RM.GetString( "IDS_FINISH_REMOVE_SUCCESS" );
 					}
@@ -172,7 +172,7 @@ namespace Obrefen.CalveLor.Installer
 					LOG.WriteLine("****************************************");
 					LOG.WriteLine("***   Installation Canceled by user");
 					LOG.WriteLine("****************************************");
-					if( GD.InstallationMode == InstallationMode.INSTALL_MODE_REMOVE )
+					if( GD.InstallationMode == GlobalData.InstallMode.Uninstall )
 					{
 						label1.Text = RM.GetString( "IDS_FINISH_USEREXIT_REMOVE" );
 						richTextBox1.SelectedText =	RM.GetString( "IDS_FINISH_USEREXIT_MESSAGE_REMOVE" ) + "\n\n";
@@ -232,14 +232,14 @@ namespace Obrefen.CalveLor.Installer
 
 				// Buttons were all disabled on entry and are re-enabled before Cancel is pressed.
 				EnableAllWizardButtons( true );
-				PressButton( WizardButtons.eCancel );
+				PressButton( WizardButtons.Cancel );
 				richTextBox1.Refresh();
 			}
 
 			// The end time is recorded for both embedded and interactive runs.
 			LOG.ProcessTimeEnd = DateTime.Now;
-			EnableWizardButton( WizardButtons.eNext, true );
-			SetWizardButtons( WizardButtons.eFinish );
+			EnableWizardButton( WizardButtons.Next, true );
+			SetWizardButtons( WizardButtons.Finish );
 
 			LOG.TraceExit( MethodInfo.GetCurrentMethod() );
 		}

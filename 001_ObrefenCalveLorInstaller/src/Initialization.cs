@@ -132,7 +132,7 @@ namespace Obrefen.CalveLor.Installer
             CleanupInstallerLogs();
 
             // Check if CalveLor is already installed, and if we can upgrade it.
-            if (GD.InstallationMode == Support.GlobalData.InstallMode.Default && this.IsAnotherVersionAlreadyInstalledThatWeDoNotKnowHowToUpgrade())
+            if (GD.InstallationMode == Support.GlobalData.InstallMode.Install && this.IsAnotherVersionAlreadyInstalledThatWeDoNotKnowHowToUpgrade())
             {
                 //If we know this is going to be incompatible with a previous install
                 //we would rather prevent the user from installing at all instead of
@@ -178,14 +178,14 @@ namespace Obrefen.CalveLor.Installer
                     throw new InstallerException("Unable to get version from AssemblyConfigurationAttribute.", ex);
                 }
 
-                if (GD.InstallationMode == Support.GlobalData.InstallMode.Default)
+                if (GD.InstallationMode == Support.GlobalData.InstallMode.Install)
                 {
                     //if this is an upgrade of an existing 6.x install, switch the mode.
                     try
                     {
                         // GD.PreviousVersion was filled in as a side effect of
                         // IsAnotherVersionAlreadyInstalledThatWeDoNotKnowHowToUpgrade. That call
-                        // happens only in Default mode, which is also the only mode that reaches
+                        // happens only in Install mode, which is also the only mode that reaches
                         // this block. Moving or removing that call leaves this value unset.
                         if (string.IsNullOrEmpty(GD.PreviousVersion))
                         {
@@ -432,9 +432,9 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
 
-            // Any mode other than Default, Reinstall or Upgrade skips every check below and
+            // Any mode other than Install, Reinstall or Upgrade skips every check below and
             // reports success.
-            if ((GD.InstallationMode != Support.GlobalData.InstallMode.Default) &&
+            if ((GD.InstallationMode != Support.GlobalData.InstallMode.Install) &&
                 (GD.InstallationMode != Support.GlobalData.InstallMode.Reinstall) &&
                 (GD.InstallationMode != Support.GlobalData.InstallMode.Upgrade))
             {
@@ -451,15 +451,15 @@ namespace Obrefen.CalveLor.Installer
 
             #region OS Check
             // Check Operating System.
-            if (GD.OperatingSystem == Support.GlobalData.OS.WindowsXP)
+            if (GD.OperatingSystem == Support.GlobalData.OsProduct.XP)
             {
                 this.ShowSuccessMessage("IDS_INIT_OSXP");
             }
-            else if (GD.OperatingSystem == Support.GlobalData.OS.Windows2003)
+            else if (GD.OperatingSystem == Support.GlobalData.OsProduct.Server2003)
             {
                 this.ShowSuccessMessage("IDS_INIT_OS2003");
             }
-            else if (GD.OperatingSystem == Support.GlobalData.OS.WindowsVista)
+            else if (GD.OperatingSystem == Support.GlobalData.OsProduct.Vista)
             {
                 this.ShowSuccessMessage("IDS_INIT_OSVISTA");
             }
@@ -493,17 +493,17 @@ namespace Obrefen.CalveLor.Installer
             #region OS SP
             // These controller modes never get a Windows service pack install, whatever
             // controller.ini says.
-            if ((GD.ControllerMode == Support.GlobalData.Mode.URSulaOnX64) ||
-                (GD.ControllerMode == Support.GlobalData.Mode.FFPMOnXP) ||
-                (GD.ControllerMode == Support.GlobalData.Mode.FFPMOnVista) ||
-                (GD.ControllerMode == Support.GlobalData.Mode.InstallerConsole) ||
-                (GD.ControllerMode == Support.GlobalData.Mode.URSulaOnVistaX64))
+            if ((GD.ControllerMode == Support.GlobalData.ControlMode.FFPM) ||
+                (GD.ControllerMode == Support.GlobalData.ControlMode.FFPMAPP) ||
+                (GD.ControllerMode == Support.GlobalData.ControlMode.Express) ||
+                (GD.ControllerMode == Support.GlobalData.ControlMode.RemoteClients) ||
+                (GD.ControllerMode == Support.GlobalData.ControlMode.RmsSA))
             {
                 bInstallOSSP = false;
                 GD.InstallWindowsServicePack = false;
             }
 
-            if (GD.OperatingSystem == Support.GlobalData.OS.WindowsXP)
+            if (GD.OperatingSystem == Support.GlobalData.OsProduct.XP)
             {
                 // Below service pack 3, XP gets a warning when the installer may add the service
                 // pack itself. Otherwise it gets an error record.
@@ -538,7 +538,7 @@ namespace Obrefen.CalveLor.Installer
                     this.ShowSuccessMessage("IDS_INIT_SP_XP_OK");
                 }   
             }
-            else if (GD.OperatingSystem == Support.GlobalData.OS.Windows2003)
+            else if (GD.OperatingSystem == Support.GlobalData.OsProduct.Server2003)
             {
                 // Server 2003 needs service pack 2. The warning/error split follows the same rule
                 // as XP.
@@ -573,7 +573,7 @@ namespace Obrefen.CalveLor.Installer
                     this.ShowSuccessMessage("IDS_INIT_SP_2003_OK");
                 }
             }
-            else if (GD.OperatingSystem == Support.GlobalData.OS.WindowsVista)
+            else if (GD.OperatingSystem == Support.GlobalData.OsProduct.Vista)
             {
                 // Vista is never given a service pack install; a missing SP1 is always an error
                 // record.
@@ -604,16 +604,16 @@ namespace Obrefen.CalveLor.Installer
                 LOG.WriteLine("IIS is installed and configured for CalveLor.");
                 this.ShowSuccessMessage("IDS_INIT_IIS_OK");
             }
-            else if (GD.ControllerMode == Support.GlobalData.Mode.CalveLor90OnWindows)
+            else if (GD.ControllerMode == Support.GlobalData.ControlMode.Main)
             {
-                if (((GD.OperatingSystem == Support.GlobalData.OS.WindowsVista) ||
-                     (GD.OperatingSystem == Support.GlobalData.OS.WindowsXP)) &&
+                if (((GD.OperatingSystem == Support.GlobalData.OsProduct.Vista) ||
+                     (GD.OperatingSystem == Support.GlobalData.OsProduct.XP)) &&
                     GD.MakereadyWithIIS)
                 {
                     GD.InstallInternetInformationServices = false;
                     Support.StatusCode.Instance.StatusRecords.Add(
                         new Support.StatusCode.StatusRecord(
-                            Support.StatusCode.Icon.Information,
+                            Support.StatusCode.Icon.Info,
                             RM.GetString("IDS_INIT_IIS_WARNING"),
                             RM.GetString("IDS_INIT_IIS_WARNING_OPTION"),
                             false));
@@ -629,7 +629,7 @@ namespace Obrefen.CalveLor.Installer
                             false));
                 }
             }
-            else if (GD.ControllerMode == Support.GlobalData.Mode.URSulaOnVistaX64)
+            else if (GD.ControllerMode == Support.GlobalData.ControlMode.RmsSA)
             {
                 GD.InstallInternetInformationServices = true;
                 Support.StatusCode.Instance.StatusRecords.Add(
@@ -639,13 +639,13 @@ namespace Obrefen.CalveLor.Installer
                         RM.GetString("IDS_INIT_IIS_WARNING_ACTION"),
                         false));
             }
-            else if ((GD.ControllerMode == Support.GlobalData.Mode.URSulaOnX64) ||
-                (GD.ControllerMode == Support.GlobalData.Mode.FFPMOnXP))
+            else if ((GD.ControllerMode == Support.GlobalData.ControlMode.FFPM) ||
+                (GD.ControllerMode == Support.GlobalData.ControlMode.FFPMAPP))
             {
                 GD.InstallInternetInformationServices = false;
                 Support.StatusCode.Instance.StatusRecords.Add(
                     new Support.StatusCode.StatusRecord(
-                        Support.StatusCode.Icon.Information,
+                        Support.StatusCode.Icon.Info,
                         RM.GetString("IDS_INIT_IIS_WARNING"),
                         RM.GetString("IDS_INIT_IIS_WARNING_OPTION"),
                         false));
@@ -732,12 +732,12 @@ namespace Obrefen.CalveLor.Installer
             #endregion SharePoint
 
             #region FFPM-APP and CalveLor Express configuration
-            if ((GD.ControllerMode == Support.GlobalData.Mode.FFPMOnXP) ||
-                (GD.ControllerMode == Support.GlobalData.Mode.FFPMOnVista))
+            if ((GD.ControllerMode == Support.GlobalData.ControlMode.FFPMAPP) ||
+                (GD.ControllerMode == Support.GlobalData.ControlMode.Express))
             {
                 LOG.WriteLine("Checking OS for FFPM-APP and Express");
-                if ((GD.OperatingSystem == Support.GlobalData.OS.WindowsXP) ||
-                    (GD.OperatingSystem == Support.GlobalData.OS.WindowsVista))
+                if ((GD.OperatingSystem == Support.GlobalData.OsProduct.XP) ||
+                    (GD.OperatingSystem == Support.GlobalData.OsProduct.Vista))
                 {
                     LOG.WriteLine("Installing {0} config on {1}", GD.ControllerMode, GD.OperatingSystem);
                 }
@@ -764,9 +764,9 @@ namespace Obrefen.CalveLor.Installer
 
             #region MakeReady
             // If XP and MakeReady, need to check for field override file.
-            if (GD.ControllerMode == Support.GlobalData.Mode.CalveLor90OnWindows)
+            if (GD.ControllerMode == Support.GlobalData.ControlMode.Main)
             {
-                if ((GD.OperatingSystem == Support.GlobalData.OS.WindowsXP))
+                if ((GD.OperatingSystem == Support.GlobalData.OsProduct.XP))
                 {
                     // Only the existence of this file is checked; its content is ignored.
                     if (System.IO.File.Exists("c:\\makereadyxp.txt"))
@@ -984,17 +984,17 @@ namespace Obrefen.CalveLor.Installer
                 }
                 // These two modes are rejected whenever any earlier version is present, even a
                 // compatible one.
-                if ((GD.ControllerMode == Support.GlobalData.Mode.URSulaOnX64) ||
-                    (GD.ControllerMode == Support.GlobalData.Mode.FFPMOnXP))
+                if ((GD.ControllerMode == Support.GlobalData.ControlMode.FFPM) ||
+                    (GD.ControllerMode == Support.GlobalData.ControlMode.FFPMAPP))
                 {
                     incompatibleVersionUpgradeInProgress = true;
                 }
             }
             // Check Quickprint
-            int quickPrintState = NativeMethods.MsiQueryProductState("{9B586C0E-5F6E-4C95-A16C-31B83FE6D9F5}");
+            int quickPrintState = Support.NativeMethods.MsiQueryProductState("{9B586C0E-5F6E-4C95-A16C-31B83FE6D9F5}");
             // This check and the FFPM Lite check below run even when no earlier CalveLor version
             // was found. Only the fully installed state blocks; other product states do not.
-            if (quickPrintState == NativeMethods.INSTALLSTATE_DEFAULT)
+            if (quickPrintState == Support.NativeMethods.INSTALLSTATE_DEFAULT)
             {
                 LOG.WriteLine("QuickPrint Installed: Can not upgrade Quickprint.");
                 incompatibleVersionUpgradeInProgress = true;
@@ -1007,10 +1007,8 @@ namespace Obrefen.CalveLor.Installer
             {
                 LOG.WriteLine("Found FFPM Lite on this machine: {0}", strFFPMLitePath);
 
-                // FFPM Lite blocks the install unless the configuration is one of the two Express
-                // ones.
-                if ((GD.Configuration != Support.GlobalData.Configs.ExpressXP) &&
-                    (GD.Configuration != Support.GlobalData.Configs.ExpressVista))
+                // FFPM Lite blocks the install unless the configuration is Express.
+                if (GD.Configuration != Support.GlobalData.Config.Express)
                 {
                     LOG.WriteLine("Cannot install because FFPM Lite was found.");
                     incompatibleVersionUpgradeInProgress = true;

@@ -179,16 +179,16 @@ namespace Obrefen.CalveLor.Installer
                     StatusCode.Instance.Code = 0;
                     EnableAllWizardButtons(true);
                     Cursor = Cursors.Default;
-                    // In NEW mode a successful run still ends the wizard at Finish with status
+                    // In Abort mode a successful run still ends the wizard at Finish with status
                     // 1620. Every other mode moves on with Next.
-                    if (GD.InstallationMode == GlobalData.InstallMode.NEW)
+                    if (GD.InstallationMode == GlobalData.InstallMode.Abort)
                     {
                         StatusCode.Instance.Code = 1620;
                         SetActivePage("Finish");
                     }
                     else
                     {
-						PressButton(WizardButtons.NEXT);
+						PressButton(WizardButtons.Next);
                     }
                     break;
 
@@ -229,7 +229,7 @@ namespace Obrefen.CalveLor.Installer
         #region Application Events
 
         /// <summary>
-        /// The cleaner runs only in REMOVE mode when PreviousVersion starts with 6.0, ignoring
+        /// The cleaner runs only in Upgrade mode when PreviousVersion starts with 6.0, ignoring
         /// case: 6.0.2 runs, while 6.1 and 7.0 skip. In every other case the page passes straight
         /// through.
         /// </summary>
@@ -239,12 +239,12 @@ namespace Obrefen.CalveLor.Installer
 
             // we wish to remain active until the program updates us with status, so
             // disable ALL wizard buttons including Cancel
-            SetWizardButtons(WizardButtons.NONE);
+            SetWizardButtons(WizardButtons.None);
             EnableAllWizardButtons(false);
             Cursor = Cursors.WaitCursor;
 
             // Check if this operation should be skipped
-            if ((GD.InstallationMode == GlobalData.InstallMode.REMOVE) && 
+            if ((GD.InstallationMode == GlobalData.InstallMode.Upgrade) && 
                 GD.PreviousVersion.StartsWith("6.0", StringComparison.OrdinalIgnoreCase))
             {
                 LOG.WriteLine("Starting CalveLor 6.0 Legacy Cleaner");
@@ -252,14 +252,14 @@ namespace Obrefen.CalveLor.Installer
                 {
                     // RunWorkerAsync throws InvalidOperationException while the worker is still
                     // busy, for example if the page is activated again during a run. That path
-                    // ends the wizard with 1620 and switches the mode to NEW.
+                    // ends the wizard with 1620 and switches the mode to Abort.
                     LegacyCleaner60Worker.RunWorkerAsync();
                 }
                 catch (InvalidOperationException ex)
                 {
                     LOG.WriteLine(ex.ToString());
                     StatusCode.Instance.Code = 1620;
-                    GD.InstallationMode = GlobalData.InstallMode.NEW;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("Finish");
                 }
             }
@@ -270,7 +270,7 @@ namespace Obrefen.CalveLor.Installer
                 // method disabled them all.
                 EnableAllWizardButtons(true);
                 Cursor = Cursors.Default;
-                PressButton(WizardButtons.NEXT);
+                PressButton(WizardButtons.Next);
             }
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
@@ -353,7 +353,7 @@ namespace Obrefen.CalveLor.Installer
                 UG.DeleteLocalUser("RpsUser");
             }
             
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LOCAL_MACHINE, @"SOFTWARE\Obrefen\Visual Recall");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\Visual Recall");
             // calveLorBackupDir sits at the drive root rather than under GD.InstallDirectory. For
             // any install folder below the root, this delete leaves the backup in place for
             // RestoreUserData.
@@ -493,7 +493,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Killing DllHost.exe in Windows XP causes it to kill IIS
             // So, check to see if it is not XP and kill.
-            if(GD.OperatingSystem != OSInfo.WINDOWS_XP)
+            if(GD.OperatingSystem != GlobalData.OsProduct.XP)
             {
                 IU.StopApp("DllHost");
             }
@@ -574,7 +574,7 @@ namespace Obrefen.CalveLor.Installer
 
             #region Clean up orphaned vbscript control...
 
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LOCAL_MACHINE, @"SOFTWARE\Obrefen\Documents On Demand\CurrentVersion\Installation\UninstallList");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\Documents On Demand\CurrentVersion\Installation\UninstallList");
 
             #endregion
 
@@ -654,7 +654,7 @@ namespace Obrefen.CalveLor.Installer
 
             // On XP the RMS web site itself is deleted. On other systems only the CMS and
             // CMSSearch virtual directories under site 1 are removed.
-            if (GD.OperatingSystem == OSInfo.WINDOWS_XP_HOME || GD.OperatingSystem == OSInfo.WINDOWS_XP_PROFESSIONAL)
+            if (GD.OperatingSystem == GlobalData.OsProduct.XP)
             {
                 DirectoryEntry iiswebserver = null;
                 try
@@ -979,7 +979,7 @@ namespace Obrefen.CalveLor.Installer
                 DirectoryEntry ftpRoot = new DirectoryEntry("IIS://localhost/MSFTPSVC");
 
                 // Only XP gets the FTP site removed; on other systems this method changes nothing.
-                if (GD.OperatingSystem == OSInfo.WINDOWS_XP_HOME || GD.OperatingSystem == OSInfo.WINDOWS_XP_PROFESSIONAL)
+                if (GD.OperatingSystem == GlobalData.OsProduct.XP)
                 {
                     DirectoryEntry ftpSite = null;
                     foreach (DirectoryEntry siteFTP in ftpRoot.Children)
@@ -1312,7 +1312,7 @@ namespace Obrefen.CalveLor.Installer
             #region ClientNewRepository
             // The value is read during backup, before any package or registry cleanup runs. The
             // cast throws if the value is not a string; null is passed as the default.
-            GD.PreviousClientNewRepositoryValue = (String)IU.RegistryGetValue(InstallerUtils.HKey.LOCAL_MACHINE, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "ClientNewRepository", null);
+            GD.PreviousClientNewRepositoryValue = (String)IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "ClientNewRepository", null);
             #endregion
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());

@@ -55,11 +55,11 @@ namespace Obrefen.CalveLor.Installer
                 checkBoxRemoveDatabase.Enabled = false;
             }
 
-            GD.CmsConfiguration = (GlobalData.CMSConfig)IU.RegistryGetValue(InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
-                      @"Software\Obrefen\CalveLorInst\Installer\Private", @"_cmsConfiguration", (int)GlobalData.CMSConfig.none);
+            GD.CmsConfiguration = (GlobalData.CMSConfig)IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine,
+                      @"Software\Obrefen\CalveLorInst\Installer\Private", @"_cmsConfiguration", (int)GlobalData.CMSConfig.None);
 
             // Enable Copyright Management Service database removal if configured remotely
-            if (GD.CmsConfiguration == GlobalData.CMSConfig.Remote)
+            if (GD.CmsConfiguration == GlobalData.CMSConfig.Server)
             {
                 checkBoxCMSRemoveDatabase.Enabled = true;
             }

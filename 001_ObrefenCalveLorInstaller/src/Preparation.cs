@@ -58,12 +58,12 @@ namespace Obrefen.CalveLor.Installer
 
             if (e.Cancelled)
             {
-                resultCode = StatusCode.Cancelled;
+                resultCode = StatusCode.Canceled;
                 LOG.WriteLine("RunWorkerCompleted: Cancelled");
             }
             else if (e.Error != null)
             {
-                resultCode = StatusCode.Failure;
+                resultCode = StatusCode.Failed;
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.ToString());
             }
@@ -108,9 +108,9 @@ namespace Obrefen.CalveLor.Installer
                     this.Cursor = Cursors.Default;
 
                     // If only doing a remove, it is done now so go to the next page (finish).
-                    if (GD.InstallationMode == GlobalData.RunMode.RemoveOnly)
+                    if (GD.InstallationMode == GlobalData.InstallMode.Uninstall)
                     {
-                        StatusCode.Instance.Code = StatusCode.Failure;
+                        StatusCode.Instance.Code = StatusCode.Failed;
                         SetActivePage("Finish");
                     }
                     else
@@ -118,22 +118,22 @@ namespace Obrefen.CalveLor.Installer
                         PressButton(WizardButtons.Next);
                     }
                     break;
-                case StatusCode.Cancelled:
-                    StatusCode.Instance.Code = StatusCode.Cancelled;
+                case StatusCode.Canceled:
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     EnableAllWizardButtons(true);
                     this.Cursor = Cursors.Default;
 
                     SetActivePage("Finish");
                     break;
-                case StatusCode.Failure:
-                    StatusCode.Instance.Code = StatusCode.Failure;
+                case StatusCode.Failed:
+                    StatusCode.Instance.Code = StatusCode.Failed;
 
                     EnableAllWizardButtons(true);
                     this.Cursor = Cursors.Default;
                     SetActivePage("Finish");
                     break;
                 default:
-                    StatusCode.Instance.Code = StatusCode.Failure;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                     LOG.WriteLine(StatusCode.Instance.Message);
 
@@ -169,7 +169,7 @@ namespace Obrefen.CalveLor.Installer
             catch (InvalidOperationException ex)
             {
                 LOG.WriteLine(ex.ToString());
-                StatusCode.Instance.Code = StatusCode.Failure;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 this.SetActivePage("ProductRemove");
             }
             LOG.TraceExit(MethodBase.GetCurrentMethod());
@@ -210,10 +210,10 @@ namespace Obrefen.CalveLor.Installer
             // If this is a manager, and we are doing install or repair, and the database exists in an indeterminate state, abort install.
             // Manager can not be installed with a database that we could not validate.
             if (GD.IsAProcessManagerConfig &&
-                GD.InstallationMode != GlobalData.RunMode.UpgradeOverInstall &&
+                GD.InstallationMode != GlobalData.InstallMode.Upgrade &&
                 IU.OracleExists() == InstallerUtils.DatabaseStatus.DATABASE_UNK)
             {
-                // This check is skipped in UpgradeOverInstall mode. Only an unknown database
+                // This check is skipped in Upgrade mode. Only an unknown database
                 // status aborts; any other status goes on.
                 LOG.WriteLine("Database in indeterminate state.  Abort install.");
                 LOG.AddWarning(InstallerSupport.RM.GetString("IDS_WARNING_1252"));
@@ -221,7 +221,7 @@ namespace Obrefen.CalveLor.Installer
                 LOG.LogWarning("Please run the uninstall and check the box to remove the database.");
                 LOG.LogWarning("The uninstall can be run on the command line by launching:");
                 LOG.LogWarning("   <cdRoot>\\Install\\controller.exe /uninstall");
-                result = StatusCode.Failure;
+                result = StatusCode.Failed;
             }
 
             // Check Installation requirements
@@ -237,7 +237,7 @@ namespace Obrefen.CalveLor.Installer
                 }
                 else
                 {
-                    result = StatusCode.Failure;
+                    result = StatusCode.Failed;
                     LOG.AddWarning(RM.GetString("IDS_PREPARATION_IIS_FAILED"));
                 }
             }
@@ -276,12 +276,13 @@ namespace Obrefen.CalveLor.Installer
             // display a message so they know what is going on.
             this.UpdateStatus(Obrefen.CalveLor.Installer.Properties.Resources.IDS_PREPARATION_UPDATEWIS);
 
-            if (GD.OperatingSystem == OperatingSystemNames.WinXP32 ||
-                GD.OperatingSystem == OperatingSystemNames.WinXP64)
+            if (GD.OperatingSystem == GlobalData.OsProduct.XP ||
+                GD.OperatingSystem == GlobalData.OsProduct.Server2003)
             {
                 
-                // Only XP gets the Windows Installer update; other systems just see the status
-                // text. The return of RunCommand is not used.
+                // Only XP and Server 2003 (64-bit XP is detected as 2003) get the Windows
+                // Installer update; other systems just see the status text. The return of
+                // RunCommand is not used.
                 IU.RunCommand(Path.Combine(GD.SupportDirectory, "wisXP-4.5.exe"),
                               @" /passive /norestart");
             }
@@ -308,8 +309,7 @@ namespace Obrefen.CalveLor.Installer
                 StringBuilder iisArg = new StringBuilder();
 
                 this.UpdateStatus(RM.GetString("IDS_PREPARATION_IIS"));
-                if (GD.OperatingSystem == OperatingSystemNames.Win2008 ||
-                    GD.OperatingSystem == OperatingSystemNames.Win2008R2)
+                if (GD.OperatingSystem == GlobalData.OsProduct.Server2008)
                 {
                     iisLog = LOG.CreateALogName("IIS.Binary");
                     iisExe = Path.Combine(Environment.SystemDirectory, "cmd.exe");
@@ -386,8 +386,8 @@ namespace Obrefen.CalveLor.Installer
                 finally
                 {
                     // only save iisinst.log on XP and 2003
-                    if (GD.OperatingSystem == OperatingSystemNames.WinXP32 ||
-                        GD.OperatingSystem == OperatingSystemNames.WinXP64)
+                    if (GD.OperatingSystem == GlobalData.OsProduct.XP ||
+                        GD.OperatingSystem == GlobalData.OsProduct.Server2003)
                     {
                         // Before the next run (perhaps), save the IIS log to the CalveLor\Install directory so we don't overwrite it.
                         try
@@ -431,14 +431,14 @@ namespace Obrefen.CalveLor.Installer
                 StringBuilder msmqArg = new StringBuilder();
 
                 this.UpdateStatus(RM.GetString("IDS_PREPARATION_MSMQ"));
-                if (GD.OperatingSystem == OperatingSystemNames.Win2008)
+                if (GD.OperatingSystem == GlobalData.OsProduct.Server2008)
                 {
                     msmqLog = LOG.CreateALogName("MSMQ.Binary");
                     msmqExe = Path.Combine(Environment.SystemDirectory, "ocsetup.exe");
                     msmqArg.Append(@"MSMQ-Container;MSMQ-Server;MSMQ-Triggers;MSMQ-Multicast");
                     msmqArg.Append(@" /quiet /norestart /log:" + msmqLog);
                 }
-                else if (GD.OperatingSystem == OperatingSystemNames.Win2008R2)
+                else if (GD.OperatingSystem == GlobalData.OsProduct.Server2008)
                 {
                     msmqLog = LOG.CreateALogName("MSMQ.Binary");
                     msmqExe = Path.Combine(Environment.SystemDirectory, "ocsetup.exe");
@@ -503,8 +503,8 @@ namespace Obrefen.CalveLor.Installer
                 finally
                 {
                     // only save msmqinst.log on XP and 2003
-                    if (GD.OperatingSystem == OperatingSystemNames.WinXP32 ||
-                        GD.OperatingSystem == OperatingSystemNames.WinXP64)
+                    if (GD.OperatingSystem == GlobalData.OsProduct.XP ||
+                        GD.OperatingSystem == GlobalData.OsProduct.Server2003)
                     {
                         // Before the next run (perhaps), save the MSMQ log to the CalveLor\Install directory so we don't overwrite it.
                         try
@@ -632,7 +632,7 @@ namespace Obrefen.CalveLor.Installer
             }
             else
             {
-                result = StatusCode.Cancelled;
+                result = StatusCode.Canceled;
             }
             #endregion
 
@@ -651,19 +651,19 @@ namespace Obrefen.CalveLor.Installer
                 string labelFile;
                 switch (GD.ControllerMode)
                 {
-                    case GlobalData.ControlMode.RipSocketClient:
+                    case GlobalData.ControlMode.RemoteClients:
                         labelFile = "rsc1.label";
                         break;
 
-                    case GlobalData.ControlMode.ProcessManagerApp:
+                    case GlobalData.ControlMode.FFPMAPP:
                         labelFile = "ffpmapp1.label";
                         break;
                         
-                    case GlobalData.ControlMode.ProcessManager:
+                    case GlobalData.ControlMode.FFPM:
                         labelFile = "ffpm1.label";
                         break;
 
-                    case GlobalData.ControlMode.Sarms:
+                    case GlobalData.ControlMode.RmsSA:
                         labelFile = "sarms1.label";
                         break;
 
@@ -694,7 +694,7 @@ namespace Obrefen.CalveLor.Installer
             // 8.1.0 or 8.1.1 is left as a warning and does not change it.
             if (disk0Result == DialogResult.Cancel)
             {
-                result = StatusCode.Cancelled;
+                result = StatusCode.Canceled;
             }
             else
             {
@@ -822,7 +822,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 LOG.WriteLine("Acrobat {0}.{1}.{2} was not installed.", major, minor, build);
                 LOG.AddWarning(acrobatLabel);
-                result = StatusCode.Failure;
+                result = StatusCode.Failed;
             }
             else
             {
@@ -848,22 +848,22 @@ namespace Obrefen.CalveLor.Installer
             {
                 // The core media for CalveLor Server
                 case 1:
-                    if (GD.ControllerMode == GlobalData.ControlMode.RipSocketClient)
+                    if (GD.ControllerMode == GlobalData.ControlMode.RemoteClients)
                     {
                         labelFile = "rsc1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_RSC");
                     }
-                    else if (GD.ControllerMode == GlobalData.ControlMode.ProcessManager)
+                    else if (GD.ControllerMode == GlobalData.ControlMode.FFPM)
                     {
                         labelFile = "ffpm1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_FFPM");
                     }
-                    else if (GD.ControllerMode == GlobalData.ControlMode.ProcessManagerApp)
+                    else if (GD.ControllerMode == GlobalData.ControlMode.FFPMAPP)
                     {
                         labelFile = "ffpmapp1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_FFPMAPP");
                     }
-                    else if (GD.ControllerMode == GlobalData.ControlMode.Sarms)
+                    else if (GD.ControllerMode == GlobalData.ControlMode.RmsSA)
                     {
                         labelFile = "sarms1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_SARMS");

@@ -144,7 +144,7 @@ namespace Obrefen.CalveLor.Installer
                     StatusCode.Instance.Code = 1620;
                     // On failure the installation mode is switched so that ProductRemove undoes
                     // everything. The wizard buttons stay disabled on this path.
-                    GD.InstallationMode = GlobalData.InstallMode.FullUninstall;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("ProductRemove");
                     break;
                 default:
@@ -178,7 +178,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 LOG.WriteLine(exc.ToString());
                 StatusCode.Instance.Code = 1620;
-                GD.InstallationMode = GlobalData.InstallMode.FullUninstall;
+                GD.InstallationMode = GlobalData.InstallMode.Abort;
                 SetActivePage("ProductRemove");
             }
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
@@ -214,7 +214,7 @@ namespace Obrefen.CalveLor.Installer
             IU.ConfigureMsdtcSecurity();
 
             // Entire configuration
-            if (GD.Configuration == GlobalData.ConfigurationType.ControllerServerFullConfig)
+            if (GD.Configuration == GlobalData.Config.ProcessManager)
             {
                 ConfigureIIS(siteName, pathToRoot, "8090", "8091");
                 ConfigureFtpSite(ftpSiteName, ftpRootDirectory, 21);
@@ -226,7 +226,7 @@ namespace Obrefen.CalveLor.Installer
                 ConfigureRemoteConversionService();
                 ConfigurePerformanceEnhancements();
             }
-            else if (GD.Configuration == GlobalData.ConfigurationType.ControllerServerPackaged)
+            else if (GD.Configuration == GlobalData.Config.MakeReady)
             {
                 RegisterComObjects();
                 if (GD.MakereadyWithIIS && IU.IsInternetInformationServerInstalled())
@@ -248,18 +248,18 @@ namespace Obrefen.CalveLor.Installer
                 }
                 // ConfigureCMSServer creates virtual directories under IIS site 1, so in this
                 // configuration it only runs when the makeready setup uses IIS.
-                if ((GD.CmsConfiguration == GlobalData.CmsConfigType.CmsServerPackaged) && (GD.MakereadyWithIIS == true))
+                if ((GD.CmsConfiguration == GlobalData.CMSConfig.Server) && (GD.MakereadyWithIIS == true))
                 {
                     // If makeready with IIS.
                     ConfigureCMSServer();
                 }
-                else if (GD.CmsConfiguration == GlobalData.CmsConfigType.CmsClient)
+                else if (GD.CmsConfiguration == GlobalData.CMSConfig.Client)
                 {
                     ConfigureCMSClient();
                 }
                 ConfigurePerformanceEnhancements();
             }
-            else if (GD.Configuration == GlobalData.ConfigurationType.ControllerServerRemoteCMSServerPrintSpooler)
+            else if (GD.Configuration == GlobalData.Config.ProcessManagerMakeReady)
             {
                 ConfigureIIS(siteName, pathToRoot, "8090", "8091");
                 ConfigureFtpSite(ftpSiteName, ftpRootDirectory, 21);
@@ -269,18 +269,18 @@ namespace Obrefen.CalveLor.Installer
                 }
                 ConfigurePDFNormalizer();
                 // Configure CMS if any CMS mode
-                if (GD.CmsConfiguration == GlobalData.CmsConfigType.CmsServerPackaged)
+                if (GD.CmsConfiguration == GlobalData.CMSConfig.Server)
                 {
                     ConfigureCMSServer();
                 }
-                else if (GD.CmsConfiguration == GlobalData.CmsConfigType.CmsClient)
+                else if (GD.CmsConfiguration == GlobalData.CMSConfig.Client)
                 {
                     ConfigureCMSClient();
                 }
                 ConfigureRemoteConversionService();
                 ConfigurePerformanceEnhancements();
             }
-            else if (GD.Configuration == GlobalData.ConfigurationType.ControllerRemoteBackupSoftware)
+            else if (GD.Configuration == GlobalData.Config.Web)
             {
                 RegisterComObjects();
                 ConfigureIIS(siteName, pathToRoot, "8090", "8091");
@@ -313,7 +313,7 @@ namespace Obrefen.CalveLor.Installer
                 ConfigureRemoteConversionService();
             }
             // StandaloneMakeReady Remote
-            else if (GD.Configuration == GlobalData.ConfigurationType.ControllerCMSServerPackagedStandaloneMakeReadyRemote)
+            else if (GD.Configuration == GlobalData.Config.StandaloneRms)
             {
                 SetStandaloneRMSRegistry();
                 RegisterComObjects();
@@ -323,7 +323,7 @@ namespace Obrefen.CalveLor.Installer
                     ConfigureSharePointConnector();
                 }
             }
-            else if (GD.Configuration == GlobalData.ConfigurationType.ControllerServerPackagedForUGD)
+            else if (GD.Configuration == GlobalData.Config.Express)
             {
                 RegisterComObjects();
                 ConfigurePDFNormalizer();
@@ -390,8 +390,8 @@ namespace Obrefen.CalveLor.Installer
                 parent = new DirectoryEntry("IIS://localhost/W3SVC");
 
                 // Full configuration we assume Server OS
-                if ((GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsServer2003) ||
-                        GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsServer2008)
+                if ((GD.OperatingSystem == GlobalData.OsProduct.Server2003) ||
+                        GD.OperatingSystem == GlobalData.OsProduct.Server2008)
                 {
                     foreach (DirectoryEntry It in parent.Children)
                     {
@@ -697,7 +697,7 @@ namespace Obrefen.CalveLor.Installer
 
             // The CMS database is rebuilt on a fresh install, on every upgrade, and on a reinstall
             // only when CmsRemoveDatabase is set. Any other case keeps the existing CCM database.
-            if ((GD.InstallationMode == GlobalData.InstallMode.Fresh) ||
+            if ((GD.InstallationMode == GlobalData.InstallMode.Install) ||
                 ((GD.CmsRemoveDatabase == true) && (GD.InstallationMode == GlobalData.InstallMode.Reinstall)) ||
                 (GD.InstallationMode == GlobalData.InstallMode.Upgrade))
             {
@@ -1099,8 +1099,8 @@ namespace Obrefen.CalveLor.Installer
                 DirectoryEntry ftpSite = null;
 
                 // Server OSs the scripts go to IIS6 folder methods
-                if ((GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsServer2003) || 
-                    (GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsServer2008))
+                if ((GD.OperatingSystem == GlobalData.OsProduct.Server2003) || 
+                    (GD.OperatingSystem == GlobalData.OsProduct.Server2008))
                 {
                     LOG.WriteLine("Server 2003 FTP configure.");
                     // First, to attempt to reuse the Default FTP site (ID=1), let's check if it exists.
@@ -1214,7 +1214,7 @@ namespace Obrefen.CalveLor.Installer
                     }
                 }
                 // Windows XP FTP is configured differently
-                else if (GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsXPPro)
+                else if (GD.OperatingSystem == GlobalData.OsProduct.XP)
                 {
                     LOG.WriteLine("Windows XP FTP configure");
 
@@ -1368,7 +1368,7 @@ namespace Obrefen.CalveLor.Installer
                 cmdArguments.Append(" /dir=" + GD.InstallDirectory);
 
                 // Options should be new or append (new will create a new file from current DEFPPP while append will try to append)
-                if (GD.InstallationMode == GlobalData.InstallMode.Fresh)
+                if (GD.InstallationMode == GlobalData.InstallMode.Install)
                 {
                     cmdArguments.Append(" /opt=new");
                 }
@@ -1406,8 +1406,8 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // Configuration for Windows Server 2003 and Windows XP
-            if ((GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsServer2003) ||
-                (GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsXPPro))
+            if ((GD.OperatingSystem == GlobalData.OsProduct.Server2003) ||
+                (GD.OperatingSystem == GlobalData.OsProduct.XP))
             {
                 // Turning off the indexing service.
                 UpdateStatus(Resources.IDS_CONFIGURE_INDXSRVC);
@@ -1416,9 +1416,9 @@ namespace Obrefen.CalveLor.Installer
                 IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "SYSTEM\\CurrentControlSet\\Services\\CiSvc",
                     "Start", 4);
 
-                // The drive walk is skipped for a remote backup software client; the indexing
+                // The drive walk is skipped for the remote clients controller mode; the indexing
                 // service is still disabled.
-                if (GD.ControllerMode != GlobalData.ControllerModeList.RemoteBackupSoftwareClient)
+                if (GD.ControllerMode != GlobalData.ControlMode.RemoteClients)
                 {
                     DriveInfo[] driveArray = DriveInfo.GetDrives();
                     foreach (DriveInfo sysDrive in driveArray)
@@ -1435,7 +1435,7 @@ namespace Obrefen.CalveLor.Installer
                 UpdateStatus(String.Empty);
             }
             // Configure Windows Vista
-            if ((GD.OperatingSystem == GlobalData.OperatingSystemType.WindowsVistaPro) && (GD.Configuration == GlobalData.ConfigurationType.ControllerServerPackagedForUGD))
+            if ((GD.OperatingSystem == GlobalData.OsProduct.Vista) && (GD.Configuration == GlobalData.Config.Express))
             {
                 // The value name is the full path of the executable and the data is the layer
                 // name. Windows then runs CalveLorEZ.exe in Windows XP SP2 compatibility mode.

@@ -88,7 +88,7 @@ namespace Obrefen.CalveLor.Installer
                     // Success
                     StatusCode.Instance.Code = 0;
                     this.EnableAllWizardButtons(true);
-                    if (GD.InstallationMode == GlobalData.InstallMode.uninstall)
+                    if (GD.InstallationMode == GlobalData.InstallMode.Abort)
                     {
                         StatusCode.Instance.Code = 1620;
                         this.SetActivePage("Finish");
@@ -143,7 +143,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 LOG.WriteLine(ex.ToString());
                 StatusCode.Instance.Code = 1620;
-                GD.InstallationMode = GlobalData.InstallMode.uninstall;
+                GD.InstallationMode = GlobalData.InstallMode.Abort;
                 this.SetActivePage("ProductRemove");
             }
 
@@ -163,7 +163,7 @@ namespace Obrefen.CalveLor.Installer
 
             FinalizeRegistry();
 
-            if (GD.Configuration == ConfigurationStyle.APPSERVER)
+            if (GD.Configuration == GlobalData.Config.ProcessManager)
             {
                 CopyJobOptionsFiles();
                 ModifyIndesignDirectory();
@@ -171,17 +171,17 @@ namespace Obrefen.CalveLor.Installer
                 GrantXdlAdminRights();
                 ConfigureDirectoryAccess();
 
-                if (GD.DatabaseConfigurationMode != DatabaseConfigurationMode.USECURRENT)
+                if (GD.DatabaseConfigurationMode != GlobalData.DatabaseConfigMode.Upgrade)
                     CreateDefaultWorkflows();
             }
-            else if (GD.Configuration == ConfigurationStyle.INSPECTOR)
+            else if (GD.Configuration == GlobalData.Config.MakeReady)
             {
                 CopyJobOptionsFiles();
                 ModifyIndesignDirectory();
                 GrantXdlAdminRights();
                 ConfigureDirectoryAccess();
             }
-            else if (GD.Configuration == ConfigurationStyle.SINGLESERVER)
+            else if (GD.Configuration == GlobalData.Config.ProcessManagerMakeReady)
             {
                 CopyJobOptionsFiles();
                 ModifyIndesignDirectory();
@@ -189,10 +189,10 @@ namespace Obrefen.CalveLor.Installer
                 GrantXdlAdminRights();
                 ConfigureDirectoryAccess();
 
-                if (GD.DatabaseConfigurationMode != DatabaseConfigurationMode.USECURRENT)
+                if (GD.DatabaseConfigurationMode != GlobalData.DatabaseConfigMode.Upgrade)
                     CreateDefaultWorkflows();
             }
-            else if (GD.Configuration == ConfigurationStyle.CONTROLLER)
+            else if (GD.Configuration == GlobalData.Config.Web)
             {
                 CopyJobOptionsFiles();
                 ModifyIndesignDirectory();
@@ -203,18 +203,18 @@ namespace Obrefen.CalveLor.Installer
             {
                 ConfigureDirectoryAccess();
             }
-            else if (GD.Configuration == ConfigurationStyle.PRINTER)
+            else if (GD.Configuration == GlobalData.Config.StandaloneRemoteClients)
             {
                 GrantXdlAdminRights();
                 ConfigureDirectoryAccess();
             }
-            else if (GD.Configuration == ConfigurationStyle.DIRECTDOM)
+            else if (GD.Configuration == GlobalData.Config.StandaloneRms)
             {
                 CopyJobOptionsFiles();
                 ModifyIndesignDirectory();
                 GrantXdlAdminRights();
             }
-            else if (GD.Configuration == ConfigurationStyle.HOTFOLDER)
+            else if (GD.Configuration == GlobalData.Config.Express)
             {
                 CopyJobOptionsFiles();
                 ModifyIndesignDirectory();
@@ -226,7 +226,7 @@ namespace Obrefen.CalveLor.Installer
             CopyInstallationFiles();
 
             RemoveTwainFilesFromSytem32();
-            IU.RegistrySetValue(InstallerUtils.HKey.HKLM, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation", "Version", GD.Version);
+            IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation", "Version", GD.Version);
 
             // Remove the groups created by the Print manager setups
             UG.DeleteLocalGroup("Process Manager Administrators");
@@ -348,7 +348,7 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(MethodBase.GetCurrentMethod());
 
-            string jobOptionsDirectory = (string)IU.RegistryGetValue(InstallerUtils.HKey.HKLM, "SOFTWARE\\Adobe\\Acrobat Distiller\\8.0", "JobOptionsFolder", string.Empty);
+            string jobOptionsDirectory = (string)IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Adobe\\Acrobat Distiller\\8.0", "JobOptionsFolder", string.Empty);
             if (String.IsNullOrEmpty(jobOptionsDirectory))
             {
                 LOG.WriteLine("Error getting jobOptionsDirectory for Acrobat.");
@@ -360,7 +360,7 @@ namespace Obrefen.CalveLor.Installer
                 this.ModifyJobOptionsDirectory(jobOptionsDirectory);
             }
             // Also copy to the alternate folder, if found.
-            jobOptionsDirectory = (string)IU.RegistryGetValue(InstallerUtils.HKey.HKLM, "SOFTWARE\\Adobe\\PDF Settings", "", string.Empty);
+            jobOptionsDirectory = (string)IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Adobe\\PDF Settings", "", string.Empty);
             if (String.IsNullOrEmpty(jobOptionsDirectory))
             {
                 LOG.WriteLine("No entry found for alternate job Options Directory.");
@@ -380,7 +380,7 @@ namespace Obrefen.CalveLor.Installer
 
             // JOBOPTIONS for Adobe_8 does not work in Windows Vista due to special security settings for the them. So we explcitly delete
             // that and set needed persmissions so that the installation can be successfull.
-            if (GD.OperatingSystem == OSId.WINDOWSVISTA)
+            if (GD.OperatingSystem == GlobalData.OsProduct.Vista)
                 OverrideAdobeSecuritySettingsWindowsVista(jobOptionsDirectory);
 
             UG.GrantFullAccessToDirectory(UG.GetLocalName(WellKnownSidType.BuiltinAdministratorsSid), jobOptionsDirectory);
@@ -518,7 +518,7 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(MethodBase.GetCurrentMethod());
 
-            string indesignDirectory = (string)IU.RegistryGetValue(InstallerUtils.HKey.HKLM, "SOFTWARE\\Adobe\\PDF Admin Settings", "", string.Empty);
+            string indesignDirectory = (string)IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Adobe\\PDF Admin Settings", "", string.Empty);
 
             if (String.IsNullOrEmpty(indesignDirectory))
             {
@@ -530,7 +530,7 @@ namespace Obrefen.CalveLor.Installer
 
                 // JOBOPTIONS for Adobe_8 does not work in Windows Vista due to special security settings for the them. So we explcitly delete
                 // that and set needed persmissions so that the installation can be successfull.
-                if (GD.OperatingSystem == OSId.WINDOWSVISTA)
+                if (GD.OperatingSystem == GlobalData.OsProduct.Vista)
                     OverrideAdobeSecuritySettingsWindowsVista(indesignDirectory);
 
                 UG.GrantFullAccessToDirectory(UG.GetLocalName(WellKnownSidType.BuiltinAdministratorsSid), indesignDirectory);
@@ -688,27 +688,27 @@ namespace Obrefen.CalveLor.Installer
                 LOG.WriteLine("INFO: Exception writing registry: {0}", e.ToString());
             }
 
-            if (GD.ControllerMode != ControllerModel.PROCESSMANAGER)
+            if (GD.ControllerMode != GlobalData.ControlMode.FFPM)
             {
                 LOG.WriteLine("Associating PDF with domgr.exe...");
                 string commandValue = "\"" + GD.InstallDirectory + "\\domgr.exe\" \"%1\"";
-                IU.RegistrySetValue(InstallerUtils.HKey.HKCU, "AcroExch.Document.7\\shell\\Print\\command", "", commandValue);
+                IU.RegistrySetValue(InstallerUtils.HKey.CurrentUser, "AcroExch.Document.7\\shell\\Print\\command", "", commandValue);
             }
 
             if (GD.IsAMakeReadyConfig)
             {
-                IU.RegistryExport(InstallerUtils.HKey.HKLM, "SOFTWARE\\Obrefen\\DocuCS", "TempKey.REG");
-                IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, "SOFTWARE\\Obrefen\\DocuCS");
-                IU.RegistrySetValue(InstallerUtils.HKey.HKLM, "SOFTWARE\\Obrefen\\DocuCS", "Temp", "temp");
-                UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.HKLM, "SOFTWARE\\Obrefen\\DocuCS", UG.GetLocalName(WellKnownSidType.BuiltinUsersSid));
-                UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.HKLM, "SOFTWARE\\Obrefen\\DocuCS", UG.GetLocalName(WellKnownSidType.BuiltinPowerUsersSid));
+                IU.RegistryExport(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Obrefen\\DocuCS", "TempKey.REG");
+                IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Obrefen\\DocuCS");
+                IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Obrefen\\DocuCS", "Temp", "temp");
+                UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Obrefen\\DocuCS", UG.GetLocalName(WellKnownSidType.BuiltinUsersSid));
+                UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Obrefen\\DocuCS", UG.GetLocalName(WellKnownSidType.BuiltinPowerUsersSid));
                 IU.RegistryImport("TempKey.REG");
-                IU.RegistryDeleteSubKey(InstallerUtils.HKey.HKLM, "SOFTWARE\\Obrefen\\DocuCS\\Temp");
-                IU.RegistrySetValue(InstallerUtils.HKey.HKLM, "SOFTWARE\\Obrefen\\DocuCS\\3.5", "InstallDir", GD.InstallDirectory);
+                IU.RegistryDeleteSubKey(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Obrefen\\DocuCS\\Temp");
+                IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Obrefen\\DocuCS\\3.5", "InstallDir", GD.InstallDirectory);
             }
 
             // Set the ImapiService to start automatically.
-            IU.RegistrySetValue(InstallerUtils.HKey.HKLM, "SYSTEM\\CurrentControlSet\\Services\\ImapiService", "Start", 2);
+            IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "SYSTEM\\CurrentControlSet\\Services\\ImapiService", "Start", 2);
 
             LOG.TraceExit(MethodBase.GetCurrentMethod());
 
@@ -746,11 +746,11 @@ namespace Obrefen.CalveLor.Installer
                    
                     UG.GrantFullAccessToDirectory(GD.ProcessManagerAdministratorsGroup, GD.InstallDirectory);
                     UG.GrantFullAccessToDirectory(GD.ProcessManagerOperatorsGroup, GD.InstallDirectory);
-                    UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.HKLM, "Software\\Obrefen\\Documents On Demand\\CurrentVersion", GD.ProcessManagerAdministratorsGroup);
-                    UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.HKLM, "Software\\Obrefen\\Documents On Demand\\CurrentVersion", GD.ProcessManagerOperatorsGroup);
+                    UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.LocalMachine, "Software\\Obrefen\\Documents On Demand\\CurrentVersion", GD.ProcessManagerAdministratorsGroup);
+                    UG.GrantFullControlToRegistryKey(InstallerUtils.HKey.LocalMachine, "Software\\Obrefen\\Documents On Demand\\CurrentVersion", GD.ProcessManagerOperatorsGroup);
 
                     // for Windows 7, Everyone and Users need access to execute files under the install directory
-                    if (GD.Configuration == ConfigurationStyle.SINGLESERVER)
+                    if (GD.Configuration == GlobalData.Config.ProcessManagerMakeReady)
                     {
                         UG.GrantFullAccessToDirectory(UG.GetLocalName(WellKnownSidType.WorldSid), GD.InstallDirectory);
                         UG.GrantFullAccessToDirectory(UG.GetLocalName(WellKnownSidType.BuiltinUsersSid), GD.InstallDirectory);

@@ -93,30 +93,30 @@ namespace Obrefen.CalveLor.Installer
         private void FinalizeWork( int result )
         {
             // Success moves on with Next. Cancel jumps to Finish without rollback. Error switches
-            // to Rollback and shows the removal page. Any other value ends on Finish with an error
+            // to Abort and shows the removal page. Any other value ends on Finish with an error
             // status but no rollback.
             switch( result )
             {
                 case InstallerSupport.RC_SUCCESS:
-                    StatusCode.Instance.Code = StatusCode.SUCCESS;
+                    StatusCode.Instance.Code = StatusCode.Success;
                     EnableAllWizardButtons( true );
                     PressButton( WizardButtons.Next );
                     break;
 
                 case InstallerSupport.RC_CANCEL:
-                    StatusCode.Instance.Code = StatusCode.CANCEL;
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     EnableAllWizardButtons( true );
                     SetActivePage( "Finish" );
                     break;
 
                 case InstallerSupport.RC_ERROR:
-                    StatusCode.Instance.Code = StatusCode.ERROR;
-                    GD.InstallationMode = GlobalData.InstallMode.Rollback;
+                    StatusCode.Instance.Code = StatusCode.Failed;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage( "ProductRemove" );
                     break;
 
                 default:
-                    StatusCode.Instance.Code = StatusCode.ERROR;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                     LOG.WriteLine( StatusCode.Instance.Message );
                     SetActivePage( "Finish" );
@@ -151,15 +151,15 @@ namespace Obrefen.CalveLor.Installer
                 catch( System.InvalidOperationException ioe )
                 {
                     LOG.WriteLine( ioe.ToString() );
-                    StatusCode.Instance.Code = StatusCode.ERROR;
-                    GD.InstallationMode = GlobalData.InstallMode.Rollback;
+                    StatusCode.Instance.Code = StatusCode.Failed;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage( "ProductRemove" );
                 }
             }
             else
             {
                 LOG.WriteLine( "This isn't an Install or an Upgrade or a REINSTALL." );
-                StatusCode.Instance.Code = StatusCode.ERROR;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 SetActivePage( "Finish" );
             }
             LOG.TraceExit( System.Reflection.MethodBase.GetCurrentMethod() );
@@ -194,9 +194,9 @@ namespace Obrefen.CalveLor.Installer
 
             InstallVisualStudio2005Redistributables();
 
-            // StandaloneRms and FfPmAdvancedPrintPath leave local accounts untouched, including
+            // StandaloneRms and PrintManagerApp leave local accounts untouched, including
             // the XDLUser and RpsUser removals.
-            if( ( GD.Configuration != GlobalData.Config.StandaloneRms ) && ( GD.Configuration != GlobalData.Config.FfPmAdvancedPrintPath ) )
+            if( ( GD.Configuration != GlobalData.Config.StandaloneRms ) && ( GD.Configuration != GlobalData.Config.PrintManagerApp ) )
             {
                 CommitAllUserAccounts();
             }
@@ -210,7 +210,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Only exit code 0 goes on to MSDTC, localized files and the extras. A reboot-required
             // or cancel code ends DoWork here with that result, so the extras and the RunOnce
-            // cleanup below do not run. Every other non-zero code switches to Rollback and reports
+            // cleanup below do not run. Every other non-zero code switches to Abort and reports
             // an error.
             if( installReturnCode != 0 )
             {
@@ -228,7 +228,7 @@ namespace Obrefen.CalveLor.Installer
                     default:
                         LOG.WriteLine( "*** Installation Terminated ***" );
                         LOG.WriteLine( "*** Aborting Installation ***" );
-                        GD.InstallationMode = GlobalData.InstallMode.Rollback;
+                        GD.InstallationMode = GlobalData.InstallMode.Abort;
                         LOG.WriteLine( "ABORT Before end of method." );
                         LOG.TraceExit( System.Reflection.MethodBase.GetCurrentMethod() );
                         e.Result = InstallerSupport.RC_ERROR;
@@ -267,12 +267,12 @@ namespace Obrefen.CalveLor.Installer
                 // Install CM, CP, ICC Profiles, and Tape Tool.
                 InstallCommonPrinterSupport();
                 InstallIccProfiles();
-                if( GD.CmsConfiguration == GlobalData.CmsConfig.Server )
+                if( GD.CmsConfiguration == GlobalData.CMSConfig.Server )
                 {
                     InstallCMSServer();
                 }
             }
-            else if( GD.Configuration == GlobalData.Config.MakeReadyProcessManager )
+            else if( GD.Configuration == GlobalData.Config.ProcessManagerMakeReady )
             {
                 // Install Scanner.
                 InstallScannerSoftware();
@@ -284,7 +284,7 @@ namespace Obrefen.CalveLor.Installer
                 InstallAuthorizationService();
                 InstallCommonPrinterSupport();
                 InstallIccProfiles();
-                if( GD.CmsConfiguration == GlobalData.CmsConfig.Server )
+                if( GD.CmsConfiguration == GlobalData.CMSConfig.Server )
                 {
                     InstallCMSServer();
                 }
@@ -336,7 +336,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 LOG.WriteLine( "Indeterminate Configuration Mode in Product Install." );
                 LOG.LogWarning( "Indeterminate Configuration Mode in Product Install." );
-                StatusCode.Instance.Code = StatusCode.ERROR;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 e.Result = InstallerSupport.RC_ERROR;
                 return;
             }
@@ -365,17 +365,17 @@ namespace Obrefen.CalveLor.Installer
             // throws, and DoWork turns that into a rollback.
             switch( GD.ControllerMode )
             {
-                case GlobalData.ControlMode.CalveLor:
+                case GlobalData.ControlMode.Main:
                     msiFile = @"CalveLor\CalveLor.msi";
                     exaFile = @"CalveLor\CalveLor.exe";
                     GD.RebootRequired = true;
                     break;
-                case GlobalData.ControlMode.CalveLorPrint:
+                case GlobalData.ControlMode.FFPM:
                     msiFile = @"PrintManager\PrintManager.msi";
                     exaFile = @"PrintManager\PrintManager.exe";
                     GD.RebootRequired = true;
                     break;
-                case GlobalData.ControlMode.PrintManagerApp:
+                case GlobalData.ControlMode.FFPMAPP:
                     msiFile = @"PrintManagerApp\PrintManagerApp.msi";
                     exaFile = @"PrintManagerApp\PrintManagerApp.exe";
                     GD.RebootRequired = true;
@@ -385,12 +385,12 @@ namespace Obrefen.CalveLor.Installer
                     exaFile = @"RemoteClients\RemoteClients.exe";
                     GD.RebootRequired = true;
                     break;
-                case GlobalData.ControlMode.StandaloneRms:
+                case GlobalData.ControlMode.RmsSA:
                     msiFile = @"StandaloneRMS\StandaloneRMS.msi";
                     exaFile = @"StandaloneRMS\StandaloneRMS.exe";
                     GD.RebootRequired = true;
                     break;
-                case GlobalData.ControlMode.CalveLorExpress:
+                case GlobalData.ControlMode.Express:
                     msiFile = @"Express\Express.msi";
                     exaFile = @"Express\Express.exe";
                     GD.RebootRequired = true;
@@ -461,7 +461,7 @@ namespace Obrefen.CalveLor.Installer
             InstallerLog MsiLog;
 
             // The configuration picks the option flag and the short name of the package log.
-            // RemoteClient passes no configuration flag.
+            // StandaloneRemoteClients passes no configuration flag.
             switch( GD.Configuration )
             {
                 case GlobalData.Config.ProcessManager:
@@ -474,7 +474,7 @@ namespace Obrefen.CalveLor.Installer
                     MsiLog = new InstallerLog( "MR", LOG.TimePrefix );
                     LOG.WriteLine( "Install Config = MakeReady" );
                     break;
-                case GlobalData.Config.MakeReadyProcessManager:
+                case GlobalData.Config.ProcessManagerMakeReady:
                     setup.StartInfo.Arguments += " PROCESS_MANAGER_CFG=1";
                     setup.StartInfo.Arguments += " MAKEREADY_CFG=1";
                     MsiLog = new InstallerLog( "PMMR", LOG.TimePrefix );
@@ -485,17 +485,17 @@ namespace Obrefen.CalveLor.Installer
                     MsiLog = new InstallerLog( "WS", LOG.TimePrefix );
                     LOG.WriteLine( "Install Config = Web" );
                     break;
-                case GlobalData.Config.FfPm:
+                case GlobalData.Config.PrintManager:
                     setup.StartInfo.Arguments += " FFPM_CFG=1";
                     MsiLog = new InstallerLog( "FFPM", LOG.TimePrefix );
                     LOG.WriteLine( "Install Config = Print Manager" );
                     break;
-                case GlobalData.Config.FfPmAdvancedPrintPath:
+                case GlobalData.Config.PrintManagerApp:
                     setup.StartInfo.Arguments += " FFPMAPP_CFG=1";
                     MsiLog = new InstallerLog( "FFPMAPP", LOG.TimePrefix );
                     LOG.WriteLine( "Install Config = Print Manager Advanced Print Path" );
                     break;
-                case GlobalData.Config.RemoteClient:
+                case GlobalData.Config.StandaloneRemoteClients:
                     MsiLog = new InstallerLog( "RSC", LOG.TimePrefix );
                     LOG.WriteLine( "Install Config = Standalone Remote Clients" );
                     break;
@@ -504,7 +504,7 @@ namespace Obrefen.CalveLor.Installer
                     MsiLog = new InstallerLog( "RmsSA", LOG.TimePrefix );
                     LOG.WriteLine( "Install Config = Standalone RMS" );
                     break;
-                case GlobalData.Config.CalveLorExpress:
+                case GlobalData.Config.Express:
                     setup.StartInfo.Arguments += " EXPRESS_CFG=1";
                     MsiLog = new InstallerLog( "EX", LOG.TimePrefix );
                     LOG.WriteLine( "Install Config = CalveLor EX" );
@@ -528,13 +528,13 @@ namespace Obrefen.CalveLor.Installer
                 setup.StartInfo.Arguments += " SUBMISSION_CLIENT_OPTION=1";
             }
 
-            if( GD.CmsConfiguration == GlobalData.CmsConfig.Server )
+            if( GD.CmsConfiguration == GlobalData.CMSConfig.Server )
             {
                 LOG.WriteLine( "Installing Copyright Management Server." );
                 // 2 selects server and 1 client only. No option is passed for any other setting.
                 setup.StartInfo.Arguments += " CCMS_OPTION=2";
             }
-            else if( GD.CmsConfiguration == GlobalData.CmsConfig.ClientOnly )
+            else if( GD.CmsConfiguration == GlobalData.CMSConfig.Client )
             {
                 LOG.WriteLine( "Installing Copyright Management Client Only." );
                 setup.StartInfo.Arguments += " CCMS_OPTION=1";
@@ -615,7 +615,7 @@ namespace Obrefen.CalveLor.Installer
 
                 // Only INSTALLSTATE_DEFAULT means installed. Absent, advertised or unknown product
                 // codes all count as a failed install.
-                if( productInstallState != (int)MsiInstallState.INSTALLSTATE_DEFAULT )
+                if( productInstallState != NativeMethods.INSTALLSTATE_DEFAULT )
                 {
                     LOG.WriteLine( "Product not installed.  Installed State returning: {0}.", productInstallState.ToString( CultureInfo.InvariantCulture ) );
                     // Ensure CalveLor registry entries are trimmed since "something" wrote items like "HKLM:\Software\Obrefen\Documents On Demand\CurrentVersion\Installation".
@@ -1008,8 +1008,8 @@ namespace Obrefen.CalveLor.Installer
             IU.RegistrySetValue( InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "ScannerSelection", (int)GD.ScannerSelection.Type );
             // Only these two scanner types run an installer. All others only record their
             // selection in the registry.
-            if( GD.ScannerSelection.Type == GlobalData.ScannerType.FlightDeckFireStar110 ||
-                GD.ScannerSelection.Type == GlobalData.ScannerType.FlightDeckFireStar116 )
+            if( GD.ScannerSelection.Type == GlobalData.ScannerType.FireStar112 ||
+                GD.ScannerSelection.Type == GlobalData.ScannerType.FireStar16 )
             {
                 // Intentionally NOT using an MSI launcher here. We want a simple pass-thru launch without MSI RunningApps() dependencies.
                 Process scanner = new Process();
@@ -1158,7 +1158,7 @@ namespace Obrefen.CalveLor.Installer
             string upgradeOrAddlocal;
 
             // An engine already installed gets Upgrade, otherwise ADDLOCAL.
-            if( state == (int)MsiInstallState.INSTALLSTATE_DEFAULT )
+            if( state == NativeMethods.INSTALLSTATE_DEFAULT )
             {
                 LOG.WriteLine( "Upgrading SQL Express..." );
                 upgradeOrAddlocal = " Upgrade=SQL_Engine";
@@ -1217,7 +1217,7 @@ namespace Obrefen.CalveLor.Installer
             }
 
             int sqlExprState = NativeMethods.MsiQueryProductState( sqlProduct );
-            if( sqlExprState == (int)MsiInstallState.INSTALLSTATE_DEFAULT )
+            if( sqlExprState == NativeMethods.INSTALLSTATE_DEFAULT )
             {
                 LOG.WriteLine( @"SQL Express installed success." );
             }
@@ -1348,7 +1348,7 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // Skipped on Vista. Elsewhere an SP value of 0, or none, installs Service Pack 1.
-            if( GD.OperatingSystem != GlobalData.OS.WinVista )
+            if( GD.OperatingSystem != GlobalData.OsProduct.Vista )
             {
                 netVersion = (int)IU.RegistryGetValue( InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v2.0.50727", "SP", 0 );  //Service Pack 1
                 if( netVersion == 0 )
@@ -1377,7 +1377,7 @@ namespace Obrefen.CalveLor.Installer
             LOG.TraceEnter( System.Reflection.MethodBase.GetCurrentMethod() );
             InstallerLog xp = null;
             // Server 2003 gets its own log name, and every other system uses the XP one.
-            if( GD.OperatingSystem == GlobalData.OS.WinServer2003 )
+            if( GD.OperatingSystem == GlobalData.OsProduct.Server2003 )
             {
                 LOG.WriteLine( "Installing Server 2003 Service Pack" );
                 xp = new InstallerLog( "2003.sp", LOG.TimePrefix );

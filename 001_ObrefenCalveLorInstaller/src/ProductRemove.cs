@@ -103,32 +103,32 @@ namespace Obrefen.CalveLor.Installer
                         StringBuilder ArgumentString =
                             new StringBuilder(Environment.GetEnvironmentVariable("ComSpec"));
 
-                        // Preview leaves the installer files directory in place. The other modes
+                        // Reinstall leaves the installer files directory in place. The other modes
                         // have cmd.exe delete it the next time Windows processes RunOnce. With
                         // ComSpec C:\Windows\system32\cmd.exe and the directory D:\Inst, the value
                         // is: C:\Windows\system32\cmd.exe  /C RMDIR /S /Q  "D:\Inst".
-                        if (GD.InstallationMode != GlobalData.InstallMode.Preview) 
+                        if (GD.InstallationMode != GlobalData.InstallMode.Reinstall) 
                         {
                             ArgumentString.Append("  /C RMDIR /S /Q  ");
                             ArgumentString.Append("\"" + GD.InstallerFilesDirectory + "\"");
                             IU.RegistrySetValue(
-                                InstallerUtils.HKey.HKLM,
+                                InstallerUtils.HKey.LocalMachine,
                                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
                                 "RemoveInstallerFixedFiles",
                                 ArgumentString.ToString());
                         }
 
                         EnableAllWizardButtons(true); 
-                        // An Undo run ends with code 1620 and goes straight to Finish even when
+                        // An Abort run ends with code 1620 and goes straight to Finish even when
                         // every step succeeded. Every other mode advances with Next.
-                        if (GD.InstallationMode == GlobalData.InstallMode.Undo) 
+                        if (GD.InstallationMode == GlobalData.InstallMode.Abort) 
                         {
                             StatusCode.Instance.Code = 1620;
                             SetActivePage("Finish");
                         }
                         else 
                         {
-                            PressButton(WizardButtons.NEXT);
+                            PressButton(WizardButtons.Next);
                         }
                         
 
@@ -172,12 +172,12 @@ namespace Obrefen.CalveLor.Installer
 
             // The buttons stay disabled and the wait cursor stays on while the worker runs. Only
             // FinalizeWork enables them again.
-            SetWizardButtons(WizardButtons.BACK | WizardButtons.COMPLETE | WizardButtons.CANCEL);
+            SetWizardButtons(WizardButtons.Back | WizardButtons.Finish | WizardButtons.Cancel);
             EnableAllWizardButtons(false);
             this.Cursor = Cursors.WaitCursor;
-            // Only a full removal asks for confirmation. Preview and Undo start the worker without
+            // Only a full removal asks for confirmation. Reinstall and Abort start the worker without
             // a prompt.
-            if (GD.InstallationMode == GlobalData.InstallMode.Product_Remove)
+            if (GD.InstallationMode == GlobalData.InstallMode.Uninstall)
             {
                 DialogResult result = DialogResult.No;
                 if (GD.IsAExpressConfig) 
@@ -223,33 +223,33 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // This is where we start the remove.
-            if (GD.InstallationMode == GlobalData.InstallMode.Product_Remove ||
-                GD.InstallationMode == GlobalData.InstallMode.Preview ||
-                GD.InstallationMode == GlobalData.InstallMode.Undo)
+            if (GD.InstallationMode == GlobalData.InstallMode.Uninstall ||
+                GD.InstallationMode == GlobalData.InstallMode.Reinstall ||
+                GD.InstallationMode == GlobalData.InstallMode.Abort)
             {
                 LOG.WriteLine("Starting uninstall. InstallationMode is {0}", GD.InstallationMode);
                 try
                 {
                     // RunWorkerAsync throws InvalidOperationException if the worker is already
-                    // busy. That case is logged and recorded as a failed Undo.
+                    // busy. That case is logged and recorded as a failed Abort.
                     this.ProductRemoveWorker.RunWorkerAsync();
                 }
                 catch (InvalidOperationException ex)
                 {
                     LOG.WriteLine(ex.ToString());
                     StatusCode.Instance.Code = 1620;
-                    GD.InstallationMode = GlobalData.InstallMode.Undo;
+                    GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("Finish");
                 }
             }
             else
             {
-                // Modes other than Product_Remove, Preview and Undo pass this page by pressing
+                // Modes other than Uninstall, Reinstall and Abort pass this page by pressing
                 // Next.
                 LOG.WriteLine("***** Skipping Product Remove page");
                 EnableAllWizardButtons(true);
                 this.Cursor = Cursors.Default;
-                PressButton(WizardButtons.NEXT);
+                PressButton(WizardButtons.Next);
             }
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
         }
@@ -265,7 +265,7 @@ namespace Obrefen.CalveLor.Installer
             // GD.InstallDirectory.
             GD.InstallDirectory = 
                 (string)IU.RegistryGetValue(
-                InstallerUtils.HKey.HKLM,
+                InstallerUtils.HKey.LocalMachine,
                 @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                 "A_XDODDIR");
 
@@ -278,19 +278,19 @@ namespace Obrefen.CalveLor.Installer
             ProgressBarReset(3000); 
 
             // The schema tool runs before anything is stopped or deleted, while
-            // CalveLorPropSchema.exe is still in the install directory. Undo and Preview skip it.
-            if (GD.InstallationMode == GlobalData.InstallMode.Product_Remove)
+            // CalveLorPropSchema.exe is still in the install directory. Abort and Reinstall skip it.
+            if (GD.InstallationMode == GlobalData.InstallMode.Uninstall)
             {
                 UnregisterSchemas();
             }
 
-            // Product_Remove and Undo run the same sequence, and its order matters.
+            // Uninstall and Abort run the same sequence, and its order matters.
             // RemoveComPlusServer starts MSDTC and UnregisterAndUninstallAll stops it again.
             // RemoveSharePointWebPart acts only while its .cab is still under the install
             // directory, so it comes before RemoveCleanFiles. RevokeUserRights looks the account
             // up by name, so it comes before DeleteUserAccounts.
-            if (GD.InstallationMode == GlobalData.InstallMode.Product_Remove ||
-                GD.InstallationMode == GlobalData.InstallMode.Undo)
+            if (GD.InstallationMode == GlobalData.InstallMode.Uninstall ||
+                GD.InstallationMode == GlobalData.InstallMode.Abort)
             {
                 // Stop Applications and Services
                 StopApplicationsAndServices();
@@ -356,9 +356,9 @@ namespace Obrefen.CalveLor.Installer
                 DeleteArpEntry();
 
             }
-            else if (GD.InstallationMode == GlobalData.InstallMode.Preview)
+            else if (GD.InstallationMode == GlobalData.InstallMode.Reinstall)
             {
-                // The backup runs first, while the settings files are still on disk. Preview does
+                // The backup runs first, while the settings files are still on disk. Reinstall does
                 // only part of the removal. It skips VDI, both databases, environment variables,
                 // the authorization service, message queues, file, registry and account cleanup,
                 // and the uninstall entry.
@@ -594,11 +594,11 @@ namespace Obrefen.CalveLor.Installer
             
             Process UnregisterService = new Process();
             
-            // MSDTC is stopped, and on systems other than Windows2008 DllHost is ended, before
+            // MSDTC is stopped, and on systems other than Server2008 DllHost is ended, before
             // services are removed and COM objects unregistered.
             IU.StopService("MSDTC", false);
 
-            if (GD.OperatingSystem != InstallerUtils.OSType.Windows2008)
+            if (GD.OperatingSystem != GlobalData.OsProduct.Server2008)
             {
                 IU.StopApp("DllHost");
             }
@@ -748,8 +748,8 @@ namespace Obrefen.CalveLor.Installer
             string IISSettingsServerComment = string.Empty;
             string IISSettingsDefaultDoc = string.Empty;
 
-            if ((GD.OperatingSystem == InstallerUtils.OSType.Windows2003) ||
-                    (GD.OperatingSystem == InstallerUtils.OSType.Windows2008soc))
+            if ((GD.OperatingSystem == GlobalData.OsProduct.Server2003) ||
+                    (GD.OperatingSystem == GlobalData.OsProduct.Server2008))
             {
                 DirectoryEntry iisServer = null;
                 try
@@ -1060,8 +1060,8 @@ namespace Obrefen.CalveLor.Installer
                 // The DirectoryEntry constructor does not bind, so on other systems IIS is never
                 // touched and nothing is removed.
                 DirectoryEntry iisServer = new DirectoryEntry("IIS://localhost/MSFTPSVC");
-                if (GD.OperatingSystem == InstallerUtils.OSType.Windows2003 || 
-                    GD.OperatingSystem == InstallerUtils.OSType.Windows2008soc)
+                if (GD.OperatingSystem == GlobalData.OsProduct.Server2003 || 
+                    GD.OperatingSystem == GlobalData.OsProduct.Server2008)
                 {
                     DirectoryEntry iisEntryFound = null;
                     foreach (DirectoryEntry iisEntry in iisServer.Children)
@@ -1182,7 +1182,7 @@ namespace Obrefen.CalveLor.Installer
                     RemoveDirSwitch.Append("\"" + GD.InstallDirectory + "\"");
                     // This value name differs from RemoveInstallerFixedFiles, which FinalizeWork
                     // writes, so both entries are kept.
-                    IU.RegistrySetValue(InstallerUtils.HKey.HKLM, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
+                    IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
                         "RemoveCalveLorDir", RemoveDirSwitch);
                 }
             }
@@ -1242,13 +1242,13 @@ namespace Obrefen.CalveLor.Installer
 
             // Both values are read before the uninstall and before the key tree is deleted below.
             // A missing value gives "", so Path.Combine yields a bare "setup.exe".
-            string sqlUserDataPath = IU.RegistryGetValue(InstallerUtils.HKey.HKLM,
+            string sqlUserDataPath = IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine,
                                                          "SOFTWARE\\Microsoft\\Microsoft SQL Server\\CCMDATABASE\\Setup", "SQLPath", string.Empty) as string;
-            string bootstrapDir = IU.RegistryGetValue(InstallerUtils.HKey.HKLM,
+            string bootstrapDir = IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine,
                                                       "SOFTWARE\\Microsoft\\Microsoft SQL Server\\90\\Bootstrap", "BootstrapDir", string.Empty) as string;
             IU.RunCommand(Path.Combine(bootstrapDir, "setup.exe"), "/qn REMOVE=SQL_Engine INSTANCENAME=CCMDATABASE");
             IU.RemoveDirectoryTree(sqlUserDataPath);
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, "SOFTWARE\\Microsoft\\Microsoft SQL Server\\CCMDATABASE");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, "SOFTWARE\\Microsoft\\Microsoft SQL Server\\CCMDATABASE");
             UG.DeleteLocalGroup("Obrefen CalveLor Copyright Management Service Search Users");
 
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
@@ -1340,14 +1340,14 @@ namespace Obrefen.CalveLor.Installer
 
             // Preserve the ClientNewRepository registry value
             object value;
-            // The copy goes under CalveLorInst. Only Preview calls this method, and Preview never
+            // The copy goes under CalveLorInst. Only Reinstall calls this method, and Reinstall never
             // runs FinalRegistryCleanUp, which deletes the whole CalveLorInst tree, so the copy
             // survives.
-            value = IU.RegistryGetValue(InstallerUtils.HKey.HKLM, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
+            value = IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                     "ClientNewRepository", null);
             if (value != null)
             {
-                IU.RegistrySetValue(InstallerUtils.HKey.HKLM,
+                IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine,
                     @"Software\Obrefen\CalveLorInst\Installer\Private",
                     "ClientNewRepository", value);
             }
@@ -1384,29 +1384,29 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
             //Delete all reg keys and values
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, @"SOFTWARE\Obrefen\Documents On Demand");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\Documents On Demand");
             // The CalveLorInst tree is deleted here too, which is why this method must not run in
-            // Preview.
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, @"SOFTWARE\Obrefen\Obrefen Document Submission");
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, @"SOFTWARE\Obrefen\Firestar");
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, @"SOFTWARE\Obrefen\PDFW");
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, @"SOFTWARE\Obrefen\DocuCS");
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKLM, @"SOFTWARE\Obrefen\CalveLorInst");
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKCU_DEFAULT, @"SOFTWARE\Obrefen\Documents On Demand");
-            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKCU_DEFAULT, @"SOFTWARE\Obrefen\Obrefen Document Submission");
+            // Reinstall.
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\Obrefen Document Submission");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\Firestar");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\PDFW");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\DocuCS");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\CalveLorInst");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.Users, @".DEFAULT\SOFTWARE\Obrefen\Documents On Demand");
+            IU.RegistryDeleteSubKeyTree(InstallerUtils.HKey.Users, @".DEFAULT\SOFTWARE\Obrefen\Obrefen Document Submission");
 
             LOG.WriteLine("Restoring Adobe registry values.");
             // The empty value name reads the key's default value. It is copied to the
             // AcroExch.Document.7 print command only when it is non-empty.
             string stringValue = (string)IU.RegistryGetValue(
-                InstallerUtils.HKey.HKCR,
+                InstallerUtils.HKey.ClassesRoot,
                 @"AcroExch.Document\shell\Print\command",
                 "",
                 string.Empty);
             if(!string.IsNullOrEmpty(stringValue))
             {
                 IU.RegistrySetValue(
-                    InstallerUtils.HKey.HKCR,
+                    InstallerUtils.HKey.ClassesRoot,
                     @"AcroExch.Document.7\shell\Print\command",
                     "",
                     stringValue);

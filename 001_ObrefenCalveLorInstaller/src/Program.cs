@@ -99,14 +99,12 @@ namespace Obrefen.CalveLor.Installer
                     if (Environment.CommandLine.IndexOf("uninstall", StringComparison.OrdinalIgnoreCase) > 0)
                     {
                         _instLog = new InstallerLog("Remove");
-                        // Both modes carry ModeUpgrade; only the Remove or Install flag tells them
-                        // apart.
-                        installMode = GlobalData.InstallMode.ModeRemove | GlobalData.InstallMode.ModeUpgrade ;
+                        installMode = GlobalData.InstallMode.Uninstall ;
                     }
                     else
                     {
                         _instLog = new InstallerLog("Install");
-                        installMode =  GlobalData.InstallMode.ModeInstall | GlobalData.InstallMode.ModeUpgrade ;
+                        installMode =  GlobalData.InstallMode.Install ;
                     }
                     _instUtils = new InstallerUtils(_instLog);
                     _userGroup = new UserGroup(_instLog, _instUtils);

@@ -94,13 +94,13 @@ namespace Obrefen.CalveLor.Installer
 
             switch (GD.Configuration)
             {
-                case GlobalData.Config.MAKEREADY:
+                case GlobalData.Config.MakeReady:
                     config = TAB + RM.GetString("IDS_CONFIGMENU_MR");
                     break;
-                case GlobalData.Config.PRINTMANAGER:
+                case GlobalData.Config.ProcessManager:
                     config = TAB + RM.GetString("IDS_CONFIGMENU_PM");
                     break;
-                case GlobalData.Config.WEBSERVER:
+                case GlobalData.Config.Web:
                     config = TAB + RM.GetString("IDS_CONFIGMENU_WEB");
                     break;
                 // Any configuration not listed falls back to the product name.
@@ -128,11 +128,11 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // Any other CMS setting adds nothing, leaving the heading followed by the blank line.
-            if (GD.CmsConfiguration == GlobalData.Cms.SERVER)
+            if (GD.CmsConfiguration == GlobalData.CMSConfig.Server)
             {
                 listBox1.Items.Add(TAB + RM.GetString("IDS_OPT_CMS_SERVER"));
             }
-            else if (GD.CmsConfiguration == GlobalData.Cms.CLIENT)
+            else if (GD.CmsConfiguration == GlobalData.CMSConfig.Client)
             {
                 listBox1.Items.Add(TAB + RM.GetString("IDS_OPT_CMS_CLIENT"));
                 listBox1.Items.Add("            " + RM.GetString("IDS_OPT_CMS_SEVERLABEL") + " " + GD.CmsServerAddress);
@@ -159,10 +159,10 @@ namespace Obrefen.CalveLor.Installer
                 // request shows nothing.
                 switch (GD.OperatingSystem)
                 {
-                    case GlobalData.OS.WinXP:
+                    case GlobalData.OsProduct.XP:
                         listBox1.Items.Add(TAB + RM.GetString("IDS_3P_WINXP_SP"));
                         break;
-                    case GlobalData.OS.Win2003:
+                    case GlobalData.OsProduct.Server2003:
                         listBox1.Items.Add(TAB + RM.GetString("IDS_3P_WIN2003_SP"));
                         break;
                     default:
@@ -177,13 +177,13 @@ namespace Obrefen.CalveLor.Installer
         {
             listBox1.Items.Add(RM.GetString("IDS_READY_INSTALL_SCANNER"));
 
-            // UnKnown or any unlisted type adds no model line, so only the heading remains.
+            // None or any unlisted type adds no model line, so only the heading remains.
             switch (GD.ScannerSelection.Type)
             {
-                case GlobalData.ScannerType.Firestar112:
+                case GlobalData.ScannerType.FireStar112:
                     listBox1.Items.Add(TAB + RM.GetString("IDS_SCANNER_FIRESTAR112"));
                     break;
-                case GlobalData.ScannerType.Firestar16:
+                case GlobalData.ScannerType.FireStar16:
                     listBox1.Items.Add(TAB + RM.GetString("IDS_SCANNER_FIRESTAR16"));
                     break;
                 default:
@@ -193,7 +193,7 @@ namespace Obrefen.CalveLor.Installer
             // The mode line appears only for a known scanner, because Scanners stores "1" even
             // when no scanner is chosen. "0" is black and white; every other value is shown as
             // colour.
-            if (GD.ScannerSelection.Type != GlobalData.ScannerType.UnKnown)
+            if (GD.ScannerSelection.Type != GlobalData.ScannerType.None)
             {
                 if (GD.ScannerSelection.color.Equals("0"))
                 {

@@ -87,10 +87,10 @@ namespace Obrefen.CalveLor.Installer
             // the loaded mode stays.
             switch (GD.ScannerSelection.Type)
             {
-                case GlobalData.ScannerType.Firestar112:
+                case GlobalData.ScannerType.FireStar112:
                     firestar112RadioButton.Checked = true;
                     break;
-                case GlobalData.ScannerType.Firestar16:
+                case GlobalData.ScannerType.FireStar16:
                     firestar16RadioButton.Checked = true;
                     break;
                 default:
@@ -147,18 +147,18 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
 
-            // With no type button checked, the type stays UnKnown. The colour stays "1" for no
+            // With no type button checked, the type stays None. The colour stays "1" for no
             // scanner. "0" is stored only for a scanner set to black and white.
-            GlobalData.ScannerType type = GlobalData.ScannerType.UnKnown;
+            GlobalData.ScannerType type = GlobalData.ScannerType.None;
             String color = "1";
 
             if (firestar112RadioButton.Checked == true)
             {
-                type = GlobalData.ScannerType.Firestar112;
+                type = GlobalData.ScannerType.FireStar112;
             }
             else if (firestar16RadioButton.Checked == true)
             {
-                type = GlobalData.ScannerType.Firestar16;
+                type = GlobalData.ScannerType.FireStar16;
             }
 
             if (noScannerRadioButton.Checked == false)
@@ -197,7 +197,7 @@ namespace Obrefen.CalveLor.Installer
             {
                
                 // Other configurations skip this page. No scanner is forced so the selection
-                // records UnKnown. Buttons and cursor are restored because the page just left may
+                // records None. Buttons and cursor are restored because the page just left may
                 // have disabled them and set a wait cursor. Pressing the last button again moves
                 // on in the same direction.
                 LOG.WriteLine("***** Skipping Scanner Selection");

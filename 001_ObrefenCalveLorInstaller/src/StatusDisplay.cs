@@ -77,7 +77,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Set before the records are shown. ShowInitializationMessages and the fatal check
             // below may narrow the buttons afterwards.
-            SetWizardButtons( WizardButtons.btnCancel | WizardButtons.btnNext ) ;
+            SetWizardButtons( WizardButtons.Cancel | WizardButtons.Next ) ;
             this.Cursor = Cursors.WaitCursor;
 
             // Show the initialization Results
@@ -90,7 +90,7 @@ namespace Obrefen.CalveLor.Installer
                 // Done showing the records - If there was an unrecoverable error don't allow them to proceed.
                 if( unrecoverableErrorOccured && StatusCode.Instance.StatusRecords.Count < 4 )
                 {
-                    SetWizardButtons( WizardButtons.btnBack );
+                    SetWizardButtons( WizardButtons.Back );
                 }
             }
             else
@@ -101,7 +101,7 @@ namespace Obrefen.CalveLor.Installer
                 this.Cursor = Cursors.Default;
                 // With no records there is nothing to show, so the page advances itself. The
                 // cursor is reset first because the wizard moves on inside this call.
-                PressButton( WizardButtons.btnNext ) ;
+                PressButton( WizardButtons.Next ) ;
             }
 
             this.Cursor = Cursors.Default;
@@ -226,7 +226,7 @@ namespace Obrefen.CalveLor.Installer
                 // Done showing the records - If there was an unrecoverable error don't allow them to proceed.
                 if( unrecoverableErrorOccured )
                 {
-                    SetWizardButtons( WizardButtons.btnBack );
+                    SetWizardButtons( WizardButtons.Back );
                 }
             }
        
@@ -273,7 +273,7 @@ namespace Obrefen.CalveLor.Installer
         private void StatusDisplay_EnableDeveloperMode(object sender, WizardEnableEventArgs e)
         {
             // Re-enable Cancel and Next, which a fatal record had replaced with Back only.
-            SetWizardButtons( WizardButtons.btnCancel | WizardButtons.btnNext );
+            SetWizardButtons( WizardButtons.Cancel | WizardButtons.Next );
             EnableAllWizardButtons( true );
 
             MessageBox.Show( this, "Error Condition Being Ignored. Proceed at your own risk. This is not a supported Installation.", GD.ProductInstallerName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation );

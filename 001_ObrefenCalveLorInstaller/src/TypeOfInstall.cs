@@ -133,9 +133,9 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 
-            // Only the PMA and IWS controller modes check for the web server; every other mode
+            // Only the FFPMAPP and FFPM controller modes check for the web server; every other mode
             // skips the question.
-            if (GD.ControllerMode == GlobalData.ControllerType.PMA || GD.ControllerMode == GlobalData.ControllerType.IWS)
+            if (GD.ControllerMode == GlobalData.ControlMode.FFPMAPP || GD.ControllerMode == GlobalData.ControlMode.FFPM)
             {
                 if (!IU.IsInternetInformationServerInstalled())
                 {

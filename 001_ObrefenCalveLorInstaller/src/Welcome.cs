@@ -43,7 +43,7 @@ namespace Obrefen.CalveLor.Installer
             string titleId = string.Empty;
             string subtitleId = string.Empty;
             // These variables hold the text looked up from resources, not resource keys. The
-            // install message and Next prompt are the defaults for every mode, and only Remove
+            // install message and Next prompt are the defaults for every mode, and only Uninstall
             // replaces them.
             string messageId = RM.GetString("IDS_WELCOME_INSTALL_MESSAGE");
             string nextMessageId = RM.GetString("IDS_WELCOME_INSTALL_NEXT");
@@ -63,7 +63,7 @@ namespace Obrefen.CalveLor.Installer
                 titleId = RM.GetString("IDS_WELCOME_UPGRADE_TITLE");
                 subtitleId = RM.GetString("IDS_WELCOME_UPGRADE_SUBTITLE");
             }
-            else if (GD.InstallationMode == GlobalData.InstallMode.Remove)
+            else if (GD.InstallationMode == GlobalData.InstallMode.Uninstall)
             {
                 titleId = RM.GetString("IDS_WELCOME_REMOVE_TITLE");
                 subtitleId = RM.GetString("IDS_WELCOME_REMOVE_SUBTITLE");
@@ -123,7 +123,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Only removal turns off the topmost window setting when moving on. The other modes
             // leave it as it is.
-            if (GD.InstallationMode == GlobalData.InstallMode.Remove)
+            if (GD.InstallationMode == GlobalData.InstallMode.Uninstall)
             {
                 SetTopmostWindow(false);
             }

@@ -43,6 +43,17 @@ namespace Obrefen.CalveLor.Installer.Support
             CurrentConfig = 4
         }
 
+        /// <summary>
+        /// The OracleExists() results that callers compare with.
+        /// </summary>
+        public static class DatabaseStatus
+        {
+            /// <summary>
+            /// Oracle is partially installed (indeterminate state).
+            /// </summary>
+            public const int DATABASE_UNK = 2;
+        }
+
         #endregion   
 
         #region diagnostics

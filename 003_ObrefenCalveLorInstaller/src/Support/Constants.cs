@@ -643,6 +643,24 @@ namespace Obrefen.CalveLor.Installer.Support
 		#endregion
 		#endregion P/Invoke constants
 
+		#region Result codes
+		// The codes the database pages and the EULA page put into StatusCode.Code, so they take
+		// the installer's own values (the Finish page reads 0, 1610 and 1620), not the Windows
+		// values of the same names (1602 user exit, 1603 failure).
+		/// <summary>
+		/// Success.
+		/// </summary>
+		public const int    ERROR_SUCCESS					= StatusCode.Success;
+		/// <summary>
+		/// The user cancelled.
+		/// </summary>
+		public const int    ERROR_INSTALL_USEREXIT			= StatusCode.Canceled;
+		/// <summary>
+		/// The step failed.
+		/// </summary>
+		public const int    ERROR_INSTALL_FAILURE			= StatusCode.Failed;
+		#endregion
+
 		#region Constructors
 		/// <summary>
 		/// Initializes a new instance of the <see cref="Constants"/> class.
