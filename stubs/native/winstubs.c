@@ -1,19 +1,25 @@
 /*
  * Stand-in for the Windows and vendor DLLs that NativeMethods (002) imports, so that the code runs under Mono on
- * Linux: kernel32, user32, shell32, msi, mscms, the FlexNet licence client (lmgr.dll) and the Copyright Management
- * password library (CmsCrypt.dll). It is not part of the product. InstallerSupport.OneDotNet.dll.config maps each
+ * Linux: kernel32, user32, shell32, advapi32, userenv, netapi32, msi, mscms, the FlexNet licence client (lmgr.dll) and
+ * the Copyright Management password library (CmsCrypt.dll). It is not part of the product. InstallerSupport.OneDotNet.dll.config maps each
  * DLL name to this library with <dllmap>; the build compiles it with gcc (InstallerSupport.csproj).
  *
  * Strings arrive as UTF-8 (default marshalling); Windows paths are accepted, backslashes are separators.
  * The licence checkout always refuses. MSI queries answer "unknown product". Moves delayed until a restart are
  * written to the stand-in log named by CALVELOR_STUBS_LOG (default $TMPDIR/calvelor-stubs.log), as stubs/bin does.
+ * Accounts are the local users and groups of /etc/passwd and /etc/group. LogonUser cannot check a password (that
+ * needs PAM): it logs on any existing local user. The password policy is a minimum length only.
+ * The Win32 "last error" of a SetLastError import is errno: Mono reads errno after the call, so set it last.
  * To add a function: export it under its DllImport name (EXPORT, C types matching the marshalling; CharSet.Unicode
  * strings come as UTF-16 and the W name is looked up first) in the section of its DLL, and map a new DLL in the
  * .dll.config.
  */
 #include <ctype.h>
 #include <errno.h>
+#include <grp.h>
+#include <pwd.h>
 #include <stdarg.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -23,6 +29,13 @@
 #include <unistd.h>
 
 #define EXPORT __attribute__((visibility("default")))
+
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_ENOUGH_MEMORY 8
+#define ERROR_INVALID_PARAMETER 87
+#define ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_LOGON_FAILURE 1326
+#define ERROR_NONE_MAPPED 1332
 
 /* ---- helpers ---- */
 
@@ -66,6 +79,30 @@ static unsigned copy_out(const char *s, char *buf, unsigned size)
         return (unsigned)(n + 1);
     memcpy(buf, s, n + 1);
     return (unsigned)n;
+}
+
+/* Logon tokens: a handle is 4 * (slot + 1); a slot notes whether the token is open and whether the profile of its
+   user is loaded (LoadUserProfile hands out the token's own handle as the profile handle). */
+static struct { char open, profile; } tokens[64];
+
+static void *new_token(void)
+{
+    unsigned i;
+    for (i = 0; i < sizeof tokens / sizeof *tokens; i++)
+        if (!__sync_lock_test_and_set(&tokens[i].open, 1)) {
+            tokens[i].profile = 0;
+            return (void *)(uintptr_t)(4 * (i + 1));
+        }
+    return NULL;
+}
+
+/* The slot of an open token, or -1. */
+static int token_slot(void *handle)
+{
+    uintptr_t h = (uintptr_t)handle;
+    if (!h || h % 4 || h / 4 > sizeof tokens / sizeof *tokens || !tokens[h / 4 - 1].open)
+        return -1;
+    return (int)(h / 4 - 1);
 }
 
 static char *read_file(const char *path)
@@ -302,6 +339,18 @@ EXPORT unsigned MoveFileEx(const char *existing, const char *newName, unsigned f
     return ok;
 }
 
+EXPORT int CloseHandle(void *handle)
+{
+    int slot = token_slot(handle); /* the only handles handed out here are logon tokens */
+    if (slot < 0) {
+        errno = ERROR_INVALID_HANDLE;
+        return 0;
+    }
+    tokens[slot].profile = 0;
+    __sync_lock_release(&tokens[slot].open);
+    return 1;
+}
+
 /* ---- user32 ---- */
 
 EXPORT unsigned RegisterWindowMessage(const char *message)
@@ -336,10 +385,156 @@ EXPORT int SHGetFolderPath(void *hwnd, int folder, void *token, unsigned flags, 
     return 0;
 }
 
+/* ---- advapi32: local accounts ---- */
+
+/* Logs on an existing local user of this computer (domain "." or the host name). The password is not checked. */
+EXPORT int LogonUser(const char *user, const char *domain, const char *password, int logonType, int provider,
+                     void **token)
+{
+    char host[256];
+    int local = !domain || strcmp(domain, ".") == 0 ||
+                (gethostname(host, sizeof host) == 0 && strcasecmp(domain, host) == 0);
+    *token = NULL;
+    if (!local || !user || !getpwnam(user)) {
+        errno = ERROR_LOGON_FAILURE;
+        return 0;
+    }
+    if (!(*token = new_token())) {
+        errno = ERROR_NOT_ENOUGH_MEMORY;
+        return 0;
+    }
+    return 1;
+}
+
+#define SidTypeUser 1
+#define SidTypeAlias 4 /* a local group */
+#define SID_SIZE 28    /* revision, count, authority, 5 sub-authorities */
+
+/* The SID of a local account is S-1-5-21-0-0-0-<RID>, the machine domain being S-1-5-21-0-0-0. RIDs follow Samba's
+   algorithmic mapping: 1000 + 2 * uid for a user, 1001 + 2 * gid for a group, so that they never meet and stay clear
+   of Windows' well-known RIDs (below 1000). The referenced domain is the host name. */
+EXPORT int LookupAccountName(const char *system, const char *account, unsigned char *sid, int *sidSize, char *domain,
+                             int *domainSize, int *use)
+{
+    static const unsigned sub[5] = { 21, 0, 0, 0, 0 };
+    char host[256];
+    struct passwd *pw = account ? getpwnam(account) : NULL;
+    struct group *gr = account && !pw ? getgrnam(account) : NULL;
+    unsigned rid, i, need;
+    if ((!pw && !gr) || gethostname(host, sizeof host) != 0) {
+        errno = ERROR_NONE_MAPPED;
+        return 0;
+    }
+    rid = pw ? 1000 + 2 * (unsigned)pw->pw_uid : 1001 + 2 * (unsigned)gr->gr_gid;
+    need = strlen(host) + 1;
+    if (*sidSize < SID_SIZE || *domainSize < (int)need || !sid || !domain) {
+        *sidSize = SID_SIZE;
+        *domainSize = need;
+        errno = ERROR_INSUFFICIENT_BUFFER;
+        return 0;
+    }
+    memset(sid, 0, SID_SIZE);
+    sid[0] = 1;  /* revision */
+    sid[1] = 5;  /* sub-authorities */
+    sid[7] = 5;  /* SECURITY_NT_AUTHORITY, big-endian */
+    for (i = 0; i < 5; i++) {
+        unsigned v = i < 4 ? sub[i] : rid;
+        sid[8 + 4 * i] = v & 0xFF; /* little-endian */
+        sid[9 + 4 * i] = (v >> 8) & 0xFF;
+        sid[10 + 4 * i] = (v >> 16) & 0xFF;
+        sid[11 + 4 * i] = v >> 24;
+    }
+    *sidSize = SID_SIZE;
+    *domainSize = copy_out(host, domain, *domainSize);
+    *use = pw ? SidTypeUser : SidTypeAlias;
+    return 1;
+}
+
+/* ---- userenv: a local user's profile is its home folder, there already; HKEY_USERS\<SID> is Mono's registry ---- */
+
+struct profileinfo {
+    int dwSize, dwFlags;
+    const char *lpUserName, *lpProfilePath, *lpDefaultPath, *lpServerName, *lpPolicyPath;
+    void *hProfile;
+};
+
+EXPORT int LoadUserProfile(void *token, struct profileinfo *profile)
+{
+    int slot = token_slot(token);
+    if (slot < 0) {
+        errno = ERROR_INVALID_HANDLE;
+        return 0;
+    }
+    tokens[slot].profile = 1;
+    profile->hProfile = token;
+    return 1;
+}
+
+EXPORT int UnloadUserProfile(void *token, void *profileHandle)
+{
+    int slot = token_slot(token);
+    if (slot < 0 || profileHandle != token || !tokens[slot].profile) {
+        errno = ERROR_INVALID_HANDLE;
+        return 0;
+    }
+    tokens[slot].profile = 0;
+    return 1;
+}
+
+/* ---- netapi32: the local password policy (strings are UTF-16) ---- */
+
+#define NetValidatePasswordReset 3
+#define NERR_PasswordTooShort 2245
+#define MIN_PASSWORD_LENGTH 6 /* pam_unix's default minlen */
+
+struct filetime { unsigned low, high; };
+
+struct persisted_fields {
+    unsigned PresentFields;
+    struct filetime PasswordLastSet, BadPasswordTime, LockoutTime;
+    unsigned BadPasswordCount, PasswordHistoryLength;
+    void *PasswordHistory;
+};
+
+struct reset_input {
+    struct persisted_fields InputPersistedFields;
+    const unsigned short *ClearPassword, *UserAccountName;
+    struct { unsigned Length; void *Hash; } HashedPassword;
+    unsigned char PasswordMustChangeAtNextLogon, ClearLockout;
+};
+
+struct validate_output {
+    struct persisted_fields ChangedPersistedFields;
+    unsigned ValidationStatus;
+};
+
+/* Only a password reset (an administrator setting a password) is known here: the password must have at least
+   MIN_PASSWORD_LENGTH characters. The output is freed with NetValidatePasswordPolicyFree. */
+EXPORT int NetValidatePasswordPolicy(const unsigned short *server, void *qualifier, int type, struct reset_input *in,
+                                     struct validate_output **out)
+{
+    size_t n = 0;
+    *out = NULL;
+    if (type != NetValidatePasswordReset || !in)
+        return ERROR_INVALID_PARAMETER;
+    while (in->ClearPassword && in->ClearPassword[n])
+        n++;
+    if (!(*out = calloc(1, sizeof **out)))
+        return ERROR_NOT_ENOUGH_MEMORY;
+    (*out)->ValidationStatus = n < MIN_PASSWORD_LENGTH ? NERR_PasswordTooShort : 0;
+    return 0;
+}
+
+EXPORT int NetValidatePasswordPolicyFree(void **out)
+{
+    free(*out);
+    *out = NULL;
+    return 0;
+}
+
 /* ---- msi ---- */
 
 #define INSTALLSTATE_UNKNOWN (-1)
-#define ERROR_INVALID_HANDLE 6
 #define ERROR_UNKNOWN_PRODUCT 1605
 #define ERROR_INSTALL_PACKAGE_OPEN_FAILED 1619
 
