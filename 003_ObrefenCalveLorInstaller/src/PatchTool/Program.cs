@@ -201,7 +201,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
             DirectoryInfo logsDir = new DirectoryInfo(GlobalData.Instance.LogsDirectory);
             // Searches subfolders too, so logs from every earlier install run are candidates; an
             // empty result leaves bestLog empty.
-            FileInfo[] allRecentLogs = logsDir.GetFiles("*Install.Install.Log", SearchOption.AllDirectories);
+            FileInfo[] allRecentLogs = logsDir.GetFiles("*Install.Install.log", SearchOption.AllDirectories);
             List<string> list = new List<string>();
             string bestLog = string.Empty;
             foreach (FileInfo log in allRecentLogs)
