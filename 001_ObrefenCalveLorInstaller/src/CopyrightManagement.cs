@@ -37,10 +37,11 @@ namespace Obrefen.CalveLor.Installer {
             SetWizardButtons(Obrefen.CalveLor.Installer.Wizard.WizardButtons.Back | Obrefen.CalveLor.Installer.Wizard.WizardButtons.Next | Obrefen.CalveLor.Installer.Wizard.WizardButtons.Cancel);
             EnableAllWizardButtons(true);
 
-            // Any configuration type other than None skips this page.
+            // Only a Copyright Management server (the SQL Express install, whose sa password this
+            // is) shows this page; any other configuration type skips it.
             // skipAccountValidation is set before PressButton so the Next handler takes the skip
             // branch.
-            if (GD.CmsConfiguration != GlobalData.CMSConfig.None) {
+            if (GD.CmsConfiguration != GlobalData.CMSConfig.Server) {
                 LOG.WriteLine("***** Skipping Copyright Management Server Configuration.");
                 skipAccountValidation = true;
                 EnableAllWizardButtons(true);
@@ -127,7 +128,7 @@ namespace Obrefen.CalveLor.Installer {
             // Validate the local user account's password, only if the user is installing the CMS (not re-configuring)
             if (skipAccountValidation) {
                 // Reached only after SetActive found a configuration type other than
-                // None. In that case the password is cleared rather than taken from the
+                // Server. In that case the password is cleared rather than taken from the
                 // boxes, even if the boxes were pre-filled from the ini file.
                 GD.CmsDBPassword = "";
             } else {

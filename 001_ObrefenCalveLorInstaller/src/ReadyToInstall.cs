@@ -220,7 +220,7 @@ namespace Obrefen.CalveLor.Installer
             int t_featurelist = (FlexNetSupport.FeatureArray.GetUpperBound(0)) + 1;
             // t_featurelist is the row count: an upper bound of 9 gives 10 rows, and the loop
             // reads rows 1 to 9, never row 0. Column 0 goes to the licence check, column 1 is the
-            // resource key, and column 2 must equal "OPT" in any case.
+            // feature's text, and column 2 must equal "OPT" in any case.
             string friendlyfeaturename = "";
 
             // Loop through all FlexNet features
@@ -229,9 +229,8 @@ namespace Obrefen.CalveLor.Installer
                 // Only Options
                 if (String.Compare(FlexNetSupport.FeatureArray[i, 2], "OPT", StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    // A key with no string in this resource set gives null, and that feature is
-                    // skipped without a licence check.
-                    friendlyfeaturename = InstallerSupport.RM.GetString(FlexNetSupport.FeatureArray[i, 1]);
+                    // Column 1 already holds the feature's text from the resources.
+                    friendlyfeaturename = FlexNetSupport.FeatureArray[i, 1];
 
                     if (friendlyfeaturename != null)
                     {
