@@ -5,7 +5,7 @@
  * DLL name to this library with <dllmap>; the build compiles it with gcc (InstallerSupport.csproj).
  *
  * Strings arrive as UTF-8 (default marshalling); Windows paths are accepted, backslashes are separators.
- * The licence checkout always refuses. MSI queries answer "unknown product". Moves delayed until a restart are
+ * The licence checkout always refuses; MSI knows what the stand-in installers set up. Moves delayed until a restart are
  * written to the stand-in log named by CALVELOR_STUBS_LOG (default $TMPDIR/calvelor-stubs.log), as stubs/bin does.
  * To add a function: export it under its DllImport name (EXPORT, C types matching the marshalling; CharSet.Unicode
  * strings come as UTF-16 and the W name is looked up first) in the section of its DLL, and map a new DLL in the
@@ -343,15 +343,65 @@ EXPORT int SHGetFolderPath(void *hwnd, int folder, void *token, unsigned flags, 
 #define ERROR_UNKNOWN_PRODUCT 1605
 #define ERROR_INSTALL_PACKAGE_OPEN_FAILED 1619
 
-EXPORT int MsiQueryProductState(const char *productCode) { return INSTALLSTATE_UNKNOWN; }
+/* A stand-in package (.msi) is a text file whose first line is its ProductCode. An installed product is a file named
+   by its code in the folder msi-products beside the stand-in log; the installer stand-ins of stubs/bin (a setup.exe
+   beside its .msi, msiexec /i, msiexec /x) add and remove these files. */
+#define INSTALLSTATE_DEFAULT 5
+#define ERROR_MORE_DATA 234
+static char package_code[64];
+
+static char *product_file(const char *productCode)
+{
+    const char *log = getenv("CALVELOR_STUBS_LOG");
+    char *name = malloc(4200), *slash;
+    if (log && *log)
+        snprintf(name, 4200, "%s", log);
+    else
+        snprintf(name, 4200, "%s/calvelor-stubs.log", getenv("TMPDIR") ? getenv("TMPDIR") : "/tmp");
+    slash = strrchr(name, '/');
+    snprintf(slash ? slash + 1 : name, 4200 - (slash ? slash + 1 - name : 0), "msi-products/%s", productCode);
+    return name;
+}
+
+EXPORT int MsiQueryProductState(const char *productCode)
+{
+    struct stat st;
+    char *name = product_file(productCode);
+    int installed = *productCode && stat(name, &st) == 0;
+    free(name);
+    return installed ? INSTALLSTATE_DEFAULT : INSTALLSTATE_UNKNOWN;
+}
 EXPORT int MsiSetInternalUI(int uiLevel, void *window) { return 1; /* the previous level: INSTALLUILEVEL_NOCHANGE */ }
 EXPORT int MsiConfigureProduct(const char *productCode, int level, int state) { return ERROR_UNKNOWN_PRODUCT; }
 EXPORT int MsiOpenPackage(const char *packagePath, int *product)
 {
+    char *path = unix_path(packagePath);
+    FILE *f = fopen(path, "r");
+    free(path);
     *product = 0;
-    return ERROR_INSTALL_PACKAGE_OPEN_FAILED;
+    if (!f)
+        return ERROR_INSTALL_PACKAGE_OPEN_FAILED;
+    if (!fgets(package_code, sizeof package_code, f))
+        package_code[0] = 0;
+    package_code[strcspn(package_code, "\r\n")] = 0;
+    fclose(f);
+    *product = 1;
+    return 0;
 }
-EXPORT int MsiGetProductProperty(int product, const char *property, char *value, int *size) { return ERROR_INVALID_HANDLE; }
+EXPORT int MsiGetProductProperty(int product, const char *property, char *value, int *size)
+{
+    if (product != 1)
+        return ERROR_INVALID_HANDLE;
+    const char *text = strcmp(property, "ProductCode") == 0 ? package_code : "";
+    int n = (int)strlen(text);
+    if (n + 1 > *size) {
+        *size = n;
+        return ERROR_MORE_DATA;
+    }
+    memcpy(value, text, n + 1);
+    *size = n;
+    return 0;
+}
 EXPORT int MsiCloseHandle(int handle) { return 0; }
 
 /* ---- mscms: the colour directory is system32/spool/drivers/color under the working folder ---- */
