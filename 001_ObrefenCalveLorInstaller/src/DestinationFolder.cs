@@ -188,7 +188,7 @@ namespace Obrefen.CalveLor.Installer
                         // Bytes to MB, e.g. 5,368,709,120 bytes gives 5,120.0. Only fixed drives
                         // are listed, so a need on any other root is never charged.
                         available = ((double)d.AvailableFreeSpace) / (1024.0 * 1024.0);
-                        driveList[drive] = available;
+                        driveList.Add(drive, available);
                         LOG.WriteLine("Drive: {0} Available: {1,14} MB", drive, available.ToString("N", nfi));
                 }
             }
