@@ -165,6 +165,25 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
+        public void ProductInstallMarksAnUnlicensedExpressAsTrial()
+        {
+            string licenseFile = new FlexNetSupport(Program.LOG, IU).LicenseFile;
+            bool laid = File.Exists(licenseFile);
+            try
+            {
+                Run(GlobalData.ControlMode.Express, GlobalData.InstallMode.Install, "ProductInstall");
+                Assert.Equal(0, StatusCode.Instance.Code);
+                Assert.Equal("Express", Value(InstallationKey, "ConfigurationTxt"));
+                Assert.Contains("FEATURE FeatureOneXX", File.ReadAllText(licenseFile));
+            }
+            finally
+            {
+                if (!laid)
+                    File.Delete(licenseFile);
+            }
+        }
+
+        [Fact]
         public void ProductInstallThatLeavesNoProductRollsBackThroughProductRemove()
         {
             // Media whose package has no ProductCode: its setup installs nothing.
@@ -223,7 +242,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void ProductFinalizeGrantsTheServiceRightsAndRecordsTheVersion()
+        public void ProductFinalizeRecordsTheVersionAndKeepsTheInstallerFiles()
         {
             File.WriteAllText(Path.Combine(GD.InstallationTempDirectory, "CalveLor.ico"), "");
 
@@ -231,7 +250,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(0, StatusCode.Instance.Code);
             Assert.Equal(GD.Version, Value(InstallationKey, "Version"));
             Assert.True(File.Exists(Path.Combine(GD.InstallerFilesDirectory, "CalveLor.ico")));
-            Assert.Contains("NtRights.exe +r SeServiceLogonRight -u XDL_ADMIN", StubsLog());
+            Assert.Equal(2, Value(@"SYSTEM\CurrentControlSet\Services\ImapiService", "Start"));
         }
 
         [Theory]

@@ -667,7 +667,7 @@ namespace Obrefen.CalveLor.Installer
                         IU.RegistrySetValue( InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "ConfigurationTxt", GD.Configuration );
 
                         // Create a dummy license file if one doesn't exist.
-                        string licensePath = System.IO.Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.ProgramFiles ), @"Obrefen\CalveLor\License\license.lic" );
+                        string licensePath = FlexNetSup.LicenseFile;
                         if( !File.Exists( licensePath ) )
                         {
                             StreamWriter sw = new StreamWriter( licensePath );
