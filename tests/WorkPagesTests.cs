@@ -121,6 +121,18 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
+        public void PreparationThatCannotInstallAcrobatEndsOnFinishWithoutRollback()
+        {
+            GD.InstallAcrobat = true;
+
+            Run(GlobalData.ControlMode.Main, GlobalData.InstallMode.Install, "Preparation", "ProductRemove");
+            Assert.Equal(StatusCode.Failed, StatusCode.Instance.Code);
+            Assert.Equal(GlobalData.InstallMode.Install, GD.InstallationMode);
+            Assert.Contains(InstallerSupport.RM.GetString("IDS_WARNING_1260"), Program.LOG.WarningsList);
+            Assert.Contains("AcroPro.msi TRANSFORMS=CalveLor.mst", StubsLog());
+        }
+
+        [Fact]
         public void CopyDiskFilesCopiesTheDatabaseAndServicePackDisksToTheStagingArea()
         {
             GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.NewInstall;
