@@ -172,20 +172,7 @@ namespace Obrefen.CalveLor.Installer.Support
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
             LOG.WriteLine(@"  User: {0}", user);
 
-            bool returnValue = false;
-
-            try
-            {
-                returnValue = (IU.RunCommand(NetCommand, @"user """ + user + @""" /delete") == 0);
-                if (!returnValue)
-                {
-                    LOG.WriteLine(@"INFO: User not deleted (it may not exist): {0}", user);
-                }
-            }
-            catch (Exception ex)
-            {
-                LOG.WriteLine(@"INFO: {0}", ex.Message);
-            }
+            bool returnValue = RunNet(@"user """ + user + @""" /delete", String.Format(@"INFO: User not deleted (it may not exist): {0}", user));
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
             return returnValue;
@@ -203,20 +190,7 @@ namespace Obrefen.CalveLor.Installer.Support
             LOG.WriteLine(@"  Group: {0}", group);
             LOG.WriteLine(@"  Description: {0}", description);
 
-            bool returnValue = false;
-
-            try
-            {
-                returnValue = (IU.RunCommand(NetCommand, @"localgroup """ + group + @""" /add /comment:""" + description + @"""") == 0);
-                if (!returnValue)
-                {
-                    LOG.WriteLine(@"INFO: Group not created (it may already exist): {0}", group);
-                }
-            }
-            catch (Exception ex)
-            {
-                LOG.WriteLine(@"INFO: {0}", ex.Message);
-            }
+            bool returnValue = RunNet(@"localgroup """ + group + @""" /add /comment:""" + description + @"""", String.Format(@"INFO: Group not created (it may already exist): {0}", group));
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
             return returnValue;
@@ -232,20 +206,7 @@ namespace Obrefen.CalveLor.Installer.Support
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
             LOG.WriteLine(@"  Group: {0}", group);
 
-            bool returnValue = false;
-
-            try
-            {
-                returnValue = (IU.RunCommand(NetCommand, @"localgroup """ + group + @""" /delete") == 0);
-                if (!returnValue)
-                {
-                    LOG.WriteLine(@"INFO: Group not deleted (it may not exist): {0}", group);
-                }
-            }
-            catch (Exception ex)
-            {
-                LOG.WriteLine(@"INFO: {0}", ex.Message);
-            }
+            bool returnValue = RunNet(@"localgroup """ + group + @""" /delete", String.Format(@"INFO: Group not deleted (it may not exist): {0}", group));
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
             return returnValue;
@@ -263,14 +224,27 @@ namespace Obrefen.CalveLor.Installer.Support
             LOG.WriteLine(@"  User: {0}", user);
             LOG.WriteLine(@"  Group: {0}", group);
 
+            bool returnValue = RunNet(@"localgroup """ + group + @""" """ + user + @""" /add", String.Format(@"INFO: {0} {1} -> {2}", Resources.IDS_UG_NOTADDEDTOGROUP, user, group));
+
+            LOG.TraceExit(MethodInfo.GetCurrentMethod());
+            return returnValue;
+        }
+
+        /// <summary>
+        /// Runs "net" with the given arguments; a failure is logged with the given line, an exception as
+        /// information.
+        /// </summary>
+        /// <returns>true = the command succeeded.</returns>
+        private bool RunNet(string arguments, string failure)
+        {
             bool returnValue = false;
 
             try
             {
-                returnValue = (IU.RunCommand(NetCommand, @"localgroup """ + group + @""" """ + user + @""" /add") == 0);
+                returnValue = (IU.RunCommand(NetCommand, arguments) == 0);
                 if (!returnValue)
                 {
-                    LOG.WriteLine(@"INFO: {0} {1} -> {2}", Resources.IDS_UG_NOTADDEDTOGROUP, user, group);
+                    LOG.WriteLine(failure);
                 }
             }
             catch (Exception ex)
@@ -278,7 +252,6 @@ namespace Obrefen.CalveLor.Installer.Support
                 LOG.WriteLine(@"INFO: {0}", ex.Message);
             }
 
-            LOG.TraceExit(MethodInfo.GetCurrentMethod());
             return returnValue;
         }
 
