@@ -43,6 +43,8 @@ namespace Obrefen.CalveLor.Installer.Tests
             GD.InstallAcrobat = false;
             GD.RebootRequired = false;
             GD.CmsConfiguration = GlobalData.CMSConfig.None;
+            GD.RemoveDatabase = false;
+            GD.CmsRemoveDatabase = false;
             GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.None;
             GD.PreviousVersion = String.Empty;
         }
