@@ -149,6 +149,18 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
+        public void J2_InitializationArchivesTheLogsOfAnEarlierRun()
+        {
+            string earlier = Path.Combine(GD.LogsDirectory, "2025.01.01.10.00.Install.Install.log");
+            File.WriteAllText(earlier, "earlier run");
+            Build(GlobalData.ControlMode.Main);
+
+            Call(Page("Initialization"), "CleanupInstallerLogs");
+            Assert.False(File.Exists(earlier));
+            Assert.True(File.Exists(Path.Combine(GD.LogsDirectory + "\\OldLogs\\2025.01.01.10.00", "2025.01.01.10.00.Install.Install.log")));
+        }
+
+        [Fact]
         public void J3_StatusDisplayPagesThroughRecordsAndStopsOnAnError()
         {
             Build(GlobalData.ControlMode.Main);

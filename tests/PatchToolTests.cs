@@ -60,15 +60,13 @@ namespace Obrefen.CalveLor.Installer.Tests
             Started.PatchTool();
             GD.ControllerMode = GlobalData.ControlMode.Main;
             GD.Configuration = GlobalData.Config.MakeReady;
-            // The installer's Finish saves Controller.xml and merges it into its log as XmlCfg lines.
-            InstallerLog installLog = new InstallerLog("Install", new DateTime(2025, 1, 1, 10, 0, 0));
+            // The installer's Finish saves Controller.xml and merges it into its log as XmlCfg lines (dated after the
+            // logs other tests leave in the same folder).
+            InstallerLog installLog = new InstallerLog("Install", new DateTime(2100, 1, 1, 10, 0, 0));
             GD.SaveToXml(installLog, PatchProgram.IU);
-            Directory.CreateDirectory(GD.LogsDirectory);
-            string withData = Path.GetFullPath(Path.Combine(GD.LogsDirectory, "2025.01.01.10.00.Install.Install.log"));
-            File.Copy(installLog.LogFilePath, withData, true);
-            File.Delete(installLog.LogFilePath.Replace('\\', Path.DirectorySeparatorChar));
+            string withData = Path.GetFullPath(Path.Combine(GD.LogsDirectory, "2100.01.01.10.00.Install.Install.log"));
             // A later install log without configuration data is passed over.
-            File.WriteAllText(Path.Combine(GD.LogsDirectory, "2025.02.01.10.00.Install.Install.log"), "XmlCfg  <installer>\n");
+            File.WriteAllText(Path.Combine(GD.LogsDirectory, "2100.02.01.10.00.Install.Install.log"), "XmlCfg  <installer>\n");
             File.Delete(GD.ControllerXmlFile);
             GD.Configuration = GlobalData.Config.None;
 

@@ -108,6 +108,18 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
+        public void RegistryDumpListsTheProductKeyAndNamesAMissingKey()
+        {
+            IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "Version", "7.0.0.0");
+
+            LOG.RegistryDump();
+            string[] lines = File.ReadAllLines(LOG.LogFilePath);
+            string dump = File.ReadAllText(Array.FindLast(lines, delegate (string line) { return line.StartsWith("  File: "); }).Substring(8));
+            Assert.Contains("\"Version\"=\"7.0.0.0\"", dump.Substring(dump.IndexOf(@"BEGIN REGISTRY DUMP: ""HKEY_LOCAL_MACHINE\Software\Obrefen""")));
+            Assert.Contains(@"BEGIN REGISTRY DUMP: ""HKEY_LOCAL_MACHINE\Software\Oracle""" + Environment.NewLine + "Registry key not found", dump);
+        }
+
+        [Fact]
         public void StartupLogListsNetworkAdapters()
         {
             LOG.LogNetworkInfo();
