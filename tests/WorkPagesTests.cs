@@ -179,15 +179,21 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void ProductInstallMarksAnUnlicensedExpressAsTrial()
+        public void ProductInstallInstallsTheColourProfilesAndMarksAnUnlicensedExpressAsTrial()
         {
             string licenseFile = new FlexNetSupport(Program.LOG, IU).LicenseFile;
             bool laid = File.Exists(licenseFile);
+            uint size = 512;
+            System.Text.StringBuilder colourDirectory = new System.Text.StringBuilder((int)size);
+            NativeMethods.GetColorDirectory(null, colourDirectory, ref size);
+            string profile = Path.Combine(colourDirectory.ToString(), "StandInRGB.icc");
+            File.Delete(profile);
             try
             {
                 Run(GlobalData.ControlMode.Express, GlobalData.InstallMode.Install, "ProductInstall");
                 Assert.Equal(0, StatusCode.Instance.Code);
                 Assert.Equal("Express", Value(InstallationKey, "ConfigurationTxt"));
+                Assert.True(File.Exists(profile));
                 Assert.Contains("FEATURE FeatureOneXX", File.ReadAllText(licenseFile));
             }
             finally
@@ -265,6 +271,18 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(GD.Version, Value(InstallationKey, "Version"));
             Assert.True(File.Exists(Path.Combine(GD.InstallerFilesDirectory, "CalveLor.ico")));
             Assert.Equal(2, Value(@"SYSTEM\CurrentControlSet\Services\ImapiService", "Start"));
+        }
+
+        [Fact]
+        public void ProductFinalizeKeepsTheDocuCSSettingsOfAMakeReady()
+        {
+            GD.Configuration = GlobalData.Config.MakeReady;
+            IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\DocuCS\3.5", "Server", "calvelor01");
+
+            // Its folder rights cannot be set under Mono, so the page fails after FinalizeRegistry.
+            Run(GlobalData.ControlMode.Main, GlobalData.InstallMode.Install, "ProductFinalize");
+            Assert.Equal("calvelor01", Value(@"SOFTWARE\Obrefen\DocuCS\3.5", "Server"));
+            Assert.Equal(GD.InstallDirectory, Value(@"SOFTWARE\Obrefen\DocuCS\3.5", "InstallDir"));
         }
 
         [Theory]
