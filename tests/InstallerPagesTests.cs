@@ -331,6 +331,8 @@ namespace Obrefen.CalveLor.Installer.Tests
         public void J12_PasswordAdminAndPasswordServiceTakeTheAccounts()
         {
             GD.Configuration = GlobalData.Config.ProcessManager;
+            // A new service account: not the one an install of another test left, whose password differs.
+            Program.UG.DeleteLocalUser("XDL_ADMIN");
             Build(GlobalData.ControlMode.Main);
             Go("PasswordAdmin");
             Enter("accountNameTextBox", "pmadmin");

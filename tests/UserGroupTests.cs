@@ -6,8 +6,8 @@ using Xunit;
 namespace Obrefen.CalveLor.Installer.Tests
 {
     /// <summary>
-    /// UserGroup: the input rules of the password pages, the stored service account, and a value in
-    /// another user's hive. Run with a scratch MONO_REGISTRY_PATH.
+    /// UserGroup: the input rules of the password pages, the stored service account, a local account's life and logon,
+    /// and a value in another user's hive. Run with a scratch MONO_REGISTRY_PATH and stand-in log (net's accounts).
     /// </summary>
     public class UserGroupTests
     {
@@ -43,6 +43,27 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.True(UG.GetXdlAdminAccountInformation(ref account, ref password));
             Assert.Equal("XDL_ADMIN", account);
             Assert.Equal("s3cret", password);
+        }
+
+        [Fact]
+        public void ServiceAccountIsCreatedFoundAndDeleted()
+        {
+            Assert.True(UG.CreateLocalUser("XDL_ADMIN", "s3cret!", "Obrefen CalveLor Service Account"));
+            Assert.True(UG.CreateUserProfile("XDL_ADMIN", "s3cret!"));
+            Assert.True(UG.UserExists("XDL_ADMIN"));
+
+            Assert.True(UG.DeleteLocalUser("XDL_ADMIN"));
+            Assert.False(UG.UserExists("XDL_ADMIN"));
+        }
+
+        [Fact]
+        public void WrongPasswordOfAnExistingAccountIsRefused()
+        {
+            string errMsg = null;
+            UG.CreateLocalUser("CalveLorTest", "s3cret!", "Test account");
+            Assert.Equal(UserGroup.Status.STS_NOLOGON, UG.CheckUserInformation("CalveLorTest", "wrong!", "wrong!", ref errMsg));
+            Assert.Equal(UserGroup.Status.STS_OK, UG.CheckUserInformation("CalveLorTest", "s3cret!", "s3cret!", ref errMsg));
+            UG.DeleteLocalUser("CalveLorTest");
         }
 
         [Fact]

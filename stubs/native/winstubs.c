@@ -7,8 +7,10 @@
  * Strings arrive as UTF-8 (default marshalling); Windows paths are accepted, backslashes are separators.
  * The licence checkout always refuses; MSI knows what the stand-in installers set up. Moves delayed until a restart are
  * written to the stand-in log named by CALVELOR_STUBS_LOG (default $TMPDIR/calvelor-stubs.log), as stubs/bin does.
- * Accounts are the local users and groups of /etc/passwd and /etc/group. LogonUser cannot check a password (that
- * needs PAM): it logs on any existing local user. The password policy is a minimum length only.
+ * Accounts are the local users and groups of /etc/passwd and /etc/group, and those the net stand-in of stubs/bin
+ * recorded in the folder accounts beside the log (users/<name> holds the password, groups/<name> the members).
+ * LogonUser checks a recorded user's password; for a user of /etc/passwd it cannot (that needs PAM) and logs on any.
+ * The password policy is a minimum length only.
  * The Win32 "last error" of a SetLastError import is errno: Mono reads errno after the call, so set it last.
  * To add a function: export it under its DllImport name (EXPORT, C types matching the marshalling; CharSet.Unicode
  * strings come as UTF-16 and the W name is looked up first) in the section of its DLL, and map a new DLL in the
@@ -103,6 +105,30 @@ static int token_slot(void *handle)
     if (!h || h % 4 || h / 4 > sizeof tokens / sizeof *tokens || !tokens[h / 4 - 1].open)
         return -1;
     return (int)(h / 4 - 1);
+}
+
+/* The file folder/name beside the stand-in log (malloc'd), where the stand-ins of stubs/bin keep what they install. */
+static char *beside_log(const char *folder, const char *name)
+{
+    const char *log = getenv("CALVELOR_STUBS_LOG");
+    char *path = malloc(4200), *slash;
+    if (log && *log)
+        snprintf(path, 4200, "%s", log);
+    else
+        snprintf(path, 4200, "%s/calvelor-stubs.log", getenv("TMPDIR") ? getenv("TMPDIR") : "/tmp");
+    slash = strrchr(path, '/');
+    snprintf(slash ? slash + 1 : path, 4200 - (slash ? slash + 1 - path : 0), "%s/%s", folder, name);
+    return path;
+}
+
+/* Is there a file folder/name beside the stand-in log? */
+static int kept_beside_log(const char *folder, const char *name)
+{
+    struct stat st;
+    char *path = beside_log(folder, name);
+    int kept = stat(path, &st) == 0 && S_ISREG(st.st_mode);
+    free(path);
+    return kept;
 }
 
 static char *read_file(const char *path)
@@ -387,15 +413,20 @@ EXPORT int SHGetFolderPath(void *hwnd, int folder, void *token, unsigned flags, 
 
 /* ---- advapi32: local accounts ---- */
 
-/* Logs on an existing local user of this computer (domain "." or the host name). The password is not checked. */
+/* Logs on an existing local user of this computer (domain "." or the host name): a user the net stand-in recorded
+   with its password, a user of /etc/passwd with any. */
 EXPORT int LogonUser(const char *user, const char *domain, const char *password, int logonType, int provider,
                      void **token)
 {
-    char host[256];
+    char host[256], *path = beside_log("accounts/users", user ? user : "");
+    char *kept = kept_beside_log("accounts/users", user ? user : "") ? read_file(path) : NULL;
     int local = !domain || strcmp(domain, ".") == 0 ||
                 (gethostname(host, sizeof host) == 0 && strcasecmp(domain, host) == 0);
+    int known = kept ? strcmp(kept, password ? password : "") == 0 : user && getpwnam(user);
+    free(path);
+    free(kept);
     *token = NULL;
-    if (!local || !user || !getpwnam(user)) {
+    if (!local || !known) {
         errno = ERROR_LOGON_FAILURE;
         return 0;
     }
@@ -412,7 +443,8 @@ EXPORT int LogonUser(const char *user, const char *domain, const char *password,
 
 /* The SID of a local account is S-1-5-21-0-0-0-<RID>, the machine domain being S-1-5-21-0-0-0. RIDs follow Samba's
    algorithmic mapping: 1000 + 2 * uid for a user, 1001 + 2 * gid for a group, so that they never meet and stay clear
-   of Windows' well-known RIDs (below 1000). The referenced domain is the host name. */
+   of Windows' well-known RIDs (below 1000). An account the net stand-in recorded has a hash of its name (FNV-1a) from
+   2^31 up, even for a user, odd for a group. The referenced domain is the host name. */
 EXPORT int LookupAccountName(const char *system, const char *account, unsigned char *sid, int *sidSize, char *domain,
                              int *domainSize, int *use)
 {
@@ -420,12 +452,17 @@ EXPORT int LookupAccountName(const char *system, const char *account, unsigned c
     char host[256];
     struct passwd *pw = account ? getpwnam(account) : NULL;
     struct group *gr = account && !pw ? getgrnam(account) : NULL;
-    unsigned rid, i, need;
-    if ((!pw && !gr) || gethostname(host, sizeof host) != 0) {
+    int user = account && !pw && !gr && kept_beside_log("accounts/users", account);
+    int group = account && !pw && !gr && !user && kept_beside_log("accounts/groups", account);
+    unsigned rid, i, need, hash = 2166136261u;
+    const char *c;
+    if ((!pw && !gr && !user && !group) || gethostname(host, sizeof host) != 0) {
         errno = ERROR_NONE_MAPPED;
         return 0;
     }
-    rid = pw ? 1000 + 2 * (unsigned)pw->pw_uid : 1001 + 2 * (unsigned)gr->gr_gid;
+    for (c = account; *c; c++)
+        hash = (hash ^ (unsigned char)*c) * 16777619u;
+    rid = pw ? 1000 + 2 * (unsigned)pw->pw_uid : gr ? 1001 + 2 * (unsigned)gr->gr_gid : 0x80000000u | (hash & ~1u) | group;
     need = strlen(host) + 1;
     if (*sidSize < SID_SIZE || *domainSize < (int)need || !sid || !domain) {
         *sidSize = SID_SIZE;
@@ -446,7 +483,7 @@ EXPORT int LookupAccountName(const char *system, const char *account, unsigned c
     }
     *sidSize = SID_SIZE;
     *domainSize = copy_out(host, domain, *domainSize);
-    *use = pw ? SidTypeUser : SidTypeAlias;
+    *use = rid % 2 ? SidTypeAlias : SidTypeUser;
     return 1;
 }
 
@@ -545,26 +582,9 @@ EXPORT int NetValidatePasswordPolicyFree(void **out)
 #define ERROR_MORE_DATA 234
 static char package_code[64];
 
-static char *product_file(const char *productCode)
-{
-    const char *log = getenv("CALVELOR_STUBS_LOG");
-    char *name = malloc(4200), *slash;
-    if (log && *log)
-        snprintf(name, 4200, "%s", log);
-    else
-        snprintf(name, 4200, "%s/calvelor-stubs.log", getenv("TMPDIR") ? getenv("TMPDIR") : "/tmp");
-    slash = strrchr(name, '/');
-    snprintf(slash ? slash + 1 : name, 4200 - (slash ? slash + 1 - name : 0), "msi-products/%s", productCode);
-    return name;
-}
-
 EXPORT int MsiQueryProductState(const char *productCode)
 {
-    struct stat st;
-    char *name = product_file(productCode);
-    int installed = *productCode && stat(name, &st) == 0;
-    free(name);
-    return installed ? INSTALLSTATE_DEFAULT : INSTALLSTATE_UNKNOWN;
+    return kept_beside_log("msi-products", productCode) ? INSTALLSTATE_DEFAULT : INSTALLSTATE_UNKNOWN;
 }
 EXPORT int MsiSetInternalUI(int uiLevel, void *window) { return 1; /* the previous level: INSTALLUILEVEL_NOCHANGE */ }
 EXPORT int MsiConfigureProduct(const char *productCode, int level, int state) { return ERROR_UNKNOWN_PRODUCT; }
