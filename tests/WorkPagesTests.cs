@@ -168,6 +168,9 @@ namespace Obrefen.CalveLor.Installer.Tests
         [Fact]
         public void ProductInstallInstallsTheProductAndRecordsTheInstallation()
         {
+            string gacFile = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("CALVELOR_STUBS_LOG")), "gac/Obrefen.CalveLor.Rms.StringManager.dll");
+            File.Delete(gacFile);
+
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "ProductInstall");
             Assert.Equal(0, StatusCode.Instance.Code);
             Assert.Equal(NativeMethods.INSTALLSTATE_DEFAULT, NativeMethods.MsiQueryProductState(CalveLorCode));
@@ -175,6 +178,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(CalveLorCode, Value(InstallationKey + @"\UninstallList", (GD.MsiCount - 1) + "_RmsSA"));
             Assert.True(File.Exists(Path.Combine(GD.InstallDirectory, "RmsServer.txt")));
             Assert.True(File.Exists(Path.Combine(GD.InstallDirectory, "de/InstallerSupport.OneDotNet.resources.dll")));
+            Assert.True(File.Exists(gacFile));
             Assert.True(GD.RebootRequired);
         }
 
