@@ -1575,7 +1575,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 
 					if (file.ToUpperInvariant().Contains("RMS.STRINGMANAGER"))
 					{
-						this.AddFileToGac(file);
+						this.AddFileToGac(files[index]);
 					}
 				}
 			}
