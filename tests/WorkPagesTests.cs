@@ -1,4 +1,5 @@
 using System;
+using System.DirectoryServices;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -229,8 +230,14 @@ namespace Obrefen.CalveLor.Installer.Tests
         {
             LayInstalledProduct();
             IU.RegistryDeleteValue(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerFixedFiles");
+            // The CMS virtual folders a CMS server install makes under site 1 (this host is no Windows Server).
+            DirectoryEntries root = new DirectoryEntry("IIS://localhost/W3SVC/1/Root").Children;
+            root.Add("CMS", "IIsWebVirtualDir");
+            root.Add("CMSSearch", "IIsWebVirtualDir");
 
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Reinstall, "ProductRemove");
+            Assert.Throws<DirectoryNotFoundException>(() => root.Find("CMS", "IIsWebVirtualDir"));
+            Assert.Throws<DirectoryNotFoundException>(() => root.Find("CMSSearch", "IIsWebVirtualDir"));
             Assert.Equal(0, StatusCode.Instance.Code);
             Assert.NotEqual(NativeMethods.INSTALLSTATE_DEFAULT, NativeMethods.MsiQueryProductState(CalveLorCode));
             Assert.Equal("CalveLor", Value(ArpKey, "DisplayName"));
@@ -259,6 +266,11 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(1, Value(InstallationKey, "StandaloneRMS"));
             Assert.Equal(2097152, Value(@"SYSTEM\CurrentControlSet\Services\Eventlog\application", "MaxSize"));
             Assert.Contains("aspnet_regiis.exe -s W3SVC/1/Root", StubsLog());
+            // This host is no Windows Server: the first web site, site 1, is the product's.
+            DirectoryEntry site = new DirectoryEntry("IIS://localhost/W3SVC/1");
+            Assert.Equal(":8090:", site.Properties["ServerBindings"].Value);
+            Assert.Equal("RepositoryServiceHome.aspx", site.Properties["DefaultDoc"].Value);
+            Assert.Equal(GD.InstallDirectory + @"\rms", site.Children.Find("Root", "IIsWebVirtualDir").Properties["Path"].Value);
         }
 
         [Fact]
