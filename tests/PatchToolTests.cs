@@ -98,6 +98,10 @@ namespace Obrefen.CalveLor.Installer.Tests
         public void PatchworkPatchesTheInstalledSystemAndEndsOnFinish()
         {
             LayInstalledSystem();
+            // The payload beside PatchTool.exe carries the localized RMS string manager, as stubs/patch does.
+            string payload = Path.GetDirectoryName(typeof(PatchProgram).Assembly.Location);
+            Directory.CreateDirectory(Path.Combine(payload, "Resources/en"));
+            File.Copy(Path.Combine(payload, "../../../../stubs/patch/GacFiles/Obrefen.CalveLor.Rms.StringManager.dll"), Path.Combine(payload, "Resources/en/Obrefen.CalveLor.Rms.StringManager.dll"), true);
             PatchToolSheet sheet = new PatchToolSheet();
             sheet.Show();
             StatusCode.Instance.Code = 1620;
@@ -111,6 +115,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(1, IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, InstallationKey, "SetPageSize"));
             Assert.Equal(GD.InstallerFilesDirectory + @"\controller.exe /uninstall",
                 IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\CalveLor_Main", "UninstallString"));
+            Assert.Contains("GacInstall success: ", File.ReadAllText(PatchProgram.Log.LogFilePath));
             sheet.Hide();
         }
 
