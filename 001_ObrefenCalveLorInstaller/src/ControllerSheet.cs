@@ -310,7 +310,7 @@ namespace Obrefen.CalveLor.Installer
             // 
             // ControllerSheet
             // 
-            this.AcceptButton = this.BackButton;
+            this.AcceptButton = this.NextButton;
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 14);
             this.ClientSize = new System.Drawing.Size(500, 361);
             this.HelpButton = true;
