@@ -133,14 +133,15 @@ namespace Obrefen.CalveLor.Installer {
                 GD.CmsDBPassword = "";
             } else {
 
+                changePassword = false;
+
                 // Check user's input
                 UserGroup.Status sts = UG.CheckUserInformation(dbUserNameTextBox.Text.Trim(), dbUserPasswordTextBox1.Text.Trim(), dbUserPasswordTextBox2.Text.Trim(), ref errMsg);
 
                 // Check for Password expiration condition.
                 if (sts == UserGroup.Status.STS_PASSWORD_EXPIRED) {
-                    // When changePassword is already true, an expired status skips the prompt. The
-                    // status then stays STS_PASSWORD_EXPIRED and falls through to the error banner
-                    // below. The Yes answer only carries over within the Next click that gave it.
+                    // changePassword is cleared at each Next, so the Yes answer only carries over
+                    // within the Next click that gave it.
                     if (!changePassword) {
                         Banner.SubtitleColor = System.Drawing.Color.Red;
                         Banner.Subtitle = errMsg;
