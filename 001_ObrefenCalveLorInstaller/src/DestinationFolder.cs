@@ -317,7 +317,9 @@ namespace Obrefen.CalveLor.Installer
             LOG.TraceEnter(MethodBase.GetCurrentMethod());
 
             // initial disk space requirements in megabytes
-            diskSpaceFixed += 10;
+            diskSpaceFixed = 10;
+            diskSpaceStaging = 0;
+            diskSpaceConfiguration = 0;
             // Temp is the largest single need, not a sum: with the database and Acrobat selected
             // it is max(250, 500, 300) = 500. Fixed, staging and configuration needs are added up.
             diskSpaceTemp = 250;
