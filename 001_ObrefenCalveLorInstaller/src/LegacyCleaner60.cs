@@ -1188,7 +1188,7 @@ namespace Obrefen.CalveLor.Installer
         /// <summary>
         /// Backups the user data.
         /// </summary>
-        /// <returns>Int32 - always 0</returns>
+        /// <returns>Int32 - 0, or 1620 when the upgrade backup directory cannot be created</returns>
         private Int32 BackupUserData()
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
@@ -1307,6 +1307,7 @@ namespace Obrefen.CalveLor.Installer
             catch (Exception ex)
             {
                 LOG.WriteLine(@"Exception creating upgrade backup directory: {0}", ex.ToString());
+                RetValue = 1620;
             }
             #endregion
             #region ClientNewRepository
