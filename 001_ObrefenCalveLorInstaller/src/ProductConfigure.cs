@@ -1276,11 +1276,14 @@ namespace Obrefen.CalveLor.Installer
                 {
                     try
                     {
-                        new DirectoryEntry("IIS://localhost/MSFTPSVC/" + i);
+                        using (DirectoryEntry probe = new DirectoryEntry("IIS://localhost/MSFTPSVC/" + i))
+                        {
+                            probe.RefreshCache();
+                        }
                     }
                     catch
                     {
-                        // The first id whose DirectoryEntry constructor throws is taken, and the
+                        // The first id whose DirectoryEntry cannot be bound is taken, and the
                         // loop stops there.
                         siteId = i;
                     }

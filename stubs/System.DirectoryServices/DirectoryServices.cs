@@ -3,8 +3,8 @@
 // MONO_PATH, it keeps the metabase in metabase.xml beside the registry (MONO_REGISTRY_PATH's folder), seeded from
 // metabase.xml here: an element is an entry (its class, its Name), its other attributes are the entry's properties,
 // which the entries below inherit. Changes are made in this process's copy and written to the file by CommitChanges,
-// SetInfo, Start, Stop and the removals. As the installer expects, a path that names no entry throws at once
-// (GenerateFtpInstanceId takes the first such FTP site id), Find of a missing entry throws DirectoryNotFoundException
+// SetInfo, Start, Stop and the removals. As in ADSI, the constructor does not bind: RefreshCache of a path that names
+// no entry throws (GenerateFtpInstanceId takes the first such FTP site id), Find of a missing entry throws DirectoryNotFoundException
 // and Add of an existing name the COMException of ERROR_ALREADY_EXISTS. A whole number is read back as an Int32.
 // Only the members the code calls are here.
 using System.Collections;
@@ -18,22 +18,21 @@ using System.Xml;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         private static XmlDocument metabase;
 
         internal readonly XmlElement element;
 
+        /// <summary>
+        /// element stays null for a path that names no entry; RefreshCache then throws.
+        /// </summary>
         public DirectoryEntry(string path)
         {
             element = Metabase().DocumentElement;
             foreach (string name in path.Substring("IIS://localhost/".Length).Split('/'))
             {
-                element = Child(element, name, null);
-                if (element == null)
-                {
-                    throw new DirectoryNotFoundException("The system cannot find the path specified: " + path);
-                }
+                element = element == null ? null : Child(element, name, null);
             }
         }
 
@@ -112,13 +111,21 @@ namespace System.DirectoryServices
         }
 
         /// <summary>
-        /// The properties are read from the metabase itself: there is no cache to refresh.
+        /// Binds the entry. The properties are read from the metabase itself: there is no cache to refresh.
         /// </summary>
         public void RefreshCache()
         {
+            if (element == null)
+            {
+                throw new COMException("The system cannot find the path specified.", -2147024893);
+            }
         }
 
         public void Close()
+        {
+        }
+
+        public void Dispose()
         {
         }
 
