@@ -148,9 +148,12 @@ namespace Obrefen.CalveLor.Installer
                                         MessageBoxButtons.OK,
                                         MessageBoxIcon.Error);
                     // LOG can still be null here if the exception came before the log was created.
-                    LOG.WriteLine("Error during startup.");
-                    LOG.WriteLine(exSec.Message);
-                    LOG.WriteLine(exSec.ToString());
+                    if (LOG != null)
+                    {
+                        LOG.WriteLine("Error during startup.");
+                        LOG.WriteLine(exSec.Message);
+                        LOG.WriteLine(exSec.ToString());
+                    }
                     return ;
                 }
                 catch (System.UnauthorizedAccessException)
@@ -167,9 +170,12 @@ namespace Obrefen.CalveLor.Installer
                                         InstallerSupport.RM.GetString("IDS_INSTALLER_NAME"),
                                         MessageBoxButtons.OK,
                                         MessageBoxIcon.Error);
-                    LOG.WriteLine("Error during startup.");
-                    LOG.WriteLine(exception.Message);
-                    LOG.WriteLine(exception.ToString());
+                    if (LOG != null)
+                    {
+                        LOG.WriteLine("Error during startup.");
+                        LOG.WriteLine(exception.Message);
+                        LOG.WriteLine(exception.ToString());
+                    }
                     return ;
                 }
                 finally
