@@ -142,12 +142,11 @@ namespace Obrefen.CalveLor.Installer.Support
             this.logFeatureName = "Install." + featureName;
 
             // This default is kept for the revision fields if the assembly has no
-            // BuildInfoAttribute. In that case the cast yields null, and reading Version throws
-            // into the catch below.
+            // BuildInfoAttribute. In that case the lookup yields null, and the default is kept.
             BuildInfoAttribute buildInfoAttr = new BuildInfoAttribute("0.0.0.0 [unknown]", "000", "000");   //Default in case the attribute cannot be read from the assembly.
             try
             {
-                buildInfoAttr = (BuildInfoAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(BuildInfoAttribute));
+                buildInfoAttr = (BuildInfoAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(BuildInfoAttribute)) ?? buildInfoAttr;
                 // GD.Version is global, so the most recently constructed log sets it.
                 GD.Version = buildInfoAttr.Version;
             }
@@ -182,9 +181,9 @@ namespace Obrefen.CalveLor.Installer.Support
                 {
                     try
                     {
-                        // Opening without the append flag creates or truncates the file, so every
-                        // later write must append.
-                        using (StreamWriter lf_sw = new StreamWriter(this._logFile))
+                        // Opening with the append flag creates the file or adds to an existing
+                        // one, and every later write appends as well.
+                        using (StreamWriter lf_sw = new StreamWriter(this._logFile, true))
                         {
                             lf_sw.WriteLine(InstallerLog.separatorLine);
                             lf_sw.WriteLine(" \tBegin log: " + this.logFileName);
