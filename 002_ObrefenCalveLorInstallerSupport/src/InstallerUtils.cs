@@ -767,7 +767,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     // installutil /u is tried first. Each later method runs only if the service is
                     // still listed after the one before it.
                     installutilProc.StartInfo.FileName = GD.DotNetFramework + "\\installutil";
-                    installutilProc.StartInfo.Arguments = " /u " + servicePath;
+                    installutilProc.StartInfo.Arguments = " /u \"" + servicePath + "\"";
                     installutilProc.StartInfo.WorkingDirectory = Path.GetDirectoryName(servicePath);
                     installutilProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
@@ -916,7 +916,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
                     try
                     {
-                        RegistryKey serviceKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services");
+                        RegistryKey serviceKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services", true);
                         serviceKey.DeleteSubKeyTree(serviceName);
                         serviceKey.Close();
 
@@ -2078,8 +2078,11 @@ namespace Obrefen.CalveLor.Installer.Support
                 p.Start();
 
                 // Get the output.
+                StreamReader errorReader = p.StandardError;
+                Thread errorThread = new Thread(new ThreadStart(delegate() { errorOutput = errorReader.ReadToEnd(); }));
+                errorThread.Start();
                 output = p.StandardOutput.ReadToEnd();
-                errorOutput = p.StandardError.ReadToEnd();
+                errorThread.Join();
 
                 // Standard exit and status.
                 p.WaitForExit();
@@ -2947,10 +2950,11 @@ namespace Obrefen.CalveLor.Installer.Support
             // Make sure and provide a way to remove the temp directory after restart.
             LOG.WriteLine(@"Creating RunOnce entry to remove temp working directory.");
             StringBuilder command = new StringBuilder(System.Environment.GetEnvironmentVariable(@"ComSpec"));
-            // ComSpec plus /C RMDIR /S /Q removes the folder without prompting. The path is not
-            // quoted, so a path with spaces is split into several arguments.
-            command.Append(@"  /C RMDIR /S /Q  ");
+            // ComSpec plus /C RMDIR /S /Q removes the folder without prompting. The path is
+            // quoted, so a path with spaces stays one argument.
+            command.Append(@"  /C RMDIR /S /Q  """);
             command.Append(GD.InstallationTempDirectory);
+            command.Append("\"");
 
             // command is a StringBuilder, so RegistrySetValue stores its ToString text as a string
             // value.
@@ -2958,8 +2962,9 @@ namespace Obrefen.CalveLor.Installer.Support
 
             LOG.WriteLine(@"Creating RunOnce entry to remove staging area.");
             command = new StringBuilder(System.Environment.GetEnvironmentVariable(@"ComSpec"));
-            command.Append(@"  /C RMDIR /S /Q  ");
+            command.Append(@"  /C RMDIR /S /Q  """);
             command.Append(GD.StagingArea);
+            command.Append("\"");
             this.RegistrySetValue(HKey.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", @"RemoveInstallerStaging", command);
 
             // ************************************
