@@ -67,6 +67,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
         static void Main()
         {
             bool createMutex = false;
+            bool zoneCheckSet = false;
             Mutex installRunningMutex = null;
 
             try
@@ -137,6 +138,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 
                 // Set the IE Zone Check Not Performed option
                 Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "1", EnvironmentVariableTarget.Machine);
+                zoneCheckSet = true;
                 Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "1", EnvironmentVariableTarget.User);
                 // Set for machine, user and process scopes; the process scope is the one this run
                 // and its child processes see at once.
@@ -175,7 +177,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
             {
                 // Only the owning instance clears the variable, so a second launch that exits
                 // early never undoes the first instance's setting.
-                if (createMutex)
+                if (createMutex && zoneCheckSet)
                 {
                     Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.Machine);
                     Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.User);
