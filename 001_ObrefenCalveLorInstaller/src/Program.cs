@@ -61,6 +61,7 @@ namespace Obrefen.CalveLor.Installer
         static void Main(string[] args)
         {
             Mutex mainMutex = null;
+            bool zoneCheckSet = false;
 
             // The loop runs exactly once.
             do
@@ -128,6 +129,7 @@ namespace Obrefen.CalveLor.Installer
 
                     //set local machine to allow server over network
                     System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "1", EnvironmentVariableTarget.Machine);
+                    zoneCheckSet = true;
                     //set user to allow server over network
                     System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "1", EnvironmentVariableTarget.User);
                     //set current process to allow server over network
@@ -181,9 +183,12 @@ namespace Obrefen.CalveLor.Installer
                 finally
                 {
                     //delete the ALL_OVER_NETWORK setting
-                    System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.Machine);
-                    System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.User);
-                    System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.Process);
+                    if (zoneCheckSet)
+                    {
+                        System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.Machine);
+                        System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.User);
+                        System.Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.Process);
+                    }
 
                     // LOG and IU are still null if startup failed before they were built, so
                     // cleanup is skipped in that case.
