@@ -159,18 +159,24 @@ namespace Obrefen.CalveLor.Installer.PatchTool
                 // location.
                 System.Windows.Forms.MessageBox.Show(Resources.IDS_OVER_NETWORK_ERROR, Resources.IDS_PATCH_TOOL,
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
-                _instLog.WriteLine("Error during startup.");
-                _instLog.WriteLine(se.Message);
-                _instLog.WriteLine(se.ToString());
+                if (_instLog != null)
+                {
+                    _instLog.WriteLine("Error during startup.");
+                    _instLog.WriteLine(se.Message);
+                    _instLog.WriteLine(se.ToString());
+                }
                 return;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(Resources.IDS_UNKNOWN_ERROR + "\n" + ex.Message, Resources.IDS_PATCH_TOOL,
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
-                _instLog.WriteLine("Error during startup.");
-                _instLog.WriteLine(ex.Message);
-                _instLog.WriteLine(ex.ToString());
+                if (_instLog != null)
+                {
+                    _instLog.WriteLine("Error during startup.");
+                    _instLog.WriteLine(ex.Message);
+                    _instLog.WriteLine(ex.ToString());
+                }
                 return;
             }
             finally
