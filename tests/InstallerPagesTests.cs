@@ -363,6 +363,12 @@ namespace Obrefen.CalveLor.Installer.Tests
             Press(WizardButtons.Next);
             Assert.Equal("ReadyToInstall", Active);
             Assert.Equal("/", Path.GetPathRoot(GD.StagingArea));
+            // A second Next counts the needs afresh.
+            FieldInfo fixedNeed = typeof(DestinationFolder).GetField("diskSpaceFixed", BindingFlags.Instance | BindingFlags.NonPublic);
+            object firstCount = fixedNeed.GetValue(Page("DestinationFolder"));
+            Press(WizardButtons.Back);
+            Press(WizardButtons.Next);
+            Assert.Equal(firstCount, fixedNeed.GetValue(Page("DestinationFolder")));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Resources;
+using System.Threading;
 using Obrefen.CalveLor.Installer.Support;
 using Xunit;
 
@@ -117,6 +118,26 @@ namespace Obrefen.CalveLor.Installer.Tests
             string dump = File.ReadAllText(Array.FindLast(lines, delegate (string line) { return line.StartsWith("  File: "); }).Substring(8));
             Assert.Contains("\"Version\"=\"7.0.0.0\"", dump.Substring(dump.IndexOf(@"BEGIN REGISTRY DUMP: ""HKEY_LOCAL_MACHINE\Software\Obrefen""")));
             Assert.Contains(@"BEGIN REGISTRY DUMP: ""HKEY_LOCAL_MACHINE\Software\Oracle""" + Environment.NewLine + "Registry key not found", dump);
+        }
+
+        [Fact]
+        public void ASecondLogOfAFeatureInTheSameMinuteKeepsTheFirst()
+        {
+            InstallerLog first = new InstallerLog("Twice");
+            first.WriteLine("first line");
+            new InstallerLog("Twice");
+            Assert.Contains("first line", File.ReadAllText(first.LogFilePath));
+        }
+
+        [Fact]
+        public void RunCommandReadsALargeStandardErrorToTheEnd()
+        {
+            int code = -1;
+            Thread run = new Thread(delegate() { code = IU.RunCommand("/bin/sh", "-c \"head -c 200000 /dev/zero >&2\""); });
+            run.IsBackground = true;
+            run.Start();
+            Assert.True(run.Join(60000));
+            Assert.Equal(0, code);
         }
 
         [Fact]

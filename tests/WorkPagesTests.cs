@@ -167,6 +167,27 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
+        public void LegacyCleaner60ThatCannotMakeTheSettingsBackupKeepsTheOldRelease()
+        {
+            string backup = Path.Combine(Directory.GetDirectoryRoot(GD.InstallDirectory), "CalveLorBackup");
+            // A file stands where the settings' backup folder goes.
+            Directory.CreateDirectory(backup);
+            File.WriteAllText(Path.Combine(backup, GD.UpgradeBackupDirectoryName), "");
+            File.WriteAllText(Path.Combine(GD.InstallDirectory, "Old.dll"), "");
+            GD.PreviousVersion = "6.0.3";
+            try
+            {
+                Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Upgrade, "LegacyCleaner60");
+                Assert.Equal(1620, StatusCode.Instance.Code);
+                Assert.True(File.Exists(Path.Combine(GD.InstallDirectory, "Old.dll")));
+            }
+            finally
+            {
+                Directory.Delete(backup, true);
+            }
+        }
+
+        [Fact]
         public void ProductInstallInstallsTheProductAndRecordsTheInstallation()
         {
             string gacFile = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("CALVELOR_STUBS_LOG")), "gac/Obrefen.CalveLor.Rms.StringManager.dll");
@@ -275,6 +296,13 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(":8090:", site.Properties["ServerBindings"].Value);
             Assert.Equal("RepositoryServiceHome.aspx", site.Properties["DefaultDoc"].Value);
             Assert.Equal(GD.InstallDirectory + @"\rms", site.Children.Find("Root", "IIsWebVirtualDir").Properties["Path"].Value);
+        }
+
+        [Fact]
+        public void ANewFtpSiteTakesTheFirstFreeId()
+        {
+            Build(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "ProductConfigure");
+            Assert.Equal(2, typeof(ProductConfigure).GetMethod("GenerateFtpInstanceId", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sheet.Pages[0], null));
         }
 
         [Fact]
