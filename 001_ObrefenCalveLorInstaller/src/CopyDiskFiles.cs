@@ -57,12 +57,12 @@ namespace Obrefen.CalveLor.Installer
             // exception thrown by DoWork arrives here as e.Error rather than as a result.
             if (e.Cancelled)
             {
-                result = 1610;
+                result = StatusCode.Canceled;
                 LOG.WriteLine("RunWorkerCompleted: Cancelled");
             }
             else if (e.Error != null)
             {
-                result = 1620;
+                result = StatusCode.Failed;
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.ToString());
             }
@@ -97,26 +97,26 @@ namespace Obrefen.CalveLor.Installer
             // without re-enabling them.
             switch (result)
             {
-                case 0:
-                    StatusCode.Instance.Code = 0;
+                case StatusCode.Success:
+                    StatusCode.Instance.Code = StatusCode.Success;
                     EnableAllWizardButtons(true);
                     PressButton(WizardButtons.Next);
                     break;
 
-                case 1610:
-                    StatusCode.Instance.Code = 1610;
+                case StatusCode.Canceled:
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     EnableAllWizardButtons(true);
                     SetActivePage("Finish");
                     break;
 
-                case 1620:
-                    StatusCode.Instance.Code = 1620;
+                case StatusCode.Failed:
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     SetActivePage("Finish");
                     break;
 
                 // Any other code is treated as a failure.
                 default:
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                     LOG.WriteLine(StatusCode.Instance.Message);
                     SetActivePage("Finish");
@@ -149,7 +149,7 @@ namespace Obrefen.CalveLor.Installer
                 // RunWorkerAsync throws this when the worker is already busy; that is treated as a
                 // failure.
                 LOG.WriteLine(ex.ToString());
-                StatusCode.Instance.Code = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 SetActivePage("Finish");
             }
 
@@ -358,7 +358,7 @@ namespace Obrefen.CalveLor.Installer
             // 1620.
             if (promptResult == DialogResult.Cancel)
             {
-                ea.Result = 1610;
+                ea.Result = StatusCode.Canceled;
             }
             else
             {

@@ -90,7 +90,7 @@ namespace Obrefen.CalveLor.Installer
             // goes to Finish without removal.
             switch (result)
             {
-                case 0:      // Success
+                case StatusCode.Success:
                     StatusCode.Instance.Code = Constants.ERROR_SUCCESS;
                     EnableAllWizardButtons(true);
                     PressButton(WizardButtons.Next);

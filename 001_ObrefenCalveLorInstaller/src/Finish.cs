@@ -108,13 +108,13 @@ namespace Obrefen.CalveLor.Installer
 			{
 				// Status 1610 is treated as a user cancel here. It skips the XML save and the
 				// diagnostic dumps, and removal never saves XML.
-				if( (GD.InstallationMode != GlobalData.InstallMode.Uninstall) && (SC.Code != 1610) )
+				if( (GD.InstallationMode != GlobalData.InstallMode.Uninstall) && (SC.Code != StatusCode.Canceled) )
 				{
 					// Save global data to XML
 					GD.SaveToXml( LOG, IU );
 				}
 
-				if( SC.Code != 1610 )
+				if( SC.Code != StatusCode.Canceled )
 				{
 					LOG.LogDriveInfo();
 					LOG.LogEnvironmentVariables();
@@ -132,7 +132,7 @@ namespace Obrefen.CalveLor.Installer
 				// below appear in the order they are assigned.
 				richTextBox1.Clear();
 
-				if( SC.Code == 0 )
+				if( SC.Code == StatusCode.Success )
 				{
 					LOG.WriteLine("****************************************");
 					LOG.WriteLine("***   Installation successful.");
@@ -167,7 +167,7 @@ namespace Obrefen.CalveLor.Installer
 
 					richTextBox1.Refresh();
 				}
-				else if( SC.Code == 1610 )
+				else if( SC.Code == StatusCode.Canceled )
 				{
 					LOG.WriteLine("****************************************");
 					LOG.WriteLine("***   Installation Canceled by user");

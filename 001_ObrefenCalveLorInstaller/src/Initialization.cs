@@ -110,7 +110,7 @@ namespace Obrefen.CalveLor.Installer
             catch (System.InvalidOperationException ioex)
             {
                 LOG.WriteLine(ioex.ToString());
-                Support.StatusCode.Instance.Code = 1620;
+                Support.StatusCode.Instance.Code = Support.StatusCode.Failed;
                 SetActivePage("Finish");
             }
 
@@ -151,7 +151,7 @@ namespace Obrefen.CalveLor.Installer
                         RM.GetString("IDS_INIT_CALVELOR_EXISTS"),
                         RM.GetString("IDS_INIT_CALVELOR_EXISTS_ACTION"),
                         true));
-                result = 1640;
+                result = Support.StatusCode.PrerequisitesMissing;
             }
             // When the upgrade check above fails, result is already 1640. That skips reading the
             // version, choosing the install folder and CheckPrerequisites, so the single "exists"
@@ -256,12 +256,12 @@ namespace Obrefen.CalveLor.Installer
             // created, arrive here as e.Error and become 1620.
             if (e.Cancelled)
             {
-                result = 1610;
+                result = Support.StatusCode.Canceled;
                 LOG.WriteLine("RunWorkerCompleted: Cancelled");
             }
             else if (e.Error != null)
             {
-                result = 1620;
+                result = Support.StatusCode.Failed;
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.ToString());
             }
@@ -297,16 +297,16 @@ namespace Obrefen.CalveLor.Installer
             // Next. Those failures are carried only by StatusRecords.
             switch (result)
             {
-                case 1610:
-                    Support.StatusCode.Instance.Code = 1610;
+                case Support.StatusCode.Canceled:
+                    Support.StatusCode.Instance.Code = Support.StatusCode.Canceled;
                     SetActivePage("Finish");
                     break;
-                case 1620:
-                    Support.StatusCode.Instance.Code = 1620;
+                case Support.StatusCode.Failed:
+                    Support.StatusCode.Instance.Code = Support.StatusCode.Failed;
                     SetActivePage("Finish");
                     break;
                 default:
-                    Support.StatusCode.Instance.Code = 0;
+                    Support.StatusCode.Instance.Code = Support.StatusCode.Success;
                     break;
             }
 
@@ -421,7 +421,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Every check above runs even after an earlier one fails, so the user sees all
             // problems at once. Any non-zero count collapses to 1640.
-            return (error != 0) ? 1640 : 0;
+            return (error != 0) ? Support.StatusCode.PrerequisitesMissing : 0;
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace Obrefen.CalveLor.Installer
                 LOG.WriteLine("Early Exit: Bad OS");
                 LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
 
-                return 1640;
+                return Support.StatusCode.PrerequisitesMissing;
             }
             #endregion
             this.ShowSuccessMessage("IDS_INIT_DOT_NET");
@@ -757,7 +757,7 @@ namespace Obrefen.CalveLor.Installer
                             true));
                     LOG.WriteLine("Early Exit, FFPM-APP and Express are not supported on installed OS.");
                     LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
-                    return 1640;
+                    return Support.StatusCode.PrerequisitesMissing;
                 }
             }
             #endregion
@@ -775,7 +775,7 @@ namespace Obrefen.CalveLor.Installer
                     }
                     else
                     {
-                        error = 1640;
+                        error = Support.StatusCode.PrerequisitesMissing;
                         LOG.WriteLine("Prerequisite Missing: Error: No XP Configurations.");
                         // Inserted at index 0 so this error is listed before every other record.
                         Support.StatusCode.Instance.StatusRecords.Insert(0,

@@ -132,13 +132,13 @@ namespace Obrefen.CalveLor.Installer
             // 1620 on error, otherwise the int DoWork stored.
             if (e.Cancelled)
             {
-                result = 1610;
+                result = StatusCode.Canceled;
                 LOG.WriteLine("RunWorkerCompleted: Cancelled");
             }
             else
                 if (e.Error != null)
                 {
-                    result = 1620;
+                    result = StatusCode.Failed;
                     LOG.WriteLine(@"RunWorkerCompleted: Error: " + e.Error.Message);
                     LOG.WriteLine(@"RunWorkerCompleted: Error: " + e.Error);
                 }
@@ -175,15 +175,15 @@ namespace Obrefen.CalveLor.Installer
         {
             switch (result)
             {
-                case 0: // Success
-                    StatusCode.Instance.Code = 0;
+                case StatusCode.Success:
+                    StatusCode.Instance.Code = StatusCode.Success;
                     EnableAllWizardButtons(true);
                     Cursor = Cursors.Default;
                     // In Abort mode a successful run still ends the wizard at Finish with status
                     // 1620. Every other mode moves on with Next.
                     if (GD.InstallationMode == GlobalData.InstallMode.Abort)
                     {
-                        StatusCode.Instance.Code = 1620;
+                        StatusCode.Instance.Code = StatusCode.Failed;
                         SetActivePage("Finish");
                     }
                     else
@@ -192,22 +192,22 @@ namespace Obrefen.CalveLor.Installer
                     }
                     break;
 
-                case 1610: // Cancelled
-                    StatusCode.Instance.Code = 1610;
+                case StatusCode.Canceled:
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     EnableAllWizardButtons(true);
                     Cursor = Cursors.Default;
                     SetActivePage("Finish");
                     break;
 
-                case 1620: // Error
-                    StatusCode.Instance.Code = 1620;
+                case StatusCode.Failed:
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     EnableAllWizardButtons(true);
                     Cursor = Cursors.Default;
                     SetActivePage("Finish");
                     break;
 
-                case 1650: // Reboot
-                    StatusCode.Instance.Code = 1650;
+                case StatusCode.RebootRestart:
+                    StatusCode.Instance.Code = StatusCode.RebootRestart;
                     StatusCode.Instance.Message = @"FinalizeWork: Reboot - Restart In Progress";
                     EnableAllWizardButtons(true);
                     Cursor = Cursors.Default;
@@ -215,7 +215,7 @@ namespace Obrefen.CalveLor.Installer
                     break;
 
                 default:
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     StatusCode.Instance.Message = @"Invalid Return Code, Send Log To Development For Analysis.";
                     LOG.WriteLine(StatusCode.Instance.Message);
                     EnableAllWizardButtons(true);
@@ -258,7 +258,7 @@ namespace Obrefen.CalveLor.Installer
                 catch (InvalidOperationException ex)
                 {
                     LOG.WriteLine(ex.ToString());
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("Finish");
                 }
@@ -310,11 +310,11 @@ namespace Obrefen.CalveLor.Installer
             this.ProgressBarReset(3000);
         
             // Back up before removing - critical steps
-            if (this.BackupUserData() == 1620)
+            if (this.BackupUserData() == StatusCode.Failed)
             {
                 // Only a 1620 return stops the run; any other value lets every removal step below
                 // proceed.
-                e.Result = 1620;
+                e.Result = StatusCode.Failed;
                 LOG.WriteLine("ERROR: Unable to back up user data!!!" );
                 LOG.WriteLine("Early Exit");
                 LOG.TraceExit(MethodInfo.GetCurrentMethod());
@@ -1307,7 +1307,7 @@ namespace Obrefen.CalveLor.Installer
             catch (Exception ex)
             {
                 LOG.WriteLine(@"Exception creating upgrade backup directory: {0}", ex.ToString());
-                RetValue = 1620;
+                RetValue = StatusCode.Failed;
             }
             #endregion
             #region ClientNewRepository

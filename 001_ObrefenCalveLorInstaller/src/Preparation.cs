@@ -373,7 +373,7 @@ namespace Obrefen.CalveLor.Installer
 
                     // 3010 is the Windows "success, reboot required" code. It only flags a reboot;
                     // any other code is just logged.
-                    if (p.ExitCode == 3010)
+                    if (p.ExitCode == StatusCode.RebootRequired)
                         GD.RebootRequired = true;
 
                     p.Close();
@@ -490,7 +490,7 @@ namespace Obrefen.CalveLor.Installer
 
                     LOG.WriteLine("  Exit code: " + p.ExitCode);
 
-                    if (p.ExitCode == 3010)
+                    if (p.ExitCode == StatusCode.RebootRequired)
                         GD.RebootRequired = true;
 
                     p.Close();

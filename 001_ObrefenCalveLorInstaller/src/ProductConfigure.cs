@@ -85,13 +85,13 @@ namespace Obrefen.CalveLor.Installer
             if (e.Cancelled)
             {
                 // User initiated cancel.
-                result = 1610;
+                result = StatusCode.Canceled;
                 LOG.WriteLine("RunWorkerCompleted: Cancelled");                       
             }
             else if (e.Error != null)
             {
                 // Runtime caught exception.
-                result = 1620;
+                result = StatusCode.Failed;
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.ToString());
             }
@@ -128,27 +128,27 @@ namespace Obrefen.CalveLor.Installer
             // Finish rather than into the full uninstall.
             switch (result)
             {
-                case 0:
-                    StatusCode.Instance.Code = 0;
+                case StatusCode.Success:
+                    StatusCode.Instance.Code = StatusCode.Success;
                     // The buttons were disabled in SetActive, so they are enabled again before
                     // Next is pressed automatically.
                     EnableAllWizardButtons(true);
                     PressButton(WizardButtons.Next);
                     break;
-                case 1610:
-                    StatusCode.Instance.Code = 1610;
+                case StatusCode.Canceled:
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     EnableAllWizardButtons(true);
                     SetActivePage("Finish");
                     break;
-                case 1620:
-                    StatusCode.Instance.Code = 1620;
+                case StatusCode.Failed:
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     // On failure the installation mode is switched so that ProductRemove undoes
                     // everything. The wizard buttons stay disabled on this path.
                     GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("ProductRemove");
                     break;
                 default:
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                     LOG.WriteLine(StatusCode.Instance.Message);
                     SetActivePage("Finish");
@@ -177,7 +177,7 @@ namespace Obrefen.CalveLor.Installer
             catch (InvalidOperationException exc)
             {
                 LOG.WriteLine(exc.ToString());
-                StatusCode.Instance.Code = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 GD.InstallationMode = GlobalData.InstallMode.Abort;
                 SetActivePage("ProductRemove");
             }
@@ -336,8 +336,8 @@ namespace Obrefen.CalveLor.Installer
                 // before the result is reported.
                 LOG.WriteLine("Indeterminate Configuration Mode in Product Configure.");
                 LOG.LogWarning("Indeterminate Configuration Mode in Product Configure.");
-                StatusCode.Instance.Code = 1620;
-                result = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
+                result = StatusCode.Failed;
             }
 
             // COM registration, event log tuning and restore run for every configuration,

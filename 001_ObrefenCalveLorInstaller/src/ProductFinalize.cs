@@ -48,12 +48,12 @@ namespace Obrefen.CalveLor.Installer
 
             if (e.Cancelled)
             {
-                result = 1610; // User Cancelled
+                result = StatusCode.Canceled; // User Cancelled
                 LOG.WriteLine("RunWorkerCompleted: Cancelled");
             }
             else if (e.Error != null)
             {
-                result = 1620; // General Installation Errors
+                result = StatusCode.Failed; // General Installation Errors
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.ToString());
             }
@@ -84,32 +84,32 @@ namespace Obrefen.CalveLor.Installer
         {
             switch (result)
             {
-                case 0:
+                case StatusCode.Success:
                     // Success
-                    StatusCode.Instance.Code = 0;
+                    StatusCode.Instance.Code = StatusCode.Success;
                     this.EnableAllWizardButtons(true);
                     if (GD.InstallationMode == GlobalData.InstallMode.Abort)
                     {
-                        StatusCode.Instance.Code = 1620;
+                        StatusCode.Instance.Code = StatusCode.Failed;
                         this.SetActivePage("Finish");
                     }
                     else
                         this.PressButton(WizardButtons.Next);
                     break;
 
-                case 1610:	// ERROR_INSTALL_USEREXIT
-                    StatusCode.Instance.Code = 1610;
+                case StatusCode.Canceled:	// ERROR_INSTALL_USEREXIT
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     this.EnableAllWizardButtons(true);
                     this.SetActivePage("Finish");
                     break;
 
-                case 1620:	// ERROR_INSTALL_SERVICE_FAILURE, General
-                    StatusCode.Instance.Code = 1620;
+                case StatusCode.Failed:	// ERROR_INSTALL_SERVICE_FAILURE, General
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     this.SetActivePage("Finish");
                     break;
 
                 default:	// General Error.  Should never see
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                     LOG.WriteLine(StatusCode.Instance.Message);
                     this.SetActivePage("Finish");
@@ -142,7 +142,7 @@ namespace Obrefen.CalveLor.Installer
             catch (InvalidOperationException ex)
             {
                 LOG.WriteLine(ex.ToString());
-                StatusCode.Instance.Code = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 GD.InstallationMode = GlobalData.InstallMode.Abort;
                 this.SetActivePage("ProductRemove");
             }

@@ -52,12 +52,12 @@ namespace Obrefen.CalveLor.Installer
             int finalResult = 0;
             if (e.Cancelled) 
             {
-                finalResult = 1610;
+                finalResult = StatusCode.Canceled;
                 LOG.WriteLine("RunWorkerCompleted: Cancelled");
             }
             else if(e.Error != null) 
             {
-                finalResult = 1620;
+                finalResult = StatusCode.Failed;
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.ToString());
             }
@@ -91,9 +91,9 @@ namespace Obrefen.CalveLor.Installer
         {
             switch (result)
             {
-                case 0:
+                case StatusCode.Success:
                     {
-                        StatusCode.Instance.Code = 0;
+                        StatusCode.Instance.Code = StatusCode.Success;
                         // RebootRequired is set after success, after an error and after an unknown
                         // code, but not after a user cancel.
                         GD.RebootRequired = true;
@@ -123,7 +123,7 @@ namespace Obrefen.CalveLor.Installer
                         // every step succeeded. Every other mode advances with Next.
                         if (GD.InstallationMode == GlobalData.InstallMode.Abort) 
                         {
-                            StatusCode.Instance.Code = 1620;
+                            StatusCode.Instance.Code = StatusCode.Failed;
                             SetActivePage("Finish");
                         }
                         else 
@@ -134,16 +134,16 @@ namespace Obrefen.CalveLor.Installer
 
                         break;
                     }
-                case 1610://User Cancelled
+                case StatusCode.Canceled://User Cancelled
                     {
-                        StatusCode.Instance.Code = 1610;
+                        StatusCode.Instance.Code = StatusCode.Canceled;
                         EnableAllWizardButtons(true); 
                         SetActivePage("Finish");
                         break;
                     }
-                case 1620:
+                case StatusCode.Failed:
                     {
-                        StatusCode.Instance.Code = 1620;
+                        StatusCode.Instance.Code = StatusCode.Failed;
                         GD.RebootRequired = true;
                         SetActivePage("Finish");
                         break;
@@ -151,7 +151,7 @@ namespace Obrefen.CalveLor.Installer
                 // Reached for any worker result other than 0, 1610 or 1620.
                 default:
                     {
-                        StatusCode.Instance.Code = 1620;
+                        StatusCode.Instance.Code = StatusCode.Failed;
                         StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                         LOG.WriteLine(StatusCode.Instance.Message);
                         GD.RebootRequired = true;
@@ -210,7 +210,7 @@ namespace Obrefen.CalveLor.Installer
                 {
                     // Removal confirmation was canceled by the user
                     LOG.WriteLine("User selected NO to remove product.");
-                    StatusCode.Instance.Code = 1610;
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     SetActivePage("Finish");
                     LOG.WriteLine("Early Exit #1");
                     LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
@@ -237,7 +237,7 @@ namespace Obrefen.CalveLor.Installer
                 catch (InvalidOperationException ex)
                 {
                     LOG.WriteLine(ex.ToString());
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     GD.InstallationMode = GlobalData.InstallMode.Abort;
                     SetActivePage("Finish");
                 }

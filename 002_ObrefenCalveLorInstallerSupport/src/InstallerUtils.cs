@@ -1337,7 +1337,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
             // 1610 marks that a cancel was already confirmed. When it is set, no second prompt
             // appears and the method returns false.
-            if (SC.Code != 1610)
+            if (SC.Code != StatusCode.Canceled)
             {
                 DialogResult result = MessageBox.Show(cancel,
                     GD.ProductInstallerName, MessageBoxButtons.YesNo,
@@ -1345,7 +1345,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
                 if (result == DialogResult.Yes)
                 {
-                    SC.Code = 1610;
+                    SC.Code = StatusCode.Canceled;
 
                     LOG.WriteLine(@"User selected to cancel.");
                     returnValue = false;
@@ -1353,7 +1353,7 @@ namespace Obrefen.CalveLor.Installer.Support
                 else
                 {
                     LOG.WriteLine(@"User change their mind. Not canceling.");
-                    SC.Code = 0;
+                    SC.Code = StatusCode.Success;
                     returnValue = true;
                 }
             }
@@ -1637,7 +1637,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     LOG.WriteLine(@" Controller mode = CalveLor EX.");
                     break;
                 default:
-                    SC.Code = 1620;
+                    SC.Code = StatusCode.Failed;
                     LOG.WriteLine(@" Controller mode = Unknown.");
                     throw new ArgumentOutOfRangeException(Resources.IDS_ERROR_FATALINIT);
             }
@@ -1770,7 +1770,7 @@ namespace Obrefen.CalveLor.Installer.Support
             {
                 LOG.WriteLine(ex.ToString());
                 // 1620 is the same value used elsewhere in this class for failures.
-                returnValue = 1620;
+                returnValue = StatusCode.Failed;
             }
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
@@ -2519,7 +2519,7 @@ namespace Obrefen.CalveLor.Installer.Support
             if ((file ?? string.Empty).IndexOf('"') >= 0 || (subKey ?? string.Empty).IndexOf('"') >= 0)
             {
                 LOG.WriteLine(@"Key or file name contains a quote, export skipped.");
-                returnValue = 1620;
+                returnValue = StatusCode.Failed;
             }
             else
             {
@@ -2530,7 +2530,7 @@ namespace Obrefen.CalveLor.Installer.Support
                 // Confirm file exists.
                 if (File.Exists(file) == false)
                 {
-                    returnValue = 1620;
+                    returnValue = StatusCode.Failed;
                 }
             }
 
@@ -2559,7 +2559,7 @@ namespace Obrefen.CalveLor.Installer.Support
             }
             else
             {
-                returnValue = 1620;
+                returnValue = StatusCode.Failed;
             }
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());

@@ -203,7 +203,7 @@ namespace Obrefen.CalveLor.Installer.LicenseTool
                 LOG.WriteLine("ERROR: During edit license.");
                 LOG.WriteLine(ex.ToString());
 
-                StatusCode.Instance.Code = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 StatusCode.Instance.Message = ex.ToString();
 
                 // go to finish page

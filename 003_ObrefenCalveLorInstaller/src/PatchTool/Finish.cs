@@ -41,7 +41,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool {
 
 	    // Code 0 counts as success and 1610 as a user cancel; any other code falls to the failure
 	    // branch.
-	    if (StatusCode.Instance.Code == 0) {
+	    if (StatusCode.Instance.Code == StatusCode.Success) {
 
 		LOG.WriteLine("****************************************");
 		LOG.WriteLine("***   Patch Successful.");
@@ -77,7 +77,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool {
 		GD.SaveToXml(LOG, IU);
 
 	    }
-	    else if (StatusCode.Instance.Code == 1610) {
+	    else if (StatusCode.Instance.Code == StatusCode.Canceled) {
 		LOG.WriteLine("****************************************");
 		LOG.WriteLine("***   Patch Canceled by user");
 		LOG.WriteLine("****************************************");

@@ -160,7 +160,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
                 default:
                     // An unknown Feature value sets status code 1620 and throws with the same
                     // fatal-init text as a missing ini.
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     LOG.WriteLine(" Controller mode = Unknown.");
                     throw new FileNotFoundException(Resources.IDS_ERROR_FATALINIT);
             }

@@ -69,12 +69,12 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 
 			if (e.Cancelled)
 			{
-				finalResult = 1610;
+				finalResult = StatusCode.Canceled;
 				this.LOG.WriteLine("RunWorkerCompleted: Cancelled");
 			}
 			else if (e.Error != null)
 			{
-				finalResult = 1620;
+				finalResult = StatusCode.Failed;
 				this.LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
 				this.LOG.WriteLine("RunWorkerCompleted: Error: " + e.Error.ToString());
 			}
@@ -103,18 +103,18 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		{
 			switch (result)
 			{
-				case 1610:
-					StatusCode.Instance.Code = 1610;
+				case StatusCode.Canceled:
+					StatusCode.Instance.Code = StatusCode.Canceled;
 					this.SetActivePage("Finish");
 					break;
 
-				case 1620:
-					StatusCode.Instance.Code = 1620;
+				case StatusCode.Failed:
+					StatusCode.Instance.Code = StatusCode.Failed;
 					this.SetActivePage("Finish");
 					break;
 
 				default:
-					StatusCode.Instance.Code = 0;
+					StatusCode.Instance.Code = StatusCode.Success;
 					break;
 			}
 
@@ -143,7 +143,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			catch (InvalidOperationException wx)
 			{
 				this.LOG.WriteLine(wx.ToString());
-				StatusCode.Instance.Code = 1620;
+				StatusCode.Instance.Code = StatusCode.Failed;
 				GD.InstallationMode = GlobalData.InstallMode.Abort;
 				this.SetActivePage("Finish");
 			}
@@ -629,7 +629,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 						this.LOG.WriteLine("Exception Message: " + wx.Message);
 						this.LOG.WriteLine(wx.ToString());
 						MessageBox.Show(Resources.IDS_SCANNERERROR, "Scanner Run Installer", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-						returnCode = 1620;
+						returnCode = StatusCode.Failed;
 					}
 				}
 
@@ -648,7 +648,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				{
 					this.LOG.WriteLine("ERROR: Scanner patch did not install or was Canceled by user.");
 					MessageBox.Show(Resources.IDS_SCANNERERROR, "Scanner MsiQueryProductState", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-					returnCode = 1620;
+					returnCode = StatusCode.Failed;
 				}
 
 				// Remove scanner application shortcuts...
@@ -1145,7 +1145,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			{
 				this.LOG.WriteLine("Error running sql patch script");
 				this.LOG.WriteLine("Exception: " + x);
-				returnCode = 1620;
+				returnCode = StatusCode.Failed;
 				GD.RebootRequired = true;
 			}
 
