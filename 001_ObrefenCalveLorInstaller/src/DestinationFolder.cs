@@ -187,7 +187,7 @@ namespace Obrefen.CalveLor.Installer
                         drive = d.RootDirectory.Root.ToString();
                         // Bytes to MB, e.g. 5,368,709,120 bytes gives 5,120.0. Only fixed drives
                         // are listed, so a need on any other root is never charged.
-                        available = ((double)d.AvailableFreeSpace) / (1024.0 * 1024.0);
+                        available = ((double)d.AvailableFreeSpace) / Constants.Megabyte;
                         driveList.Add(drive, available);
                         LOG.WriteLine("Drive: {0} Available: {1,14} MB", drive, available.ToString("N", nfi));
                 }
@@ -206,7 +206,7 @@ namespace Obrefen.CalveLor.Installer
             if (driveList.TryGetValue(drive, out available))
             {
                 // The administration tool is charged a flat 50 MB on its drive.
-                driveList[drive] = available - 50;
+                driveList[drive] = available - Constants.DSCpaCps;
                 LOG.WriteLine("CpaCps: {0} Remaining: {1,14} MB", drive, available.ToString("N", nfi));
             }
 
@@ -317,7 +317,7 @@ namespace Obrefen.CalveLor.Installer
             LOG.TraceEnter(MethodBase.GetCurrentMethod());
 
             // initial disk space requirements in megabytes
-            diskSpaceFixed = 10;
+            diskSpaceFixed = Constants.DSInstaller;
             diskSpaceStaging = 0;
             diskSpaceConfiguration = 0;
             // Temp is the largest single need, not a sum: with the database and Acrobat selected
@@ -329,64 +329,64 @@ namespace Obrefen.CalveLor.Installer
             {
                 if (GD.IsAProcessManagerConfig)
                 {
-                    diskSpaceConfiguration += 550;
+                    diskSpaceConfiguration += Constants.DSProcessManager;
                 }
                 else if (GD.IsAMakeReadyConfig)
                 {
-                    diskSpaceConfiguration += 500;
+                    diskSpaceConfiguration += Constants.DSMakeReady;
                 }
                 else if (GD.IsAWebConfig)
                 {
-                    diskSpaceConfiguration += 400;
+                    diskSpaceConfiguration += Constants.DSWebServices;
                 }
                 else if (GD.IsAExpressConfig)
                 {
-                    diskSpaceConfiguration += 400;
+                    diskSpaceConfiguration += Constants.DSExpress;
                 }
                 else if (GD.IsAStandaloneRemoteClientConfig)
                 {
-                    diskSpaceConfiguration += 200;
+                    diskSpaceConfiguration += Constants.DSRemoteClients;
                 }
                 else if (GD.IsAPrintManagerAppConfig || GD.IsAPrintManagerConfig)
                 {
-                    diskSpaceConfiguration += 200;
+                    diskSpaceConfiguration += Constants.DSPrintManagerApp;
                 }
                 else if (GD.IsAStandaloneRmsConfig)
                 {
-                    diskSpaceConfiguration += 50;
+                    diskSpaceConfiguration += Constants.DSRMSServer;
                 }
             }
             // other disk space requirements
             if ((GD.DatabaseConfigurationMode != GlobalData.DatabaseConfigMode.None) &&
                 (GD.DatabaseConfigurationMode == GlobalData.DatabaseConfigMode.NewInstall))
             {
-                diskSpaceFixed += 1;
-                diskSpaceStaging += 650;
-                diskSpaceConfiguration += 2500;
-                diskSpaceTemp = Math.Max(diskSpaceTemp, 500);
+                diskSpaceFixed += Constants.DSOraFixed;
+                diskSpaceStaging += Constants.DSOraStaging;
+                diskSpaceConfiguration += Constants.DSOraInstall;
+                diskSpaceTemp = Math.Max(diskSpaceTemp, Constants.DSOraTemp);
             }
             if (GD.CmsConfiguration == GlobalData.CMSConfig.Server)
             {
-                diskSpaceFixed += 300;
+                diskSpaceFixed += Constants.DSSqlExpress;
                 diskSpaceFixed += 600;
                 diskSpaceTemp = Math.Max(diskSpaceTemp, 300);
             }
             if (GD.ScannerSelection.Type == GlobalData.ScannerType.FireStar112 ||
                 GD.ScannerSelection.Type == GlobalData.ScannerType.FireStar16)
             {
-                diskSpaceFixed += 90;
+                diskSpaceFixed += Constants.DSScannerOption;
                 diskSpaceTemp = Math.Max(diskSpaceTemp, 150);
             }
             if (GD.InstallAcrobat)
             {
-                diskSpaceFixed += 1400;
-                diskSpaceStaging += 600;
+                diskSpaceFixed += Constants.DSAcrobat;
+                diskSpaceStaging += Constants.DSAcrobatStaging;
                 diskSpaceTemp = Math.Max(diskSpaceTemp, 300);
             }
             if (GD.InstallWindowsServicePack)
             {
-                diskSpaceFixed += 500;
-                diskSpaceStaging += 500;
+                diskSpaceFixed += Constants.DSWindowsSP;
+                diskSpaceStaging += Constants.DSWindowsSP;
                 diskSpaceTemp = Math.Max(diskSpaceTemp, 300);
             }
 
