@@ -169,7 +169,7 @@ namespace Obrefen.CalveLor.Installer.Support
         public struct StatusRecord : IComparable<StatusRecord>
         {
             string _message;
-            string _infoMessage;
+            string _actionMessage;
             Icon _iconId;
             bool _exitOnError;
 
@@ -177,7 +177,7 @@ namespace Obrefen.CalveLor.Installer.Support
             {
                 _iconId = iconID;
                 _message = message;
-                _infoMessage = actionMessage;
+                _actionMessage = actionMessage;
                 _exitOnError = exitOnError;
             }
 
@@ -237,8 +237,8 @@ namespace Obrefen.CalveLor.Installer.Support
 
             public string ActionMessage
             {
-                get { return _infoMessage; }
-                set { _infoMessage = value; }
+                get { return _actionMessage; }
+                set { _actionMessage = value; }
             }
 
             public Icon IconId
