@@ -114,17 +114,17 @@ namespace Obrefen.CalveLor.Installer.Support
             int oracleExists = 0;
             int maxChecks = 4;
             int discoveries = 0;
-            RegistryKey reqKey = null;
+            RegistryKey softwareKey = null;
             string oracleHome = null;
 
             #region Look for registry key to show that Oracle is installed.
 
             try
             {
-                reqKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE");
-                if (reqKey.OpenSubKey("ORACLE") != null)
+                softwareKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE");
+                if (softwareKey.OpenSubKey("ORACLE") != null)
                 {
-                    reqKey.Close();
+                    softwareKey.Close();
 
                     LOG.WriteLine(@"Registry key exists: HKLM\SOFTWARE\ORACLE");
                     discoveries++;
@@ -181,17 +181,17 @@ namespace Obrefen.CalveLor.Installer.Support
             {
                 if (oracleHome != null)
                 {
-                    string temp = oracleHome + @"\bin\oci.dll";
-                    LOG.WriteLine(@"Checking for file: {0}", temp);
+                    string ociDllPath = oracleHome + @"\bin\oci.dll";
+                    LOG.WriteLine(@"Checking for file: {0}", ociDllPath);
 
-                    if (File.Exists(temp))
+                    if (File.Exists(ociDllPath))
                     {
-                        LOG.WriteLine(@"File Exists: {0}", temp);
+                        LOG.WriteLine(@"File Exists: {0}", ociDllPath);
                         discoveries++;
                     }
                     else
                     {
-                        LOG.WriteLine(@"File Does Not Exist: {0}", temp);
+                        LOG.WriteLine(@"File Does Not Exist: {0}", ociDllPath);
                     }
                 }
             }
@@ -240,7 +240,7 @@ namespace Obrefen.CalveLor.Installer.Support
             else if (discoveries != 0)
             {
                 LOG.WriteLine(@"Oracle is partially installed and in an indeterminate state.");
-                oracleExists = 2;
+                oracleExists = DatabaseStatus.DATABASE_UNK;
             }
             else
             {
@@ -286,7 +286,7 @@ namespace Obrefen.CalveLor.Installer.Support
                 if (discoveriesAlternate > 0)
                 {
                     LOG.WriteLine(@"Oracle is partially installed and in an indeterminate state.");
-                    oracleExists = 2;
+                    oracleExists = DatabaseStatus.DATABASE_UNK;
                 }
                 else
                 {
@@ -437,7 +437,7 @@ namespace Obrefen.CalveLor.Installer.Support
             try
             {
                 // Get the path and file from the special folders.
-                NativeMethods.SHGetFolderPath(IntPtr.Zero, csidl, IntPtr.Zero, 0, path);
+                NativeMethods.SHGetFolderPath(IntPtr.Zero, csidl, IntPtr.Zero, Constants.ShgfpTypeCurrent, path);
                 LOG.WriteLine(@"  Item: {0}", item);
                 LOG.WriteLine(@"  Path: {0}", path);
 
@@ -500,7 +500,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     if (disable)
                     {
                         // Setting this to 4 (disabled) will prevent the service from restarting
-                        RegistrySetValue(HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\" + serviceName, @"Start", 4);
+                        RegistrySetValue(HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\" + serviceName, @"Start", Constants.ServiceStartDisabled);
 
                         // Delete the failure recovery actions.
                         RegistryDeleteSubKeyTree(HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\" + serviceName + @"\FailureActions");
@@ -582,7 +582,7 @@ namespace Obrefen.CalveLor.Installer.Support
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 
-            int done = 0;
+            int secondsWaited = 0;
             StringBuilder sb = new StringBuilder(string.Empty);
             try
             {
@@ -609,12 +609,12 @@ namespace Obrefen.CalveLor.Installer.Support
                         // This check will prevent closing the app with a harsh stop if it is
                         // just waiting for something from the user to conclude before closing.
                         // Should exit in about 1 second.
-                        done = 0;
-                        // Each wait is 3 seconds, and done counts seconds, so this waits up to
-                        // about 183 seconds before a second Kill.
-                        while (!p.WaitForExit(3000) && done < 180)
+                        secondsWaited = 0;
+                        // Each wait is 3 seconds, so this waits up to about 183 seconds before a
+                        // second Kill.
+                        while (!p.WaitForExit(3000) && secondsWaited < 180)
                         {
-                            done += 3;
+                            secondsWaited += 3;
                         }
                         if (!p.HasExited)
                         {
@@ -633,10 +633,10 @@ namespace Obrefen.CalveLor.Installer.Support
                     }
 
                     // Should exit in about 1 second.
-                    done = 0;
-                    while (!p.WaitForExit(3000) && done < 180)
+                    secondsWaited = 0;
+                    while (!p.WaitForExit(3000) && secondsWaited < 180)
                     {
-                        done += 3;
+                        secondsWaited += 3;
                     }
                     if (!p.HasExited)
                     {
@@ -743,7 +743,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
                 #region Look up Service Path
 
-                Process installutilProc = new Process();
+                Process removeProcess = new Process();
                 string servicePath = "";
                 try
                 {
@@ -766,22 +766,22 @@ namespace Obrefen.CalveLor.Installer.Support
 
                     // installutil /u is tried first. Each later method runs only if the service is
                     // still listed after the one before it.
-                    installutilProc.StartInfo.FileName = GD.DotNetFramework + "\\installutil";
-                    installutilProc.StartInfo.Arguments = " /u \"" + servicePath + "\"";
-                    installutilProc.StartInfo.WorkingDirectory = Path.GetDirectoryName(servicePath);
-                    installutilProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    removeProcess.StartInfo.FileName = GD.DotNetFramework + "\\installutil";
+                    removeProcess.StartInfo.Arguments = " /u \"" + servicePath + "\"";
+                    removeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(servicePath);
+                    removeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                    LOG.WriteLine(@"Run process: {0} {1}", installutilProc.StartInfo.FileName, installutilProc.StartInfo.Arguments);
-                    installutilProc.Start();
+                    LOG.WriteLine(@"Run process: {0} {1}", removeProcess.StartInfo.FileName, removeProcess.StartInfo.Arguments);
+                    removeProcess.Start();
 
                     // Should exit in about 1 second.
-                    int loop = 0;
+                    int secondsWaited = 0;
                     // The wait is in 3-second steps up to a count of 300, which is about five
                     // minutes per removal attempt. The exit code is not read, so success is judged
                     // only by the next IsServiceInstalled check.
-                    while (!installutilProc.WaitForExit(3000) && loop < 300)
+                    while (!removeProcess.WaitForExit(3000) && secondsWaited < 300)
                     {
-                        loop += 3;
+                        secondsWaited += 3;
                     }
 
                     // Can't really tell if process worked.
@@ -795,9 +795,9 @@ namespace Obrefen.CalveLor.Installer.Support
                 }
                 finally
                 {
-                    if (installutilProc != null)
+                    if (removeProcess != null)
                     {
-                        installutilProc.Close();
+                        removeProcess.Close();
                     }
                 }
 
@@ -824,23 +824,23 @@ namespace Obrefen.CalveLor.Installer.Support
                     returnValue = false;
 
                     LOG.WriteLine(@"Trying to remove {0} as NT service: -remove.", serviceName);
-                    installutilProc = new Process();
+                    removeProcess = new Process();
 
                     try
                     {
-                        installutilProc.StartInfo.FileName = servicePath;
-                        installutilProc.StartInfo.Arguments = " -remove";
-                        installutilProc.StartInfo.WorkingDirectory = Path.GetDirectoryName(servicePath);
-                        installutilProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                        removeProcess.StartInfo.FileName = servicePath;
+                        removeProcess.StartInfo.Arguments = " -remove";
+                        removeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(servicePath);
+                        removeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                        LOG.WriteLine(@"Run process: {0} {1}", installutilProc.StartInfo.FileName, installutilProc.StartInfo.Arguments);
-                        installutilProc.Start();
+                        LOG.WriteLine(@"Run process: {0} {1}", removeProcess.StartInfo.FileName, removeProcess.StartInfo.Arguments);
+                        removeProcess.Start();
 
                         // Should exit in about 1 second.
-                        int loop = 0;
-                        while (!installutilProc.WaitForExit(3000) && loop < 300)
+                        int secondsWaited = 0;
+                        while (!removeProcess.WaitForExit(3000) && secondsWaited < 300)
                         {
-                            loop += 3;
+                            secondsWaited += 3;
                         }
 
                         // Can't really tell if process worked.
@@ -852,9 +852,9 @@ namespace Obrefen.CalveLor.Installer.Support
                     }
                     finally
                     {
-                        if (installutilProc != null)
+                        if (removeProcess != null)
                         {
-                            installutilProc.Close();
+                            removeProcess.Close();
                         }
                     }
 
@@ -868,23 +868,23 @@ namespace Obrefen.CalveLor.Installer.Support
                     returnValue = false;
 
                     LOG.WriteLine(@"Trying to remove {0} as NT service: /UnregServer.", serviceName);
-                    installutilProc = new Process();
+                    removeProcess = new Process();
 
                     try
                     {
-                        installutilProc.StartInfo.FileName = servicePath;
-                        installutilProc.StartInfo.Arguments = " /UnregServer";
-                        installutilProc.StartInfo.WorkingDirectory = Path.GetDirectoryName(servicePath);
-                        installutilProc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                        removeProcess.StartInfo.FileName = servicePath;
+                        removeProcess.StartInfo.Arguments = " /UnregServer";
+                        removeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(servicePath);
+                        removeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                        LOG.WriteLine(@"Run process: {0} {1}", installutilProc.StartInfo.FileName, installutilProc.StartInfo.Arguments);
-                        installutilProc.Start();
+                        LOG.WriteLine(@"Run process: {0} {1}", removeProcess.StartInfo.FileName, removeProcess.StartInfo.Arguments);
+                        removeProcess.Start();
 
                         // Should exit in about 1 second.
-                        int loop = 0;
-                        while (!installutilProc.WaitForExit(3000) && loop < 300)
+                        int secondsWaited = 0;
+                        while (!removeProcess.WaitForExit(3000) && secondsWaited < 300)
                         {
-                            loop += 3;
+                            secondsWaited += 3;
                         }
 
                         // Can't really tell if process worked.
@@ -896,9 +896,9 @@ namespace Obrefen.CalveLor.Installer.Support
                     }
                     finally
                     {
-                        if (installutilProc != null)
+                        if (removeProcess != null)
                         {
-                            installutilProc.Close();
+                            removeProcess.Close();
                         }
                     }
 
@@ -997,7 +997,7 @@ namespace Obrefen.CalveLor.Installer.Support
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 
-            int done = 0;
+            int secondsWaited = 0;
             Process[] proclist;
             StringBuilder temp = new StringBuilder(@"");
 
@@ -1039,12 +1039,12 @@ namespace Obrefen.CalveLor.Installer.Support
                     // This check will prevent closing the app with a harsh stop if it is
                     // just waiting for something from the user to conclude before closing.
                     // Should exit in about 1 second.
-                    done = 0;
-                    // done counts seconds in 3-second waits, so each phase waits up to about 93
-                    // seconds. That is half of KillProcess's limit.
-                    while (!p.WaitForExit(3000) && done < 90)
+                    secondsWaited = 0;
+                    // Each phase waits in 3-second steps up to about 93 seconds. That is half of
+                    // KillProcess's limit.
+                    while (!p.WaitForExit(3000) && secondsWaited < 90)
                     {
-                        done += 3;
+                        secondsWaited += 3;
                     }
                     if (!p.HasExited)
                     {
@@ -1053,10 +1053,10 @@ namespace Obrefen.CalveLor.Installer.Support
                     }
 
                     // Should exit in about 1 second.
-                    done = 0;
-                    while (!p.WaitForExit(3000) && done < 90)
+                    secondsWaited = 0;
+                    while (!p.WaitForExit(3000) && secondsWaited < 90)
                     {
-                        done += 3;
+                        secondsWaited += 3;
                     }
                     if (!p.HasExited)
                     {
@@ -2056,8 +2056,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     {
                         // Every occurrence of clearText is masked in the log only. The process
                         // still receives the real arguments.
-                        string text = arguments.Replace(clearText, @"*********");
-                        LOG.WriteLine(@"  Args: {0}", text);
+                        LOG.WriteLine(@"  Args: {0}", arguments.Replace(clearText, @"*********"));
                     }
                 }
 
@@ -3214,7 +3213,7 @@ namespace Obrefen.CalveLor.Installer.Support
             {
                 LOG.WriteLine(@"Install state: InstallStateDefault");
 
-                string temp = LOG.CreateALogName(@"Remove." + productName);
+                string removeLogFile = LOG.CreateALogName(@"Remove." + productName);
                 try
                 {
                     Process remove = new Process();
@@ -3222,7 +3221,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
                     // Make sure the user is not allowed to cancel the uninstall process.
                     remove.StartInfo.Arguments = " /qb!";
-                    remove.StartInfo.Arguments += " /Lv* \"" + temp + "\"";
+                    remove.StartInfo.Arguments += " /Lv* \"" + removeLogFile + "\"";
 
                     // Send the value of product code to msiexe.exe to invoke the uninstaller.
                     // Prevent it from automatically rebooting.
