@@ -244,9 +244,8 @@ namespace Obrefen.CalveLor.Installer.Support
                             lf_sw.Close();
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
-                        string text = e.Message;
                     }
                 }
             }
@@ -278,9 +277,8 @@ namespace Obrefen.CalveLor.Installer.Support
                         lf_sw.Close();
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string s = e.Message;
                 }
             }
         }
@@ -316,9 +314,8 @@ namespace Obrefen.CalveLor.Installer.Support
                         lf_sw.Close();
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string s = e.Message;
                 }
             }
         }
@@ -399,9 +396,8 @@ namespace Obrefen.CalveLor.Installer.Support
                         lf_sw.Close();
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string s = e.Message;
                 }
             }
         }
@@ -507,9 +503,8 @@ namespace Obrefen.CalveLor.Installer.Support
                         lf_sw.Close();
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string s = e.Message;
                 }
             }
         }
@@ -578,9 +573,9 @@ namespace Obrefen.CalveLor.Installer.Support
                     {
                         case DriveType.Fixed:
                             {
-                                Double available = d.AvailableFreeSpace / 1073741824.0;
-                                Double free = d.TotalFreeSpace / 1073741824.0;
-                                Double total = d.TotalSize / 1073741824.0;
+                                Double available = d.AvailableFreeSpace / (double)Constants.Gigabyte;
+                                Double free = d.TotalFreeSpace / (double)Constants.Gigabyte;
+                                Double total = d.TotalSize / (double)Constants.Gigabyte;
                                 this.WriteLine("  {0} Fixed Disk: Size {1,8} GB: Available {2,8} GB: Total Free Space {3,8} GB", d.RootDirectory.Root, total.ToString("n2"), available.ToString("n2"), free.ToString("n2"));
                                 break;
                             }
@@ -827,8 +822,7 @@ namespace Obrefen.CalveLor.Installer.Support
         /// </summary>
         public void RegistryDump()
         {
-            DateTime now = DateTime.Now;
-            InstallerLog regDumpLog = new InstallerLog("RegDump." + now.ToString("HH.mm.ss", CultureInfo.InvariantCulture), this.TimePrefix);
+            InstallerLog regDumpLog = new InstallerLog("RegDump." + DateTime.Now.ToString("HH.mm.ss", CultureInfo.InvariantCulture), this.TimePrefix);
             this.SeparatorLine();
             this.WriteLine("Begin Dump: Registry");
             this.WriteLine("  File: {0}", regDumpLog.LogFilePath);
