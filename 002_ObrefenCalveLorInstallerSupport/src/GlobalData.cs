@@ -689,8 +689,6 @@ namespace Obrefen.CalveLor.Installer.Support
         //******************************************************************
         // Controller.xml File location
         // Note it always resites in the installer files directory
-        // Note 2: We changed the name from ControllerXMLFile to ControllerXmlFile
-        //  behavior test languages insist on this most minor of changes (ff#171368)
         //******************************************************************
         public string ControllerXmlFile
         {
@@ -1149,8 +1147,7 @@ namespace Obrefen.CalveLor.Installer.Support
             try
             {
 
-                System.OperatingSystem OsInfo = System.Environment.OSVersion;
-                osVersion = OsInfo.Version;
+                osVersion = System.Environment.OSVersion.Version;
 
             }
             catch
@@ -1479,7 +1476,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
                 if (xtemp != null)
                 {
-                    textValue = xtemp.InnerText.ToString();
+                    textValue = xtemp.InnerText;
                 }
             }
             catch
@@ -1578,7 +1575,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     if (fieldInfo[x].Name.IndexOf("password", StringComparison.OrdinalIgnoreCase) < 0)
                     {
                         textWriter.WriteStartElement(fieldInfo[x].Name);
-                        textWriter.WriteElementString("type", fieldInfo[x].FieldType.Name.ToString());
+                        textWriter.WriteElementString("type", fieldInfo[x].FieldType.Name);
 
                         if (fieldInfo[x].FieldType.IsEnum)
                         {
@@ -1618,7 +1615,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     // well formed. If the failure happened before WriteStartElement, it closes the
                     // enclosing element instead.
                     textWriter.WriteEndElement();
-                    LOG.WriteLine("INFO: {0}: {1}", fieldInfo[x].Name.ToString(), except.ToString());
+                    LOG.WriteLine("INFO: {0}: {1}", fieldInfo[x].Name, except.ToString());
 
                 }
 
@@ -1739,7 +1736,7 @@ namespace Obrefen.CalveLor.Installer.Support
                                     XmlNode xColorNode = doc.SelectSingleNode("installer/data/_scannerSelection/color");
                                     if (xTypeNode != null && xColorNode != null)
                                     {
-                                        ScannerSelection = new ScannerInfo((ScannerType)XmlConvert.ToInt32(xTypeNode.InnerText), xColorNode.InnerText.ToString());
+                                        ScannerSelection = new ScannerInfo((ScannerType)XmlConvert.ToInt32(xTypeNode.InnerText), xColorNode.InnerText);
                                     }
                                     LOG.WriteLine("  Restore: {0} = {1}", fieldInfo[x].Name, fieldInfo[x].GetValue(this).ToString());
 
@@ -2096,7 +2093,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     // This closes the data element left open by a failed field so the file stays
                     // well formed. If the element was not yet open, it closes DATALIST instead.
                     textWriter.WriteEndElement();
-                    log.WriteLine("INFO: {0}: {1}", fieldInfo[x].Name.ToString(), except.ToString());
+                    log.WriteLine("INFO: {0}: {1}", fieldInfo[x].Name, except.ToString());
                 }
             }
 
