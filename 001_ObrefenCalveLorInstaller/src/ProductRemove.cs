@@ -258,7 +258,7 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
 
-            int result = 0;
+            int result = StatusCode.Success;
 
             // This is read before any removal because FinalRegistryCleanUp later deletes the
             // Documents On Demand key that holds it. Every later step builds its paths from
@@ -592,7 +592,7 @@ namespace Obrefen.CalveLor.Installer
             UpdateStatus("");
             UpdateStatusDetail("");
             
-            Process UnregisterService = new Process();
+            Process unregisterProcess = new Process();
             
             // MSDTC is stopped, and on systems other than Server2008 DllHost is ended, before
             // services are removed and COM objects unregistered.
@@ -616,18 +616,18 @@ namespace Obrefen.CalveLor.Installer
             UpdateStatusDetail("-> UnRegisterAllComObjects");
             try
             {
-                UnregisterService.StartInfo.FileName = "CMD.EXE"; // There is a 260 char limit on filenames.
-                UnregisterService.StartInfo.Arguments = "/C \"" + GD.InstallDirectory +
+                unregisterProcess.StartInfo.FileName = "CMD.EXE"; // There is a 260 char limit on filenames.
+                unregisterProcess.StartInfo.Arguments = "/C \"" + GD.InstallDirectory +
                     "\\UnRegisterAllComObjects.bat\"";
-                UnregisterService.StartInfo.WorkingDirectory = GD.InstallDirectory;
-                UnregisterService.StartInfo.UseShellExecute = false;
-                UnregisterService.StartInfo.CreateNoWindow = true;
-                UnregisterService.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                LOG.WriteLine("Running: " + UnregisterService.StartInfo.FileName
-                    + " " + UnregisterService.StartInfo.Arguments);
+                unregisterProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
+                unregisterProcess.StartInfo.UseShellExecute = false;
+                unregisterProcess.StartInfo.CreateNoWindow = true;
+                unregisterProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                LOG.WriteLine("Running: " + unregisterProcess.StartInfo.FileName
+                    + " " + unregisterProcess.StartInfo.Arguments);
 
-                UnregisterService.Start();
-                while (!UnregisterService.WaitForExit(3000))
+                unregisterProcess.Start();
+                while (!unregisterProcess.WaitForExit(3000))
                 {
                     ProgressBarStep();
                 }
@@ -639,9 +639,9 @@ namespace Obrefen.CalveLor.Installer
             }
             finally
             {
-                if (UnregisterService != null)
+                if (unregisterProcess != null)
                 {
-                    UnregisterService.Close();
+                    unregisterProcess.Close();
                 }
             }
 
@@ -701,7 +701,6 @@ namespace Obrefen.CalveLor.Installer
             {
                 string scriptFilename = GD.InstallDirectory + "\\removeeventforremote.vbs";
                 if (File.Exists(scriptFilename)) {
-                    proc = new Process();
                     proc.StartInfo.FileName = "CMD.EXE";
                     proc.StartInfo.Arguments = "/C \"CScript.exe ";
                     proc.StartInfo.Arguments += "\"" + scriptFilename + "\" ";
@@ -805,8 +804,8 @@ namespace Obrefen.CalveLor.Installer
             else
             {
                 DirectoryEntry iisServer = null;
-                DirectoryEntry cmsWebSite = null;
-                DirectoryEntry cmsSearchWebSite = null;
+                DirectoryEntry cmsVirtualDir = null;
+                DirectoryEntry cmsSearchVirtualDir = null;
                 DirectoryEntry root = null;
 
                 //connect to local IIS server
@@ -848,8 +847,8 @@ namespace Obrefen.CalveLor.Installer
                 try
                 {
                     LOG.WriteLine("Removing CMS virtual directory.");
-                    cmsWebSite = root.Children.Find("CMS", "IIsWebVirtualDir");
-                    root.Children.Remove(cmsWebSite);
+                    cmsVirtualDir = root.Children.Find("CMS", "IIsWebVirtualDir");
+                    root.Children.Remove(cmsVirtualDir);
                     root.CommitChanges();
                 }
                 catch (DirectoryNotFoundException)
@@ -864,8 +863,8 @@ namespace Obrefen.CalveLor.Installer
                 try
                 {
                     LOG.WriteLine("Removing CMSSearch virtual directory.");
-                    cmsSearchWebSite = root.Children.Find("CMSSearch", "IIsWebVirtualDir");
-                    root.Children.Remove(cmsSearchWebSite);
+                    cmsSearchVirtualDir = root.Children.Find("CMSSearch", "IIsWebVirtualDir");
+                    root.Children.Remove(cmsSearchVirtualDir);
                     root.CommitChanges();
                 }
                 catch (DirectoryNotFoundException)
@@ -903,7 +902,7 @@ namespace Obrefen.CalveLor.Installer
             UpdateStatus("");
             UpdateStatusDetail("");
             // Remove SPWebPart Settings
-            string officeDir;
+            string stsadmPath;
             string layoutDir;
             const string CAB_NAME = "Obrefen.CalveLor.SPWebPart.cab";
             const string WEBPART_PACKAGE = @"spWebPart";
@@ -911,12 +910,12 @@ namespace Obrefen.CalveLor.Installer
             string SPFullCabName = GD.InstallDirectory + @"\WebPart" + @"\" + WEBPART_PACKAGE + @"\" + CAB_NAME;
             string SPRdoHelperFullCabName = string.Empty;
 
-            officeDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+            stsadmPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
 
-            officeDir = officeDir + @"\Microsoft Shared\Web Server Extensions\60\BIN\stsadm.exe";
+            stsadmPath = stsadmPath + @"\Microsoft Shared\Web Server Extensions\60\BIN\stsadm.exe";
             try
             {
-                if (File.Exists(officeDir))
+                if (File.Exists(stsadmPath))
                 {
                     if (File.Exists(SPFullCabName))
                     {
@@ -925,7 +924,7 @@ namespace Obrefen.CalveLor.Installer
                         UpdateStatusDetail(RM.GetString("IDS_STATUS_CAB_REMOVE"));
 
                         Process SPCommand2003 = new Process();
-                        SPCommand2003.StartInfo.FileName = officeDir;
+                        SPCommand2003.StartInfo.FileName = stsadmPath;
                         SPCommand2003.StartInfo.Arguments = "-o deletewppack"; 
                         // Only the .cab name is passed. The working directory below points stsadm
                         // at the folder that holds it.
@@ -975,12 +974,12 @@ namespace Obrefen.CalveLor.Installer
                 LOG.WriteLine("Exception deleting {0}: {1}", SPRdoHelperFullCabName, ex.ToString());
             }
 
-            officeDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+            stsadmPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
 
-            officeDir = officeDir + @"\Microsoft Shared\Web Server Extensions\12\BIN\stsadm.exe";
+            stsadmPath = stsadmPath + @"\Microsoft Shared\Web Server Extensions\12\BIN\stsadm.exe";
             try
             {
-                if (File.Exists(officeDir))
+                if (File.Exists(stsadmPath))
                 {
                     if (File.Exists(SPFullCabName))
                     {
@@ -989,7 +988,7 @@ namespace Obrefen.CalveLor.Installer
                         UpdateStatusDetail(RM.GetString("IDS_STATUS_CAB_REMOVE"));
 
                         Process SPCommand2007 = new Process();
-                        SPCommand2007.StartInfo.FileName = officeDir;
+                        SPCommand2007.StartInfo.FileName = stsadmPath;
                         SPCommand2007.StartInfo.Arguments = "-o deletewppack"; 
                         SPCommand2007.StartInfo.Arguments += " -name " + CAB_NAME;
                         SPCommand2007.StartInfo.UseShellExecute = false;
@@ -1360,16 +1359,16 @@ namespace Obrefen.CalveLor.Installer
             //Delete only in final uninstall
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
 
-            string temp = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\";
+            string uninstallKeyPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\";
 
             try
             {
-                LOG.WriteLine(@"Deleting Key: " + temp + "CalveLor_" + GD.ControllerMode);
-                RegistryKey ArpEntryExists = Registry.LocalMachine.CreateSubKey(@temp);
+                LOG.WriteLine(@"Deleting Key: " + uninstallKeyPath + "CalveLor_" + GD.ControllerMode);
+                RegistryKey uninstallKey = Registry.LocalMachine.CreateSubKey(uninstallKeyPath);
                 // The key name is "CalveLor_" followed by GD.ControllerMode. With false, a missing
                 // key is ignored.
-                ArpEntryExists.DeleteSubKey(@"CalveLor_" + GD.ControllerMode, false);
-                ArpEntryExists.Close();
+                uninstallKey.DeleteSubKey(@"CalveLor_" + GD.ControllerMode, false);
+                uninstallKey.Close();
                 LOG.WriteLine("INFO: Finished deleting ARP entry.");
             }
             catch (Exception ex)
@@ -1463,23 +1462,23 @@ namespace Obrefen.CalveLor.Installer
             {
                 // UseShellExecute keeps its default, which is true on .NET Framework. The exit
                 // code is only logged.
-                Process Service = new Process();
+                Process ntRightsProcess = new Process();
                 // NtRights.exe comes from the installer files directory, which FinalizeWork
                 // schedules for deletion only after the worker ends.
-                Service.StartInfo.FileName = Path.Combine(GD.InstallerFilesDirectory, "NtRights.exe");
+                ntRightsProcess.StartInfo.FileName = Path.Combine(GD.InstallerFilesDirectory, "NtRights.exe");
                 // The right and the user are passed unquoted, so neither may contain a space.
-                Service.StartInfo.Arguments = "-r " + right + " -u " + user;
-                Service.StartInfo.CreateNoWindow = true;
-                Service.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                LOG.WriteLine("Running: " + Service.StartInfo.FileName + " " + Service.StartInfo.Arguments);
+                ntRightsProcess.StartInfo.Arguments = "-r " + right + " -u " + user;
+                ntRightsProcess.StartInfo.CreateNoWindow = true;
+                ntRightsProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                LOG.WriteLine("Running: " + ntRightsProcess.StartInfo.FileName + " " + ntRightsProcess.StartInfo.Arguments);
 
-                Service.Start();
-                while (!Service.WaitForExit(3000))
+                ntRightsProcess.Start();
+                while (!ntRightsProcess.WaitForExit(3000))
                 {
                     ProgressBarStep();
                 }
-                int result = Service.ExitCode;
-                Service.Close();
+                int result = ntRightsProcess.ExitCode;
+                ntRightsProcess.Close();
 
                 LOG.WriteLine("   Result: " + result.ToString(CultureInfo.InvariantCulture));
             }
