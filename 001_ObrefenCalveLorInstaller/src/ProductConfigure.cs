@@ -29,7 +29,6 @@ namespace Obrefen.CalveLor.Installer
     /// </summary>
     public class ProductConfigure : WizardConfigurePage
     {
-        // SEC006 - Security fix started
         // NOTE : Following constants are copied from mdmsg.h of the Microsoft Platform SDK
         // Will execute the request if the client authenticates as anonymous
         private const Int32 MD_AUTH_ANONYMOUS = 0x00000001;
@@ -37,7 +36,6 @@ namespace Obrefen.CalveLor.Installer
         private const Int32 MD_AUTH_BASIC     = 0x00000002;
         // Will execute the request if the client authenticates with NT authentication
         private const Int32 MD_AUTH_NT        = 0x00000004;
-        // SEC006 - Security fix ended
 
         /// <summary>
         /// Delegate for <c>FinalizeWork</c>.
@@ -199,7 +197,7 @@ namespace Obrefen.CalveLor.Installer
             UpdateStatusDetail("");
             ProgressBarReset(500);
 
-            int result = 0;
+            int result = StatusCode.Success;
             string siteName = RM.GetString("IDS_RMS_SITE_NAME");
             string pathToRoot = GD.InstallDirectory + "\\rms";
             string ftpSiteName = RM.GetString("IDS_FTP_SITE_NAME");
@@ -439,7 +437,7 @@ namespace Obrefen.CalveLor.Installer
                 webServer.Invoke("Put", new object[] { "ServerBindings", ":" + tcpPort + ":" });
                 webServer.Invoke("Put", new object[] { "ServerState", 2 });
                 webServer.Invoke("Put", new object[] { "FrontPageWeb", 1 });
-                LOG.WriteLine("INFO: Default Document: {0}", "RepositoryServiceHome.aspx"); // SEC014
+                LOG.WriteLine("INFO: Default Document: {0}", "RepositoryServiceHome.aspx");
                 webServer.Invoke("Put", new object[] { "DefaultDoc", "RepositoryServiceHome.aspx" });
                 LOG.WriteLine("INFO: SSL Port: {0}", sslPort);
                 webServer.Invoke("Put", new object[] { "SecureBindings", ":" + sslPort + ":" });
@@ -484,7 +482,6 @@ namespace Obrefen.CalveLor.Installer
                 root.Properties["AppRoot"].Value = "/LM/W3SVC/" + siteId + "/Root";
                 root.Properties["AppFriendlyName"].Value = "Root";
 
-                // Added for security - SEC004
                 Int32 iAuthFlags = (int)(root.Properties["AuthFlags"].Value);
                 // This is a read-modify-write, so bits already set on Root are kept. For example,
                 // an existing value of 2 (Basic) becomes 2 | 1 | 4 = 7.
@@ -529,7 +526,6 @@ namespace Obrefen.CalveLor.Installer
                 // The -ir runs above leave script maps alone, so this call is what maps ASP.NET
                 // onto the product site's Root and the paths beneath it.
                 scriptMapProcess.StartInfo.FileName = GD.DotNetFramework + "\\aspnet_regiis.exe";
-                // Added stage for security - SEC004
                 scriptMapProcess.StartInfo.Arguments = "-s " + ("W3SVC/" + siteId.ToString(CultureInfo.InvariantCulture) + "/Root");
                 scriptMapProcess.StartInfo.UseShellExecute = false;
                 scriptMapProcess.StartInfo.WorkingDirectory = GD.DotNetFramework;
@@ -640,28 +636,27 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 
-            Process nullProcess = new Process();
+            Process scriptProcess = new Process();
             try
             {
                 string eventBatchFilePath = GD.InstallDirectory + "\\setupeventforremote.vbs";
                 // A missing script is logged as an error but does not fail the configuration.
                 if (File.Exists(eventBatchFilePath))
                 {
-                    nullProcess = new Process();
-                    nullProcess.StartInfo.FileName = "CScript.exe";
-                    nullProcess.StartInfo.Arguments = "\"" + eventBatchFilePath + "\" ";
-                    nullProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\" ";
-                    nullProcess.StartInfo.Arguments += GD.XdlAdminAccountPassword;
-                    nullProcess.StartInfo.UseShellExecute = false;
-                    nullProcess.StartInfo.CreateNoWindow = true;
-                    nullProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    LOG.WriteLineSecure(GD.XdlAdminAccountPassword, "Running: " + nullProcess.StartInfo.FileName + " " + nullProcess.StartInfo.Arguments);
-                    nullProcess.Start();
-                    while (!nullProcess.WaitForExit(3000))
+                    scriptProcess.StartInfo.FileName = "CScript.exe";
+                    scriptProcess.StartInfo.Arguments = "\"" + eventBatchFilePath + "\" ";
+                    scriptProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\" ";
+                    scriptProcess.StartInfo.Arguments += GD.XdlAdminAccountPassword;
+                    scriptProcess.StartInfo.UseShellExecute = false;
+                    scriptProcess.StartInfo.CreateNoWindow = true;
+                    scriptProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    LOG.WriteLineSecure(GD.XdlAdminAccountPassword, "Running: " + scriptProcess.StartInfo.FileName + " " + scriptProcess.StartInfo.Arguments);
+                    scriptProcess.Start();
+                    while (!scriptProcess.WaitForExit(3000))
                     {
                         ProgressBarStep();
                     }
-                    nullProcess.Close();
+                    scriptProcess.Close();
                 }
                 else
                 {
@@ -740,7 +735,7 @@ namespace Obrefen.CalveLor.Installer
                 }
                 
                 string osqlProgram = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
-                    @"Microsoft SQL Server\90\Tools\Binn\OSQL.EXE");  // SEC007
+                    @"Microsoft SQL Server\90\Tools\Binn\OSQL.EXE");
 
                 // A missing OSQL.EXE is only logged. The osql calls below are still attempted, and
                 // their failures are caught and logged.
@@ -756,7 +751,6 @@ namespace Obrefen.CalveLor.Installer
                 // CCM_log.LDF. Without that, the file deletes below would fail while the files are
                 // still in use.
                 LOG.WriteLine("Detaching database.");
-                strBuilder = new StringBuilder("");
                 strBuilder.AppendFormat("-U {0} -S {1}\\CCMDATABASE -P {2} -Q", GD.CmsDBUserName, Environment.MachineName, GD.CmsDBPassword);
                 strBuilder.Append("\"");
                 strBuilder.Append("sp_detach_db 'CCM'");
@@ -1021,17 +1015,17 @@ namespace Obrefen.CalveLor.Installer
                 if (virDirName.Equals("CMSSearch", StringComparison.OrdinalIgnoreCase))
                 {
                     // 2 = Basic
-                    virDir.Properties["AuthFlags"].Value = 2;
+                    virDir.Properties["AuthFlags"].Value = MD_AUTH_BASIC;
                 }
                 else if (virDirName.Equals("CMS", StringComparison.OrdinalIgnoreCase))
                 {
                     // 4 = Integrated Windows NT authentication
-                    virDir.Properties["AuthFlags"].Value = 4;
+                    virDir.Properties["AuthFlags"].Value = MD_AUTH_NT;
                 }
                 else
                 {
                     // 5 = Anonymous and NT authentication
-                    virDir.Properties["AuthFlags"].Value = 5;
+                    virDir.Properties["AuthFlags"].Value = MD_AUTH_ANONYMOUS | MD_AUTH_NT;
                 }
                 // Mark the virtual directory an IIS Application
                 virDir.Invoke("AppCreate", new object[] { true });
@@ -1417,7 +1411,7 @@ namespace Obrefen.CalveLor.Installer
                 // Start = 4 is the disabled start type, so the indexing service stays off after a
                 // reboot.
                 IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "SYSTEM\\CurrentControlSet\\Services\\CiSvc",
-                    "Start", 4);
+                    "Start", Constants.ServiceStartDisabled);
 
                 // The drive walk is skipped for the remote clients controller mode; the indexing
                 // service is still disabled.
@@ -1745,12 +1739,12 @@ namespace Obrefen.CalveLor.Installer
             UpdateStatusDetail(InstallerSupport.RM.GetString("IDS_STATUS_CAB_CREATE"));
             // makecab reads the listed files relative to the WebPart working directory.
             // DiskDirectory1 puts the cab in WebPart\spWebPart, so the cab ends up at
-            // WebPart\spWebPart\Obrefen.CalveLor.SPWebPart.cab, which is the path cabDirectory
+            // WebPart\spWebPart\Obrefen.CalveLor.SPWebPart.cab, which is the path cabPath
             // names.
             string ddfFile = GD.InstallDirectory + @"\WebPart\spWebPart.ddf";
             string cabFile = @"Obrefen.CalveLor.SPWebPart.cab";
             string cabName = @"spWebPart";
-            string cabDirectory = GD.InstallDirectory + "\\WebPart\\" + cabName + "\\" + cabFile;
+            string cabPath = GD.InstallDirectory + "\\WebPart\\" + cabName + "\\" + cabFile;
             StreamWriter setupFile = new StreamWriter(ddfFile);
             try
             {
@@ -1804,9 +1798,9 @@ namespace Obrefen.CalveLor.Installer
 
             // A missing cabinet is only logged. stsadm is still run and then fails in its own
             // catch.
-            if (!File.Exists(cabDirectory))
+            if (!File.Exists(cabPath))
             {
-                LOG.WriteLine("Cabinet not created: " + cabDirectory);
+                LOG.WriteLine("Cabinet not created: " + cabPath);
             }
 
             // Install the webpart
@@ -2098,25 +2092,25 @@ namespace Obrefen.CalveLor.Installer
         public void RegisterAndInstallAll()
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
-            Process nullProcess = null;
+            Process cmdProcess = null;
             // Each registration pass writes to its own log, ComRegPC1 and ComRegPC2, and each is
             // merged into the main log in its finally block even when the pass fails.
-            String lsRegLongPath = LOG.CreateALogName("ComRegPC1");
+            String comRegLogPath1 = LOG.CreateALogName("ComRegPC1");
 
             try
             {
-                nullProcess = new Process();
-                nullProcess.StartInfo.FileName = "CMD.EXE";
-                nullProcess.StartInfo.Arguments = "/C \"" +
+                cmdProcess = new Process();
+                cmdProcess.StartInfo.FileName = "CMD.EXE";
+                cmdProcess.StartInfo.Arguments = "/C \"" +
                     GD.InstallDirectory + "\\RegisterAllComObjects.bat\"";
-                nullProcess.StartInfo.Arguments += " >> " + lsRegLongPath;
-                nullProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
-                nullProcess.StartInfo.UseShellExecute = false;
-                nullProcess.StartInfo.CreateNoWindow = true;
-                nullProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                LOG.WriteLine("Running: " + nullProcess.StartInfo.FileName + " " + nullProcess.StartInfo.Arguments);
-                nullProcess.Start();
-                while (!nullProcess.WaitForExit(3000))
+                cmdProcess.StartInfo.Arguments += " >> " + comRegLogPath1;
+                cmdProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
+                cmdProcess.StartInfo.UseShellExecute = false;
+                cmdProcess.StartInfo.CreateNoWindow = true;
+                cmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                LOG.WriteLine("Running: " + cmdProcess.StartInfo.FileName + " " + cmdProcess.StartInfo.Arguments);
+                cmdProcess.Start();
+                while (!cmdProcess.WaitForExit(3000))
                 {
                     ProgressBarStep();
                 }
@@ -2127,12 +2121,12 @@ namespace Obrefen.CalveLor.Installer
             }
             finally
             {
-                if (nullProcess != null)
+                if (cmdProcess != null)
                 {
-                    nullProcess.Close();
+                    cmdProcess.Close();
                 }
                 //  Merge the reg log with the installer log.
-                LOG.MergeFile("ComRegPC1", lsRegLongPath, true);
+                LOG.MergeFile("ComRegPC1", comRegLogPath1, true);
             }
 
             // Between the two registration passes, Auth is unregistered and the RemoveServer
@@ -2142,17 +2136,17 @@ namespace Obrefen.CalveLor.Installer
                 // Remove the Auth registration
                 if (File.Exists(Path.Combine(GD.InstallDirectory, "Auth.exe")))
                 {
-                    nullProcess = new Process();
-                    nullProcess.StartInfo.FileName = "CMD.EXE";
-                    nullProcess.StartInfo.Arguments = "/C \"" +
+                    cmdProcess = new Process();
+                    cmdProcess.StartInfo.FileName = "CMD.EXE";
+                    cmdProcess.StartInfo.Arguments = "/C \"" +
                         GD.InstallDirectory + "\\Auth.exe\" -remove";
-                    nullProcess.StartInfo.UseShellExecute = false;
-                    nullProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
-                    nullProcess.StartInfo.CreateNoWindow = true;
-                    nullProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    LOG.WriteLine("Running: " + nullProcess.StartInfo.FileName + " " + nullProcess.StartInfo.Arguments);
-                    nullProcess.Start();
-                    while (!nullProcess.WaitForExit(3000))
+                    cmdProcess.StartInfo.UseShellExecute = false;
+                    cmdProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
+                    cmdProcess.StartInfo.CreateNoWindow = true;
+                    cmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    LOG.WriteLine("Running: " + cmdProcess.StartInfo.FileName + " " + cmdProcess.StartInfo.Arguments);
+                    cmdProcess.Start();
+                    while (!cmdProcess.WaitForExit(3000))
                     {
                         ProgressBarStep();
                     }
@@ -2164,29 +2158,29 @@ namespace Obrefen.CalveLor.Installer
             }
             finally
             {
-                if (nullProcess != null)
+                if (cmdProcess != null)
                 {
-                    nullProcess.Close();
+                    cmdProcess.Close();
                 }
             }
 
             try
             {
                 // Orphan/Remove old non-existent components (which are always cfgs)
-                nullProcess = new Process();
-                nullProcess.StartInfo.FileName = "CMD.EXE";
+                cmdProcess = new Process();
+                cmdProcess.StartInfo.FileName = "CMD.EXE";
                 // For an install directory of D:\FF the command line is /C "CScript.exe
                 // "D:\FF\RemoveServer.vbs" "D:\FF"". CMD.EXE strips the first and last quote,
                 // which leaves CScript.exe "D:\FF\RemoveServer.vbs" "D:\FF".
-                nullProcess.StartInfo.Arguments = "/C \"CScript.exe ";
-                nullProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\\RemoveServer.vbs\" ";
-                nullProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\"\"";
-                nullProcess.StartInfo.UseShellExecute = false;
-                nullProcess.StartInfo.CreateNoWindow = true;
-                nullProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                LOG.WriteLine("Running: " + nullProcess.StartInfo.FileName + " " + nullProcess.StartInfo.Arguments);
-                nullProcess.Start();
-                while (!nullProcess.WaitForExit(3000))
+                cmdProcess.StartInfo.Arguments = "/C \"CScript.exe ";
+                cmdProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\\RemoveServer.vbs\" ";
+                cmdProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\"\"";
+                cmdProcess.StartInfo.UseShellExecute = false;
+                cmdProcess.StartInfo.CreateNoWindow = true;
+                cmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                LOG.WriteLine("Running: " + cmdProcess.StartInfo.FileName + " " + cmdProcess.StartInfo.Arguments);
+                cmdProcess.Start();
+                while (!cmdProcess.WaitForExit(3000))
                 {
                     ProgressBarStep();
                 }
@@ -2197,28 +2191,28 @@ namespace Obrefen.CalveLor.Installer
             }
             finally
             {
-                if (nullProcess != null)
+                if (cmdProcess != null)
                 {
-                    nullProcess.Close();
+                    cmdProcess.Close();
                 }
             }
 
             // Register COM+ objects
-            string lsRegLongPath2 = LOG.CreateALogName("ComRegPC2");
+            string comRegLogPath2 = LOG.CreateALogName("ComRegPC2");
             try
             {
-                nullProcess = new Process();
-                nullProcess.StartInfo.FileName = "CMD.EXE";
-                nullProcess.StartInfo.Arguments = "/C \"" +
+                cmdProcess = new Process();
+                cmdProcess.StartInfo.FileName = "CMD.EXE";
+                cmdProcess.StartInfo.Arguments = "/C \"" +
                     GD.InstallDirectory + "\\RegisterAllComObjects.bat\"";
-                nullProcess.StartInfo.Arguments += " >> " + lsRegLongPath2;
-                nullProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
-                nullProcess.StartInfo.UseShellExecute = false;
-                nullProcess.StartInfo.CreateNoWindow = true;
-                nullProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                LOG.WriteLine("Running: " + nullProcess.StartInfo.FileName + " " + nullProcess.StartInfo.Arguments);
-                nullProcess.Start();
-                while (!nullProcess.WaitForExit(3000))
+                cmdProcess.StartInfo.Arguments += " >> " + comRegLogPath2;
+                cmdProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
+                cmdProcess.StartInfo.UseShellExecute = false;
+                cmdProcess.StartInfo.CreateNoWindow = true;
+                cmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                LOG.WriteLine("Running: " + cmdProcess.StartInfo.FileName + " " + cmdProcess.StartInfo.Arguments);
+                cmdProcess.Start();
+                while (!cmdProcess.WaitForExit(3000))
                 {
                     ProgressBarStep();
                 }
@@ -2230,12 +2224,12 @@ namespace Obrefen.CalveLor.Installer
             }
             finally
             {
-                if (nullProcess != null)
+                if (cmdProcess != null)
                 {
-                    nullProcess.Close();
+                    cmdProcess.Close();
                 }
                 //  Merge the reg log with the installer log.
-                LOG.MergeFile("ComRegPC2", lsRegLongPath2, true);
+                LOG.MergeFile("ComRegPC2", comRegLogPath2, true);
             }
 
             try
@@ -2243,17 +2237,17 @@ namespace Obrefen.CalveLor.Installer
                 // Register Auth
                 if (File.Exists(Path.Combine(GD.InstallDirectory, "Auth.exe")))
                 {
-                    nullProcess = new Process();
-                    nullProcess.StartInfo.FileName = "CMD.EXE";
-                    nullProcess.StartInfo.Arguments = "/C \"" +
+                    cmdProcess = new Process();
+                    cmdProcess.StartInfo.FileName = "CMD.EXE";
+                    cmdProcess.StartInfo.Arguments = "/C \"" +
                         GD.InstallDirectory + "\\Auth.exe\" -install";
-                    nullProcess.StartInfo.UseShellExecute = false;
-                    nullProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
-                    nullProcess.StartInfo.CreateNoWindow = true;
-                    nullProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    LOG.WriteLine("Running: " + nullProcess.StartInfo.FileName + " " + nullProcess.StartInfo.Arguments);
-                    nullProcess.Start();
-                    while (!nullProcess.WaitForExit(3000))
+                    cmdProcess.StartInfo.UseShellExecute = false;
+                    cmdProcess.StartInfo.WorkingDirectory = GD.InstallDirectory;
+                    cmdProcess.StartInfo.CreateNoWindow = true;
+                    cmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    LOG.WriteLine("Running: " + cmdProcess.StartInfo.FileName + " " + cmdProcess.StartInfo.Arguments);
+                    cmdProcess.Start();
+                    while (!cmdProcess.WaitForExit(3000))
                     {
                         ProgressBarStep();
                     }
@@ -2265,9 +2259,9 @@ namespace Obrefen.CalveLor.Installer
             }
             finally
             {
-                if (nullProcess != null)
+                if (cmdProcess != null)
                 {
-                    nullProcess.Close();
+                    cmdProcess.Close();
                 }
             }
 
@@ -2283,29 +2277,29 @@ namespace Obrefen.CalveLor.Installer
 
                     // Make sure to set any settings first before setting up all xdl admin for all users.
                     LOG.WriteLine("Running SetupPDFWF.vbs ...");
-                    nullProcess = new Process();
-                    nullProcess.StartInfo.FileName = "CScript.exe";
-                    nullProcess.StartInfo.Arguments = string.Empty;
+                    cmdProcess = new Process();
+                    cmdProcess.StartInfo.FileName = "CScript.exe";
+                    cmdProcess.StartInfo.Arguments = string.Empty;
                     if (GD.IsAExpressConfig == true)
                     {
-                        nullProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\\SetupPDFWFEZ.vbs\" ";
+                        cmdProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\\SetupPDFWFEZ.vbs\" ";
                     }
                     else
                     {
-                    nullProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\\SetupPDFWF.vbs\" ";
+                    cmdProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\\SetupPDFWF.vbs\" ";
                     }
-                    nullProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\" ";
-                    nullProcess.StartInfo.Arguments += password;
-                    nullProcess.StartInfo.UseShellExecute = false;
-                    nullProcess.StartInfo.CreateNoWindow = true;
-                    nullProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    LOG.WriteLineSecure(GD.XdlAdminAccountPassword,"Running: " + nullProcess.StartInfo.FileName + " " + nullProcess.StartInfo.Arguments);
-                    nullProcess.Start();
-                    while (!nullProcess.WaitForExit(3000))
+                    cmdProcess.StartInfo.Arguments += "\"" + GD.InstallDirectory + "\" ";
+                    cmdProcess.StartInfo.Arguments += password;
+                    cmdProcess.StartInfo.UseShellExecute = false;
+                    cmdProcess.StartInfo.CreateNoWindow = true;
+                    cmdProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    LOG.WriteLineSecure(GD.XdlAdminAccountPassword,"Running: " + cmdProcess.StartInfo.FileName + " " + cmdProcess.StartInfo.Arguments);
+                    cmdProcess.Start();
+                    while (!cmdProcess.WaitForExit(3000))
                     {
                         ProgressBarStep();
                     }
-                    nullProcess.Close();
+                    cmdProcess.Close();
                 }
             }
             catch (Exception e)
@@ -2373,17 +2367,17 @@ namespace Obrefen.CalveLor.Installer
                 LOG.WriteLine("Disable Remote Conversion Service for FX");
 
 				// Instead of deleting the Conversion service, we add an additional switch to turn off via configuation file.
-                string javaPrjFile = Path.Combine(GD.InstallDirectory, "WFBuilder.exe.config");
-                if (File.Exists(javaPrjFile))
+                string wfBuilderConfigFile = Path.Combine(GD.InstallDirectory, "WFBuilder.exe.config");
+                if (File.Exists(wfBuilderConfigFile))
                 {
-                    LOG.WriteLine("Config file: " + javaPrjFile);
+                    LOG.WriteLine("Config file: " + wfBuilderConfigFile);
                     try
                     {
                         XmlDocument doc = new XmlDocument();
                         // With no resolver, Load does not fetch any external DTD or entity the
                         // config file might reference.
                         doc.XmlResolver = null;
-                        doc.Load(javaPrjFile);
+                        doc.Load(wfBuilderConfigFile);
                         XmlNode root = doc.SelectSingleNode("configuration/appSettings");
                         XmlNodeList nodeList = root.ChildNodes;
                         foreach(XmlNode node in nodeList) 
@@ -2397,7 +2391,7 @@ namespace Obrefen.CalveLor.Installer
                                 node.Attributes[1].Value = "disable";
                             }
                         }
-                        doc.Save(javaPrjFile);
+                        doc.Save(wfBuilderConfigFile);
                     }
                     catch (Exception e)
                     {
