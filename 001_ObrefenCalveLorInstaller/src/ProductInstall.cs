@@ -212,7 +212,7 @@ namespace Obrefen.CalveLor.Installer
             // or cancel code ends DoWork here with that result, so the extras and the RunOnce
             // cleanup below do not run. Every other non-zero code switches to Abort and reports
             // an error.
-            if( installReturnCode != 0 )
+            if( installReturnCode != InstallerSupport.RC_SUCCESS )
             {
                 switch( installReturnCode )
                 {
@@ -1375,17 +1375,17 @@ namespace Obrefen.CalveLor.Installer
         private void InstallWindowsServicePack()
         {
             LOG.TraceEnter( System.Reflection.MethodBase.GetCurrentMethod() );
-            InstallerLog xp = null;
+            InstallerLog servicePackLog = null;
             // Server 2003 gets its own log name, and every other system uses the XP one.
             if( GD.OperatingSystem == GlobalData.OsProduct.Server2003 )
             {
                 LOG.WriteLine( "Installing Server 2003 Service Pack" );
-                xp = new InstallerLog( "2003.sp", LOG.TimePrefix );
+                servicePackLog = new InstallerLog( "2003.sp", LOG.TimePrefix );
             }
             else
             {
                 LOG.WriteLine( "Installing Windows XP Service Pack" );
-                xp = new InstallerLog( "xp.sp", LOG.TimePrefix );
+                servicePackLog = new InstallerLog( "xp.sp", LOG.TimePrefix );
             }
 
             Process sp = new Process();
@@ -1396,7 +1396,7 @@ namespace Obrefen.CalveLor.Installer
                 DirectoryInfo di = new DirectoryInfo( GD.StagingArea + "\\ServicePack" );
                 FileInfo[] spFile = di.GetFiles( "*.exe" );
                 sp.StartInfo.FileName = spFile[0].FullName;
-                sp.StartInfo.Arguments = "/Passive /Norestart /Verbose /Log:" + xp.LogFileShortPath;
+                sp.StartInfo.Arguments = "/Passive /Norestart /Verbose /Log:" + servicePackLog.LogFileShortPath;
 
                 LOG.WriteLine( "Launching: " + sp.StartInfo.FileName + " " + sp.StartInfo.Arguments );
                 sp.Start();
