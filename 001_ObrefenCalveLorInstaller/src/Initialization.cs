@@ -70,7 +70,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // Uses image 3 of the shared 16-pixel list. The empty item below adds a blank row
                 // between messages.
-                listView1.Items.Add(RM.GetString(msgId), 3);
+                listView1.Items.Add(RM.GetString(msgId), (int)Support.StatusCode.Icon.Ok);
                 listView1.Items.Add("");
                 listView1.Refresh();
                 // This sleep runs on the UI thread and holds each message on screen briefly. Every
@@ -125,7 +125,7 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
 
-            int result = 0;
+            int result = Support.StatusCode.Success;
 
             System.Threading.Thread.Sleep(1000);
 
@@ -156,7 +156,7 @@ namespace Obrefen.CalveLor.Installer
             // When the upgrade check above fails, result is already 1640. That skips reading the
             // version, choosing the install folder and CheckPrerequisites, so the single "exists"
             // record is the only one shown.
-            if (result == 0)
+            if (result == Support.StatusCode.Success)
             {
                 //Get the Version info from the assembly attributes.
                 try
@@ -241,7 +241,7 @@ namespace Obrefen.CalveLor.Installer
                 }
             }
 
-            if (result == 0)
+            if (result == Support.StatusCode.Success)
             {
                 result = CheckPrerequisites();
             }
@@ -421,7 +421,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Every check above runs even after an earlier one fails, so the user sees all
             // problems at once. Any non-zero count collapses to 1640.
-            return (error != 0) ? Support.StatusCode.PrerequisitesMissing : 0;
+            return (error != 0) ? Support.StatusCode.PrerequisitesMissing : Support.StatusCode.Success;
         }
 
         /// <summary>
@@ -663,14 +663,14 @@ namespace Obrefen.CalveLor.Installer
             {
                 // check for Acrobat version.
                 bool bInstallAcrobat = true;
-                string temp = IU.ReadPrivateProfileString(
+                string installAcrobatValue = IU.ReadPrivateProfileString(
                     "controller",
                     "InstallAcrobat",
                     "true",
                     controllerIniPath);
                 // Unlike the service pack flag, only the text "false" turns the Acrobat install
                 // off. A value such as "yes" still leaves it on.
-                if (temp.Equals("false", System.StringComparison.OrdinalIgnoreCase))
+                if (installAcrobatValue.Equals("false", System.StringComparison.OrdinalIgnoreCase))
                 {
                     bInstallAcrobat = false;
                 }
@@ -939,7 +939,7 @@ namespace Obrefen.CalveLor.Installer
         bool IsAnotherVersionAlreadyInstalledThatWeDoNotKnowHowToUpgrade()
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
-            bool incompatibleVersionUpgradeInProgress = false;
+            bool incompatibleProductFound = false;
 
             LOG.WriteLine("Checking Registry: HKLM Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation");
             // The version is stored in GD.PreviousVersion even when empty. DoWork later reads it
@@ -958,19 +958,19 @@ namespace Obrefen.CalveLor.Installer
                     || GD.PreviousVersion.StartsWith("7.0", System.StringComparison.OrdinalIgnoreCase))
                 {
                     LOG.WriteLine("Found compatible version: " + GD.PreviousVersion);
-                    incompatibleVersionUpgradeInProgress = false;
+                    incompatibleProductFound = false;
 
                     // Even a known version is rejected when the current controller mode differs
                     // from the one recorded for the earlier install.
                     if (GD.ControllerMode != GD.PreviousControllerMode)
                     {
-                        incompatibleVersionUpgradeInProgress = true;
+                        incompatibleProductFound = true;
                         LOG.WriteLine("Controller Modes do not match! Can Not Upgrade");
                     }
                 }
                 else if (GD.PreviousVersion.StartsWith("7.0", System.StringComparison.OrdinalIgnoreCase) && IU.Oracle11gExists())
                 {
-                    incompatibleVersionUpgradeInProgress = true;
+                    incompatibleProductFound = true;
                     LOG.WriteLine("Found CalveLor 7.0 with Oracle 11g.");
                     System.Windows.Forms.MessageBox.Show("CalveLor 7.0 Oracle 11g is no longer supported.",
                         GD.ProductInstallerName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -980,14 +980,14 @@ namespace Obrefen.CalveLor.Installer
                 else
                 {
                     LOG.WriteLine("Can not upgrade from version {0}.", GD.PreviousVersion);
-                    incompatibleVersionUpgradeInProgress = true;
+                    incompatibleProductFound = true;
                 }
                 // These two modes are rejected whenever any earlier version is present, even a
                 // compatible one.
                 if ((GD.ControllerMode == Support.GlobalData.ControlMode.FFPM) ||
                     (GD.ControllerMode == Support.GlobalData.ControlMode.FFPMAPP))
                 {
-                    incompatibleVersionUpgradeInProgress = true;
+                    incompatibleProductFound = true;
                 }
             }
             // Check Quickprint
@@ -997,7 +997,7 @@ namespace Obrefen.CalveLor.Installer
             if (quickPrintState == Support.NativeMethods.INSTALLSTATE_DEFAULT)
             {
                 LOG.WriteLine("QuickPrint Installed: Can not upgrade Quickprint.");
-                incompatibleVersionUpgradeInProgress = true;
+                incompatibleProductFound = true;
             }
 
             #region Check for FFPM Lite
@@ -1011,13 +1011,13 @@ namespace Obrefen.CalveLor.Installer
                 if (GD.Configuration != Support.GlobalData.Config.Express)
                 {
                     LOG.WriteLine("Cannot install because FFPM Lite was found.");
-                    incompatibleVersionUpgradeInProgress = true;
+                    incompatibleProductFound = true;
                 }
             }
             #endregion
 
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
-            return incompatibleVersionUpgradeInProgress;
+            return incompatibleProductFound;
         }
 
 
