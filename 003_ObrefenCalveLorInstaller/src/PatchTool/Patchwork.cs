@@ -23,7 +23,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		/// <summary>
 		/// Special folder id of the common programs folder.
 		/// </summary>
-		private const int CSIDL_COMMON_PROGRAMS = 0x17;
+		private const int CSIDL_COMMON_PROGRAMS = Constants.CsidlCommonPrograms;
 
 		/// <summary>
 		/// For logging messages.
@@ -65,7 +65,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		/// <param name="e">event arguments</param>
 		private void PatchWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			int finalResult = 0;
+			int finalResult = StatusCode.Success;
 
 			if (e.Cancelled)
 			{
@@ -170,14 +170,14 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			this.UpdateStatus(Resources.IDS_STATUS01);
 			this.ProgressBarReset(9);
 
-			int returnCode = 0;
+			int returnCode = StatusCode.Success;
 
 			this.UpdateStatus(Resources.IDS_STATUS02);
 			this.ProgressBarStep();
 			returnCode = this.ShutdownApplications();
 			this.UpdateStatusDetail(Resources.IDS_PATCHING);
 
-			if (returnCode == 0)
+			if (returnCode == StatusCode.Success)
 			{
 				this.UpdateStatus(Resources.IDS_STATUS03);
 				this.ProgressBarStep();
@@ -185,7 +185,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				this.UpdateStatusDetail(Resources.IDS_PATCHING);
 			}
 
-			if (returnCode == 0)
+			if (returnCode == StatusCode.Success)
 			{
 				this.UpdateStatus(Resources.IDS_STATUS04);
 				this.ProgressBarStep();
@@ -193,7 +193,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				this.UpdateStatusDetail(Resources.IDS_PATCHING);
 			}
 
-			if (returnCode == 0)
+			if (returnCode == StatusCode.Success)
 			{
 				this.UpdateStatus(Resources.IDS_STATUS05);
 				this.ProgressBarStep();
@@ -201,7 +201,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				this.UpdateStatusDetail(Resources.IDS_PATCHING);
 			}
 
-			if (returnCode == 0)
+			if (returnCode == StatusCode.Success)
 			{
 				this.UpdateStatus(Resources.IDS_STATUS06);
 				this.ProgressBarStep();
@@ -209,7 +209,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				this.UpdateStatusDetail(Resources.IDS_PATCHING);
 			}
 
-			if (returnCode == 0)
+			if (returnCode == StatusCode.Success)
 			{
 				this.UpdateStatus(Resources.IDS_STATUS07);
 				this.ProgressBarStep();
@@ -217,14 +217,14 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				this.UpdateStatusDetail(Resources.IDS_PATCHING);
 			}
 
-			if (returnCode == 0)
+			if (returnCode == StatusCode.Success)
 			{
 				this.UpdateStatus(Resources.IDS_STATUS10);
 				this.ProgressBarStep();
 				this.UpdateVersionInformation();
 			}
 
-			if (returnCode == 0)
+			if (returnCode == StatusCode.Success)
 			{
 				this.UpdateStatus(Resources.IDS_STATUS12);
 				this.ProgressBarStep();
@@ -238,7 +238,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			this.UpdateStatusDetail(Resources.IDS_PATCHING);
 
 			// If success, run the FX configuration utility.
-			if (returnCode == 0 && File.Exists(GD.InstallDirectory + "\\FxConfig.exe"))
+			if (returnCode == StatusCode.Success && File.Exists(GD.InstallDirectory + "\\FxConfig.exe"))
 			{
 				this.UpdateStatus(Resources.IDS_STATUSFX);
 				this.ProgressBarStep();
@@ -259,7 +259,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		private int ShutdownApplications()
 		{
 			this.LOG.TraceEnter(MethodInfo.GetCurrentMethod());
-			int returnCode = 0;
+			int returnCode = StatusCode.Success;
 
 			this.LOG.WriteLine("Shutting down applications...");
 
@@ -333,7 +333,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			this.UpdateStatusDetail("");
 			this.LOG.TraceExit(MethodInfo.GetCurrentMethod());
 
-			return 0;
+			return StatusCode.Success;
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			if (startTypeSaved != -999)
 			{
 				this.IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\" + serviceName, "StartSaved", startTypeSaved);
-				this.IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\" + serviceName, "Start", 4);
+				this.IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\" + serviceName, "Start", Constants.ServiceStartDisabled);
 			}
 
 			byte[] failureActions = (byte[])this.IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\serviceName", "FailureActions", null);
@@ -388,7 +388,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		{
 			this.LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 
-			int returnCode = 0;
+			int returnCode = StatusCode.Success;
 
 			// Copy over CalveLor Patch files...
 			string sourceDirectory = Path.Combine(GD.InstallationTempDirectory, "PatchFiles");
@@ -436,7 +436,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			// Open up the InDesign settings folder...
 			this.ModifyIndesignDirectory();
 
-			if ((int)GD.ControllerMode == (int)GlobalData.ControlMode.RmsSA || (int)GD.ControllerMode == (int)GlobalData.ControlMode.RemoteClients)
+			if (GD.ControllerMode == GlobalData.ControlMode.RmsSA || GD.ControllerMode == GlobalData.ControlMode.RemoteClients)
 			{
 				this.LOG.WriteLine("INFO: Skipping Install ICC profiles: RemoteClients or RmsSA mode.");
 			}
@@ -467,7 +467,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		private int DoRegistryChanges()
 		{
 			this.LOG.TraceEnter(MethodInfo.GetCurrentMethod());
-			int returnCode = 0;
+			int returnCode = StatusCode.Success;
 
 			this.LOG.WriteLine("Doing generic registry changes...");
 
@@ -530,7 +530,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			RegisterAndInstallAll();
 
 			this.LOG.TraceExit(MethodInfo.GetCurrentMethod());
-			return 0;
+			return StatusCode.Success;
 		}
 
 		/// <summary>
@@ -544,15 +544,15 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			this.LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 			this.UpdateStatusDetail("FireStar...");
 
-			int returnCode = 0;
+			int returnCode = StatusCode.Success;
 			string firestarVersion = string.Empty;
 			string fileDirectory = string.Empty;
 			string[] files;
 
 			string baseDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			int msiResultCode = NativeMethods.MsiQueryProductState("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}");
+			int fireStarState = NativeMethods.MsiQueryProductState("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}");
 
-			if (msiResultCode == NativeMethods.INSTALLSTATE_DEFAULT)
+			if (fireStarState == NativeMethods.INSTALLSTATE_DEFAULT)
 			{
 				try
 				{
@@ -590,7 +590,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 					{
 						this.LOG.WriteLine("Removing existing scanner drivers.");
 						NativeMethods.MsiSetInternalUI(99, null);
-						NativeMethods.MsiConfigureProduct("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}", 0, NativeMethods.INSTALLSTATE_ABSENT);
+						NativeMethods.MsiConfigureProduct("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}", Constants.InstallLevelDefault, NativeMethods.INSTALLSTATE_ABSENT);
 					}
 					catch (Exception mx)
 					{
@@ -635,16 +635,16 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 
 				try
 				{
-					msiResultCode = NativeMethods.MsiQueryProductState("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}");
+					fireStarState = NativeMethods.MsiQueryProductState("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}");
 				}
 				catch (Exception mqx)
 				{
 					this.LOG.WriteLine("INFO: Execption for post install MsiQueryProductState.");
 					this.LOG.WriteLine(mqx.ToString());
-					msiResultCode = -1;
+					fireStarState = Constants.InstallStateUnknown;
 				}
 
-				if (msiResultCode != NativeMethods.INSTALLSTATE_DEFAULT)
+				if (fireStarState != NativeMethods.INSTALLSTATE_DEFAULT)
 				{
 					this.LOG.WriteLine("ERROR: Scanner patch did not install or was Canceled by user.");
 					MessageBox.Show(Resources.IDS_SCANNERERROR, "Scanner MsiQueryProductState", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -723,7 +723,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		private int CleanUpAndFinalize()
 		{
 			this.LOG.TraceEnter(MethodInfo.GetCurrentMethod());
-			int result = 0;
+			int result = StatusCode.Success;
 
 			// Restore services to their original settings.
 			foreach (string service in Constants.ServiceNames)
@@ -1092,7 +1092,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 		private int RunDatabasePatchScritps(string oracleHomeDir)
 		{
 			this.LOG.TraceEnter(MethodInfo.GetCurrentMethod());
-			int returnCode = 0;
+			int returnCode = StatusCode.Success;
 
 			InstallerLog SqlLog = new InstallerLog("Patch.SqlScript", LOG.TimePrefix);
 
@@ -1248,7 +1248,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 						try
 						{
 							bool result = NativeMethods.InstallColorProfile(null, iccProfile);
-							int cancelCode = Marshal.GetLastWin32Error();
+							int lastError = Marshal.GetLastWin32Error();
 
 							if (result)
 							{
@@ -1257,7 +1257,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 							}
 							else
 							{
-								this.LOG.WriteLine("Failed to install profile {0}, System return code = {1}", iccProfile, cancelCode);
+								this.LOG.WriteLine("Failed to install profile {0}, System return code = {1}", iccProfile, lastError);
 							}
 						}
 						catch (Exception x)
@@ -1349,7 +1349,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			}
 
 			this.LOG.TraceExit(MethodInfo.GetCurrentMethod());
-			return 0;
+			return StatusCode.Success;
 		}
 
 		/// <summary>
@@ -2298,7 +2298,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				this.IU.StartService("WFDBServer");
 			}
 
-			Process wf789Create = new Process();
+			Process wfUtil = new Process();
 
 			try
 			{
@@ -2306,25 +2306,25 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				InstallerLog wfUtilLog = new InstallerLog("WfUtil", this.LOG.TimePrefix);
 				this.LOG.WriteLine("Logging for WFUtil.exe is in: {0}", Path.GetFileName(wfUtilLog.LogFilePath));
 
-				// Run WF789Create...
-				wf789Create.StartInfo.FileName = "CMD.EXE";
-				wf789Create.StartInfo.Arguments = "/C " + GD.InstallDirectory + "\\WFUtil.exe";
-				wf789Create.StartInfo.Arguments += " /CreateDefaultWorkflows";
-				wf789Create.StartInfo.Arguments += " >> " + wfUtilLog.LogFileShortPath;
-				wf789Create.StartInfo.UseShellExecute = false;
-				wf789Create.StartInfo.WorkingDirectory = GD.InstallDirectory;
-				wf789Create.StartInfo.CreateNoWindow = true;
-				wf789Create.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-				this.LOG.WriteLine("Launching: " + wf789Create.StartInfo.FileName + " " + wf789Create.StartInfo.Arguments);
-				wf789Create.Start();
+				// Run WFUtil.exe /CreateDefaultWorkflows...
+				wfUtil.StartInfo.FileName = "CMD.EXE";
+				wfUtil.StartInfo.Arguments = "/C " + GD.InstallDirectory + "\\WFUtil.exe";
+				wfUtil.StartInfo.Arguments += " /CreateDefaultWorkflows";
+				wfUtil.StartInfo.Arguments += " >> " + wfUtilLog.LogFileShortPath;
+				wfUtil.StartInfo.UseShellExecute = false;
+				wfUtil.StartInfo.WorkingDirectory = GD.InstallDirectory;
+				wfUtil.StartInfo.CreateNoWindow = true;
+				wfUtil.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+				this.LOG.WriteLine("Launching: " + wfUtil.StartInfo.FileName + " " + wfUtil.StartInfo.Arguments);
+				wfUtil.Start();
 
-				while (!wf789Create.WaitForExit(3000))
+				while (!wfUtil.WaitForExit(3000))
 				{
 					this.ProgressBarStep();
 				}
 
-				int exitCode = wf789Create.ExitCode;
-				wf789Create.Close();
+				int exitCode = wfUtil.ExitCode;
+				wfUtil.Close();
 				this.LOG.WriteLine("Returned: " + exitCode.ToString(CultureInfo.InvariantCulture));
 
 				if (exitCode != 0)
@@ -2341,9 +2341,9 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 			}
 			finally
 			{
-				if (wf789Create != null)
+				if (wfUtil != null)
 				{
-					wf789Create.Close();
+					wfUtil.Close();
 				}
 			}
 
