@@ -103,10 +103,10 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 
             // A missing Feature key reads as "Main". Uppercasing makes the value match the cases
             // below regardless of case.
-            string ControlMode = IU.ReadPrivateProfileString("PATCHTOOL", "Feature", "Main", patchToolIni);
-            ControlMode = ControlMode.ToUpperInvariant();
+            string feature = IU.ReadPrivateProfileString("PATCHTOOL", "Feature", "Main", patchToolIni);
+            feature = feature.ToUpperInvariant();
 
-            switch (ControlMode)
+            switch (feature)
             {
                 case "MAIN":
                     GD.ControllerMode = GlobalData.ControlMode.Main;
@@ -289,8 +289,8 @@ namespace Obrefen.CalveLor.Installer.PatchTool
                         // Limit old log files to 50 directories
                         DirectoryInfo directory = new DirectoryInfo(movedLogFolder);
                         DirectoryInfo[] directoryList = directory.GetDirectories("*", SearchOption.TopDirectoryOnly);
-                        const int maxNumberOfLogFiles = 50;
-                        if (directoryList.Length > maxNumberOfLogFiles)
+                        const int maxNumberOfLogFolders = 50;
+                        if (directoryList.Length > maxNumberOfLogFolders)
                         {
                             List<string> folderList = new List<string>();
                             foreach (DirectoryInfo dir in directoryList)
@@ -302,7 +302,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
                             folderList.Sort();
 
                             // delete the oldest folders beyond the limit
-                            int endIndex = directoryList.Length - maxNumberOfLogFiles;
+                            int endIndex = directoryList.Length - maxNumberOfLogFolders;
                             for (int index = 0; index < endIndex; index++)
                             {
                                 try
