@@ -66,17 +66,17 @@ namespace Obrefen.CalveLor.Installer.PatchTool
         [STAThread]
         static void Main()
         {
-            bool createMutex = false;
+            bool createdNew = false;
             bool zoneCheckSet = false;
             Mutex installRunningMutex = null;
 
             try
             {
 
-                // The named mutex enforces one running instance; createMutex is true only for the
+                // The named mutex enforces one running instance; createdNew is true only for the
                 // process that created it, and the finally block relies on that flag.
-                installRunningMutex = new Mutex(false, "CalveLorInstallerRunning", out createMutex);
-                if (!createMutex)
+                installRunningMutex = new Mutex(false, "CalveLorInstallerRunning", out createdNew);
+                if (!createdNew)
                 {
                     MessageBox.Show(Resources.IDS_ALREADYRUNNING, Resources.IDS_PATCH_TOOL, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
@@ -183,7 +183,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool
             {
                 // Only the owning instance clears the variable, so a second launch that exits
                 // early never undoes the first instance's setting.
-                if (createMutex && zoneCheckSet)
+                if (createdNew && zoneCheckSet)
                 {
                     Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.Machine);
                     Environment.SetEnvironmentVariable("SEE_MASK_NOZONECHECKS", "", EnvironmentVariableTarget.User);
