@@ -90,10 +90,9 @@ namespace Obrefen.CalveLor.Installer.PatchTool
         /// <param name="e">Cancel event details.</param>
         protected override void OnQueryCancel(CancelEventArgs e)
         {
-            WizardPage page = ActivePage;
             // The base sheet handling is not called. The active page alone decides, through
             // e.Cancel, whether cancelling goes ahead.
-            page.OnQueryCancel(e);
+            ActivePage.OnQueryCancel(e);
         }
 
         #endregion Initialization
