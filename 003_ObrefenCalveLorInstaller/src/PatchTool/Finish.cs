@@ -47,15 +47,14 @@ namespace Obrefen.CalveLor.Installer.PatchTool {
 		LOG.WriteLine("***   Patch Successful.");
 		LOG.WriteLine("****************************************");
 
-		// Image list slots as used here: 3 success, 1 warnings, 2 cancelled, 0 failed.
-		Bitmap bm = StatusCode.Instance.ImageList32.Images[3] as Bitmap;
+		Bitmap bm = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Icon.Ok] as Bitmap;
 		bm.MakeTransparent(Color.Magenta);
 		pictureBox1.Image = bm;
 
 		label1.Text = Resources.IDS_FINISH_PATCH_SUCCESS;
 
 		if (ShowWarnings()) {
-		    bm = StatusCode.Instance.ImageList32.Images[1] as Bitmap;
+		    bm = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Icon.Warning] as Bitmap;
 		    bm.MakeTransparent(Color.Magenta);
 		    pictureBox1.Image = bm;
 		    label1.ForeColor = Color.Red;
@@ -82,7 +81,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool {
 		LOG.WriteLine("***   Patch Canceled by user");
 		LOG.WriteLine("****************************************");
 
-		Bitmap bm = StatusCode.Instance.ImageList32.Images[2] as Bitmap;
+		Bitmap bm = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Icon.Info] as Bitmap;
 		bm.MakeTransparent(Color.Magenta);
 		pictureBox1.Image = bm;
 
@@ -94,7 +93,7 @@ namespace Obrefen.CalveLor.Installer.PatchTool {
 		LOG.WriteLine("***   Patch failed");
 		LOG.WriteLine("****************************************");
 
-		Bitmap bm = StatusCode.Instance.ImageList32.Images[0] as Bitmap;
+		Bitmap bm = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Icon.Error] as Bitmap;
 		bm.MakeTransparent(Color.Magenta);
 		pictureBox1.Image = bm;
 
