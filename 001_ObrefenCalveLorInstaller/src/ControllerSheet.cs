@@ -270,11 +270,8 @@ namespace Obrefen.CalveLor.Installer
         /// <param name="e">The <see cref="System.ComponentModel.CancelEventArgs"/> instance containing the event data.</param>
         protected override void OnQueryCancel(CancelEventArgs e)
         {
-            IList pages = Pages;
-            WizardPage page = ActivePage;
-
             // The active page may veto the cancel by setting e.Cancel.
-            page.OnQueryCancel(e);
+            ActivePage.OnQueryCancel(e);
 
             if (!e.Cancel)
             {
@@ -282,7 +279,7 @@ namespace Obrefen.CalveLor.Installer
                 // last page instead. Every sequence built in the constructor ends with Finish, so
                 // that is the page shown.
                 e.Cancel = true;
-                SetActivePage(pages.Count - 1);
+                SetActivePage(Pages.Count - 1);
             }
         }
 
