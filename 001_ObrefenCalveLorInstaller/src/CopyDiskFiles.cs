@@ -195,7 +195,7 @@ namespace Obrefen.CalveLor.Installer
             // Source directories for the subfolders on the CD.
             string disk2SourcePath = Path.Combine(sourceRoot, @"CDCalveLor02");
             string disk3SourcePath = Path.Combine(sourceRoot, @"CDCalveLor03");
-            string disk10SourcePath = Path.Combine(sourceRoot, @"CDSupp02");
+            string supp2SourcePath = Path.Combine(sourceRoot, @"CDSupp02");
 
             // Check for Oracle (additional files from Disk 2)
             if (GD.DatabaseConfigurationMode == GlobalData.DatabaseConfigMode.NewInstall)
@@ -279,9 +279,9 @@ namespace Obrefen.CalveLor.Installer
                 try
                 {
                     UpdateStatus(RM.GetString("IDS_COPYFILES_DISKCOPYSUPP02"));
-                    if (Directory.Exists(disk10SourcePath))
+                    if (Directory.Exists(supp2SourcePath))
                     {
-                        CopyDirectoryTree(Path.Combine(disk10SourcePath, spFolder), Path.Combine(GD.StagingArea, @"ServicePack"));
+                        CopyDirectoryTree(Path.Combine(supp2SourcePath, spFolder), Path.Combine(GD.StagingArea, @"ServicePack"));
                     }
                     else
                     {
@@ -362,7 +362,7 @@ namespace Obrefen.CalveLor.Installer
             }
             else
             {
-                ea.Result = 0;
+                ea.Result = StatusCode.Success;
             }
 
             LOG.TraceExit(MethodBase.GetCurrentMethod());
