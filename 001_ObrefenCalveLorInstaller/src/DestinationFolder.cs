@@ -53,17 +53,17 @@ namespace Obrefen.CalveLor.Installer
                 folderBrowserDialog1.SelectedPath = Path.GetPathRoot(GD.InstallDirectory);
                 folderBrowserDialog1.Description = RM.GetString("IDS_DESTINATION_BROWSE");
 
-                bool goodPath = true;
+                bool askAgain = true;
                 string dir = string.Empty;
-                // goodPath true means ask again. The loop ends when a path is accepted or the
-                // dialog is cancelled, and a cancel leaves GD.InstallDirectory unchanged.
-                while (goodPath && folderBrowserDialog1.ShowDialog(this) != DialogResult.Cancel)
+                // The loop ends when a path is accepted or the dialog is cancelled, and a cancel
+                // leaves GD.InstallDirectory unchanged.
+                while (askAgain && folderBrowserDialog1.ShowDialog(this) != DialogResult.Cancel)
                 {
                     dir = folderBrowserDialog1.SelectedPath;
                     if(!IU.IsGoodDrive(dir))
                     {
                         MessageBox.Show(this, RM.GetString("IDS_DESTINATION_NOT_VALID"), GD.ProductInstallerName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        goodPath = true;
+                        askAgain = true;
                     }
                     // Check if root folder is selected
                     else if (Path.GetPathRoot(dir).Equals(dir))
@@ -73,18 +73,18 @@ namespace Obrefen.CalveLor.Installer
                         // "C:\A\B" with D:\ chosen gives "D:\A\B". This path skips the character
                         // check.
                         dir = Path.Combine(dir, GD.FirstDefaultPath.Substring(3));
-                        goodPath = false;
+                        askAgain = false;
                         GD.InstallDirectory = dir;
                         selectedInstallDirectory.Text = GD.InstallDirectory;
                     }
                     else if(HasSpaceOrNonAsciiCharacter(dir))
                     {
                             MessageBox.Show(this, RM.GetString("IDS_DESTINATION_PATH_ERROR"), GD.ProductInstallerName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            goodPath = true;
+                            askAgain = true;
                     }
                     else
                     {
-                        goodPath = false;
+                        askAgain = false;
                         GD.InstallDirectory = dir;
                         selectedInstallDirectory.Text = GD.InstallDirectory;
                         LOG.WriteLine("New Directory: {0}", GD.InstallDirectory);
@@ -258,8 +258,6 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // Check if the destination don't have enough space to install the product at all
-            // Description: SW categroy 2, The install process will block when there are wild breaks in the stream, not enough data, 
-            // or the destination volume is filled up. The script will appear to run for a long time. 
             LOG.WriteLine("");
             drive = Path.GetPathRoot(GD.InstallDirectory);
             // The install drive must keep at least 200 MB after every need, staging included, has
@@ -420,28 +418,28 @@ namespace Obrefen.CalveLor.Installer
                 folderBrowserDialog1.SelectedPath = Path.GetPathRoot(GD.CPAdminInstallDirectory);
                 folderBrowserDialog1.Description = RM.GetString("IDS_DESTINATION_BROWSE");
 
-                bool goodPath = true;
+                bool askAgain = true;
                 string dir = string.Empty;
-                while (goodPath && folderBrowserDialog1.ShowDialog(this) != DialogResult.Cancel)
+                while (askAgain && folderBrowserDialog1.ShowDialog(this) != DialogResult.Cancel)
                 {
                     dir = folderBrowserDialog1.SelectedPath;
                     if (!IU.IsGoodDrive(dir))
                     {
                         MessageBox.Show(this, RM.GetString("IDS_DESTINATION_NOT_VALID"), GD.ProductInstallerName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        goodPath = true;
+                        askAgain = true;
                     }
                     // Check if root folder is selected
                     else if (string.Compare(Path.GetPathRoot(dir), dir, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        goodPath = false;
+                        askAgain = false;
                         dir = Path.Combine(dir, "Obrefen\\Common Printer Administration");
-                        goodPath = false;
+                        askAgain = false;
                         GD.CPAdminInstallDirectory     = dir;
                         cpaInstallDirectory.Text = GD.CPAdminInstallDirectory;
                     }
                     else
                     {
-                        goodPath = false;
+                        askAgain = false;
                         GD.CPAdminInstallDirectory = dir;
                         cpaInstallDirectory.Text = GD.CPAdminInstallDirectory;
                         LOG.WriteLine("New Directory: {0}", GD.CPAdminInstallDirectory);
