@@ -61,8 +61,8 @@ namespace Obrefen.CalveLor.Installer
 
             // A missing key defaults to "true". Only "true", in any letter case, shows the
             // agreement; any other value skips it.
-            string ShowEula = IU.ReadPrivateProfileString("controller", "ShowEula", "true", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\controller.ini");
-            if (ShowEula.Equals("true", StringComparison.OrdinalIgnoreCase))
+            string showEulaSetting = IU.ReadPrivateProfileString("controller", "ShowEula", "true", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\controller.ini");
+            if (showEulaSetting.Equals("true", StringComparison.OrdinalIgnoreCase))
             {
                 SetWizardButtonLabel(WizardButtons.Next, RM.GetString("IDS_EULA_AGREE"));
             }
