@@ -138,9 +138,8 @@ namespace Obrefen.CalveLor.Installer
 					LOG.WriteLine("***   Installation successful.");
 					LOG.WriteLine("****************************************");
 
-					// Image indexes: 3 means success, 1 means warnings and 0 means failure.
 					// Magenta is the transparency key.
-					Bitmap bmp = StatusCode.Instance.ImageList32.Images[3] as Bitmap;
+					Bitmap bmp = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Icon.Ok] as Bitmap;
 					bmp.MakeTransparent(Color.Magenta);
 					pictureBox1.Image = bmp;
 
@@ -159,7 +158,7 @@ namespace Obrefen.CalveLor.Installer
 							label1.Text = RM.GetString( "IDS_FINISH_WARNINGS" );
 							label1.Refresh();
 
-							bmp = StatusCode.Instance.ImageList32.Images[1] as Bitmap;
+							bmp = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Icon.Warning] as Bitmap;
 							bmp.MakeTransparent(Color.Magenta);
 							pictureBox1.Image = bmp;
 						}
@@ -195,7 +194,7 @@ namespace Obrefen.CalveLor.Installer
 					LOG.WriteLine("***   Installation failed: " + SC.Code);
 					LOG.WriteLine("****************************************");
 
-					Bitmap bmp = StatusCode.Instance.ImageList32.Images[0] as Bitmap;
+					Bitmap bmp = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Icon.Error] as Bitmap;
 					bmp.MakeTransparent(Color.Magenta);
 					pictureBox1.Image = bmp;
 
