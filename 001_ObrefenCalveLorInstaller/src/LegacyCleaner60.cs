@@ -104,7 +104,7 @@ namespace Obrefen.CalveLor.Installer
 			};
             ApplicationNames = new ReadOnlyCollection<string>(applicationNames);
 
-            string[] serviceNames2 = {
+            string[] windowsServiceNames = {
 				"aspnetstate",
 				"SMTPSVC",
 				"MSFtpsvc",
@@ -112,7 +112,7 @@ namespace Obrefen.CalveLor.Installer
 				"IISADMIN",
                 "MSDTC"
 			};
-            WindowsServiceNames = new ReadOnlyCollection<string>(serviceNames2);
+            WindowsServiceNames = new ReadOnlyCollection<string>(windowsServiceNames);
         }
 
         public LegacyCleaner60()
@@ -279,8 +279,6 @@ namespace Obrefen.CalveLor.Installer
         private void LegacyCleaner60Worker_DoWork(object sender, DoWorkEventArgs e)
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
-            int RetValue = 0;
-
             // productInstallDir is only logged; every step below reads GD.InstallDirectory
             // directly.
             productInstallDir = GD.InstallDirectory;
@@ -368,10 +366,10 @@ namespace Obrefen.CalveLor.Installer
             #endregion
 
             LOG.TraceExit(MethodInfo.GetCurrentMethod());
-            // RetValue stays 0 because most steps catch and log their own failures, so once backup
-            // passes the run reports success. An exception that escapes a step ends DoWork and
-            // arrives as e.Error, which RunWorkerCompleted maps to 1620.
-            e.Result = RetValue;
+            // Most steps catch and log their own failures, so once backup passes the run reports
+            // success. An exception that escapes a step ends DoWork and arrives as e.Error, which
+            // RunWorkerCompleted maps to 1620.
+            e.Result = StatusCode.Success;
         }
 
         #endregion
@@ -644,7 +642,7 @@ namespace Obrefen.CalveLor.Installer
         {
             LOG.TraceEnter(MethodInfo.GetCurrentMethod());
 
-            string metabasePath = string.Empty;
+            string serverComment = string.Empty;
             string defaultDoc = string.Empty;
             Int32 wsId;
 
@@ -656,12 +654,12 @@ namespace Obrefen.CalveLor.Installer
             // CMSSearch virtual directories under site 1 are removed.
             if (GD.OperatingSystem == GlobalData.OsProduct.XP)
             {
-                DirectoryEntry iiswebserver = null;
+                DirectoryEntry webService = null;
                 try
                 {
-                    iiswebserver = new DirectoryEntry("IIS://localhost/W3SVC");
+                    webService = new DirectoryEntry("IIS://localhost/W3SVC");
                     
-                    foreach (DirectoryEntry mysite in iiswebserver.Children)
+                    foreach (DirectoryEntry mysite in webService.Children)
                     {
                         try
                         {
@@ -670,21 +668,21 @@ namespace Obrefen.CalveLor.Installer
                             // by the inner catch, so one bad site does not stop the scan.
                             if (mysite.SchemaClassName == "IIsWebServer")
                             {
-                                metabasePath = mysite.InvokeGet("ServerComment").ToString();
-                                LOG.WriteLine("WebSite Comment: {0}", metabasePath);
+                                serverComment = mysite.InvokeGet("ServerComment").ToString();
+                                LOG.WriteLine("WebSite Comment: {0}", serverComment);
                                 defaultDoc = mysite.InvokeGet("DefaultDoc").ToString();
 
                                 LOG.WriteLine("Default Doc: {0}", defaultDoc);
                                 if (defaultDoc.Equals("RepositoryServiceHome.aspx", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    LOG.WriteLine("Found RMS website: {0}: {1}", mysite.Name, metabasePath);
+                                    LOG.WriteLine("Found RMS website: {0}: {1}", mysite.Name, serverComment);
                                     // The child entry's Name is the numeric site ID, for example
                                     // "3". Delete on the W3SVC parent needs that ID together with
                                     // the schema class.
                                     wsId = Convert.ToInt32(mysite.Name, CultureInfo.InvariantCulture);
                                     mysite.Invoke("Stop");
-                                    iiswebserver.Invoke("Delete", new object[2] { "IIsWebServer", wsId });
-                                    iiswebserver.CommitChanges();
+                                    webService.Invoke("Delete", new object[2] { "IIsWebServer", wsId });
+                                    webService.CommitChanges();
                                 }
                             }
                         }
@@ -701,15 +699,15 @@ namespace Obrefen.CalveLor.Installer
                 }
                 finally
                 {
-                    if(iiswebserver != null)
+                    if(webService != null)
                     {
-                        iiswebserver.Close();
+                        webService.Close();
                     }
                 }
             }
             else
             {
-                DirectoryEntry iisservice = null;
+                DirectoryEntry defaultWebSite = null;
                 DirectoryEntry vdCMS = null;
                 DirectoryEntry vdCMSSearch = null;
                 DirectoryEntry vdRoot = null;
@@ -718,7 +716,7 @@ namespace Obrefen.CalveLor.Installer
                 {
                     // DirectoryEntry binds lazily, so a missing IIS service usually surfaces at
                     // RefreshCache below rather than here.
-                    iisservice = new DirectoryEntry("IIS://localhost/W3SVC/1");
+                    defaultWebSite = new DirectoryEntry("IIS://localhost/W3SVC/1");
                     // Silence the warning: FxCop - CA1031 - DoNotCatchGeneralExceptionTypes
                 }
                 catch (Exception e)
@@ -730,7 +728,7 @@ namespace Obrefen.CalveLor.Installer
                 try
                 {
                     // Silence the warning: FxCop - CA1031 - DoNotCatchGeneralExceptionTypes
-                    iisservice.RefreshCache();
+                    defaultWebSite.RefreshCache();
                 }
                 catch (Exception e)
                 {
@@ -740,9 +738,9 @@ namespace Obrefen.CalveLor.Installer
                 // find root virtual directory
                 try
                 {
-                    // If binding failed, iisservice or vdRoot is null and the calls below throw.
+                    // If binding failed, defaultWebSite or vdRoot is null and the calls below throw.
                     // Each try logs that and moves on, so the method still returns normally.
-                    vdRoot = iisservice.Children.Find("Root", "IIsWebVirtualDir");
+                    vdRoot = defaultWebSite.Children.Find("Root", "IIsWebVirtualDir");
                 }
                 // Fall through if there's a problem
                 catch (DirectoryNotFoundException)
@@ -798,9 +796,9 @@ namespace Obrefen.CalveLor.Installer
                     vdRoot.Close();
                 }
 
-                if (iisservice != null)
+                if (defaultWebSite != null)
                 {
-                    iisservice.Close();
+                    defaultWebSite.Close();
                 }
             }
 
@@ -822,11 +820,11 @@ namespace Obrefen.CalveLor.Installer
             #region SharePoint 2.0 - WSS 2.0(WebPart) - You must have Microsoft Office SharePoint Portal Server 2003 installed
 
             string sstsadm;
-            string spwebpartdirname = "Obrefen.CalveLor.SPWebPart.cab";
+            string spWebPartCabName = "Obrefen.CalveLor.SPWebPart.cab";
             string spwebpartid = "spWebPart";
             // The cab path lies inside the install folder, so this method must run before
             // RemoveDirectoryTree. If the cab is absent, stsadm is never called.
-            string spwebpartFile = GD.InstallDirectory + @"\WebPart\" + spwebpartid + @"\" + spwebpartdirname;
+            string spwebpartFile = GD.InstallDirectory + @"\WebPart\" + spwebpartid + @"\" + spWebPartCabName;
             string vpath;
             Process proces;
 
@@ -846,7 +844,7 @@ namespace Obrefen.CalveLor.Installer
                         // stsadm gets the cab file name as the package name: -o deletewppack -name
                         // Obrefen.CalveLor.SPWebPart.cab.
                         proces.StartInfo.Arguments = @"-o deletewppack";
-                        proces.StartInfo.Arguments += @" -name " + spwebpartdirname;
+                        proces.StartInfo.Arguments += @" -name " + spWebPartCabName;
                         proces.StartInfo.UseShellExecute = false;
                         proces.StartInfo.WorkingDirectory = GD.InstallDirectory + @"\WebPart\" + spwebpartid;
                         proces.StartInfo.CreateNoWindow = true;
@@ -914,7 +912,7 @@ namespace Obrefen.CalveLor.Installer
                         proces = new Process();
                         proces.StartInfo.FileName = sstsadm;
                         proces.StartInfo.Arguments = @"-o deletewppack";
-                        proces.StartInfo.Arguments += @" -name " + spwebpartdirname;
+                        proces.StartInfo.Arguments += @" -name " + spWebPartCabName;
                         proces.StartInfo.UseShellExecute = false;
                         proces.StartInfo.WorkingDirectory = GD.InstallDirectory + @"\WebPart\" + spwebpartid;
                         proces.StartInfo.CreateNoWindow = true;
@@ -1177,9 +1175,7 @@ namespace Obrefen.CalveLor.Installer
             Banner.Subtitle = RM.GetString("IDS_LEGACYCLEANER_SUBTITLE");
 
             // Load the animation image
-            Image image = InstallerSupport.RM.GetObject("defaultAnimation") as Image;
-
-            LoadAnimation(image);
+            LoadAnimation(InstallerSupport.RM.GetObject("defaultAnimation") as Image);
         }
 
         #endregion
@@ -1195,7 +1191,7 @@ namespace Obrefen.CalveLor.Installer
 
             LOG.WriteLine("Source Dir: {0}; Backup Dir {1}.", GD.InstallDirectory, calveLorBackupDir);
 
-            int RetValue = 0;
+            int RetValue = StatusCode.Success;
 
             #region directories
             // These folders are relative to the install folder and are copied to the same names
@@ -1239,7 +1235,6 @@ namespace Obrefen.CalveLor.Installer
             #endregion
             #region .rdt and .rdo folders
 
-            // 2. .rdt and .rdo folders
             CopyRdtRdoFolders(new DirectoryInfo(GD.InstallDirectory), new DirectoryInfo(calveLorBackupDir));
 
             #endregion
