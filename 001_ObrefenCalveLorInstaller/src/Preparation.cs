@@ -95,12 +95,10 @@ namespace Obrefen.CalveLor.Installer
         /// </summary>
         private void FinalizeWork(int result)
         {
-            int resultCode = result;
-
             // Every branch re-enables the wizard buttons and restores the cursor that SetActive
             // changed. Only Success moves on with Next; every other code, including unknown ones,
             // ends on the Finish page.
-            switch (resultCode)
+            switch (result)
             {
                 case StatusCode.Success:
                     StatusCode.Instance.Code = StatusCode.Success;
@@ -544,15 +542,15 @@ namespace Obrefen.CalveLor.Installer
 
             // The supplementary disks sit one level above the installation source directory,
             // so strip the last path component to get the directory they are at.
-            string disk0SourceDirectory = GD.InstallationSourceDirectory;
+            string mediaRootDirectory = GD.InstallationSourceDirectory;
             try
             {
                 // This strips the last path component, so "D:\Install" becomes "D:" and gives
                 // "D:\CDSupp01" below. A path of two characters or fewer is kept as is. A longer
                 // path with no separator makes Substring throw, which is logged and rethrown.
-                if (disk0SourceDirectory.Length > 2)
-                    disk0SourceDirectory = disk0SourceDirectory.Substring(0, disk0SourceDirectory.LastIndexOf(Path.DirectorySeparatorChar));
-                LOG.WriteLine("Installation source: {0}", disk0SourceDirectory);
+                if (mediaRootDirectory.Length > 2)
+                    mediaRootDirectory = mediaRootDirectory.Substring(0, mediaRootDirectory.LastIndexOf(Path.DirectorySeparatorChar));
+                LOG.WriteLine("Installation source: {0}", mediaRootDirectory);
 
             }
             catch (Exception ex)
@@ -564,8 +562,8 @@ namespace Obrefen.CalveLor.Installer
             #region Get Acrobat's source path
 
             // The preferred way - from the supplementary disk1.
-            string diskSource = disk0SourceDirectory + @"\CDSupp01";
-            DialogResult disk0Result = DialogResult.OK;
+            string diskSource = mediaRootDirectory + @"\CDSupp01";
+            DialogResult promptResult = DialogResult.OK;
             try
             {
                 this.UpdateStatus(RM.GetString("IDS_PREPARATION_ACROBAT"));
@@ -581,7 +579,7 @@ namespace Obrefen.CalveLor.Installer
                     // Disk 10 is the first supplementary disk (supp1.label). The CDSupp01 check
                     // above only tests that the folder exists, while the prompt also checks the
                     // label's version.
-                    disk0Result = PromptForDisk(10);
+                    promptResult = PromptForDisk(10);
                     // After the prompt, the supplementary files are taken from wherever
                     // supp1.label was accepted or the user browsed to. After a cancelled browse
                     // this is empty, but Acrobat is then skipped below.
@@ -599,13 +597,13 @@ namespace Obrefen.CalveLor.Installer
             // Once we have a disk we can try to reinstall Acrobat and then we will need to get disk 1 back again.
             #region Install Acrobat
 
-            if (disk0Result != DialogResult.Cancel)
+            if (promptResult != DialogResult.Cancel)
             {
                 // 8.0.0 can be installed from the CDSupp01
-                int acrobat800 = CheckAndInstallAcrobat(8, 0, 0, diskSource);
+                int acrobatResult = CheckAndInstallAcrobat(8, 0, 0, diskSource);
 
                 // If the above fails, then we fail.  Acrobat is downlevel from 8.1.1, we must have it.  Abort install.
-                if (acrobat800 != StatusCode.Success)
+                if (acrobatResult != StatusCode.Success)
                 {
                     // 8.0.0 is the base install that the 8.1.x patches build on. Its absence
                     // throws, which ends the page with Failure through e.Error.
@@ -617,17 +615,17 @@ namespace Obrefen.CalveLor.Installer
                 }
 
                 // 8.1.0 can be installed from the CDSupp01
-                if (acrobat800 == StatusCode.Success)
+                if (acrobatResult == StatusCode.Success)
                 {
                     // 8.1.0 and then 8.1.1 are applied in order, each only after the previous step
                     // succeeded.
-                    acrobat800 = CheckAndInstallAcrobat(8, 1, 0, diskSource);
+                    acrobatResult = CheckAndInstallAcrobat(8, 1, 0, diskSource);
                 }
 
                 // 8.1.1 can be installed from the CDSupp01
-                if (acrobat800 == StatusCode.Success)
+                if (acrobatResult == StatusCode.Success)
                 {
-                    acrobat800 = CheckAndInstallAcrobat(8, 1, 1, diskSource);
+                    acrobatResult = CheckAndInstallAcrobat(8, 1, 1, diskSource);
                 }
             }
             else
@@ -677,11 +675,11 @@ namespace Obrefen.CalveLor.Installer
                 }
 
                 // This is the dialog's safety net.
-                if (disk0Result != DialogResult.Cancel && !DiskLabelFound(Path.Combine(GD.InstallationSourceDirectory, labelFile)))
+                if (promptResult != DialogResult.Cancel && !DiskLabelFound(Path.Combine(GD.InstallationSourceDirectory, labelFile)))
                 {
                     // Disk 1 is asked for only when no prompt was cancelled and the label in the
                     // restored source is missing or carries another version.
-                    disk0Result = PromptForDisk(1);
+                    promptResult = PromptForDisk(1);
                 }
             }
             catch (Exception e)
@@ -692,7 +690,7 @@ namespace Obrefen.CalveLor.Installer
 
             // The returned status depends only on whether a disk prompt was cancelled. A missing
             // 8.1.0 or 8.1.1 is left as a warning and does not change it.
-            if (disk0Result == DialogResult.Cancel)
+            if (promptResult == DialogResult.Cancel)
             {
                 result = StatusCode.Canceled;
             }
@@ -721,12 +719,12 @@ namespace Obrefen.CalveLor.Installer
             int result = StatusCode.Success;
 
             // This name labels the per-version msiexec log, for example "Acrobat8.1.1".
-            string nice = string.Format("Acrobat{0}.{1}.{2}", major, minor, build);
-            string fullpath, installArgs, transfoms, acrobatLabel;
+            string acrobatLogName = string.Format("Acrobat{0}.{1}.{2}", major, minor, build);
+            string fullpath, installArgs, msiProperties, acrobatLabel;
 
             fullpath = string.Empty;
             installArgs = string.Empty;
-            transfoms = string.Empty;
+            msiProperties = string.Empty;
             acrobatLabel = string.Empty;
 
             // If the desired version isn't installed then install it.
@@ -741,7 +739,7 @@ namespace Obrefen.CalveLor.Installer
                     // The transform is named without a path. The working directory is set to the
                     // package folder below.
                     installArgs = "/I \"" + fullpath + "\"";
-                    transfoms = " TRANSFORMS=\"CalveLor.mst\"";
+                    msiProperties = " TRANSFORMS=\"CalveLor.mst\"";
 
                     // This warning text is used only if the check at the end finds the version
                     // missing. It stays empty when the version was already installed.
@@ -764,7 +762,7 @@ namespace Obrefen.CalveLor.Installer
                     // /qb! shows basic progress without a cancel button, /p applies the file as a
                     // patch, and REBOOT=ReallySuppress keeps msiexec from restarting the machine.
                     installArgs = "/qb! /p \"" + fullpath + "\"";
-                    transfoms = " REBOOT=ReallySuppress";
+                    msiProperties = " REBOOT=ReallySuppress";
 
                     acrobatLabel = InstallerSupport.RM.GetString("IDS_WARNING_1261");
                 }
@@ -781,12 +779,12 @@ namespace Obrefen.CalveLor.Installer
                 try
                 {
                     // Create a specific log for this install.
-                    InstallerLog acrobatLogger = new InstallerLog(nice, LOG.TimePrefix);
+                    InstallerLog acrobatLogger = new InstallerLog(acrobatLogName, LOG.TimePrefix);
 
                     Process p = new Process();
                     p.StartInfo.FileName = "MsiExec.exe";
                     p.StartInfo.Arguments = installArgs;
-                    p.StartInfo.Arguments += @" " + transfoms;
+                    p.StartInfo.Arguments += @" " + msiProperties;
                     // /L*v writes a verbose msiexec log to the file of the per-version logger.
                     p.StartInfo.Arguments += @" /L*v """ + acrobatLogger.LogFilePath + @"""";
                     p.StartInfo.UseShellExecute = false;
