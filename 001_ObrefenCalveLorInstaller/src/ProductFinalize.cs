@@ -159,7 +159,6 @@ namespace Obrefen.CalveLor.Installer
         private void ProductFinalizeWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             LOG.TraceEnter(MethodBase.GetCurrentMethod());
-            int result = 0;
 
             FinalizeRegistry();
 
@@ -242,7 +241,7 @@ namespace Obrefen.CalveLor.Installer
             
             LOG.TraceExit(MethodBase.GetCurrentMethod());
 
-            e.Result = result;
+            e.Result = StatusCode.Success;
 
         } // ProductFinalizeWorker_DoWork
 
@@ -708,7 +707,7 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // Set the ImapiService to start automatically.
-            IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "SYSTEM\\CurrentControlSet\\Services\\ImapiService", "Start", 2);
+            IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, "SYSTEM\\CurrentControlSet\\Services\\ImapiService", "Start", Constants.ServiceStartAutomatic);
 
             LOG.TraceExit(MethodBase.GetCurrentMethod());
 
@@ -813,7 +812,7 @@ namespace Obrefen.CalveLor.Installer
             }
             UG.GrantFullAccessToDirectory(UG.GetLocalName(WellKnownSidType.WorldSid), printerAdminPath);
 
-            // D20469 Remove makeready Group
+            // Remove the Make Ready users group
             UG.DeleteLocalGroup("Obrefen CalveLor Makeready Users");
 
             LOG.TraceExit(MethodBase.GetCurrentMethod());
