@@ -40,51 +40,50 @@ namespace Obrefen.CalveLor.Installer
 
         private void Welcome_Load(object sender, EventArgs e)
         {
-            string titleId = string.Empty;
-            string subtitleId = string.Empty;
-            // These variables hold the text looked up from resources, not resource keys. The
-            // install message and Next prompt are the defaults for every mode, and only Uninstall
-            // replaces them.
-            string messageId = RM.GetString("IDS_WELCOME_INSTALL_MESSAGE");
-            string nextMessageId = RM.GetString("IDS_WELCOME_INSTALL_NEXT");
+            string titleFormat = string.Empty;
+            string subtitleFormat = string.Empty;
+            // The install message and Next prompt are the defaults for every mode, and only
+            // Uninstall replaces them.
+            string messageText = RM.GetString("IDS_WELCOME_INSTALL_MESSAGE");
+            string nextPromptText = RM.GetString("IDS_WELCOME_INSTALL_NEXT");
 
             if (GD.InstallationMode == GlobalData.InstallMode.Install)
             {
-                titleId = RM.GetString("IDS_WELCOME_INSTALL_TITLE");
-                subtitleId = RM.GetString("IDS_WELCOME_INSTALL_SUBTITLE");
+                titleFormat = RM.GetString("IDS_WELCOME_INSTALL_TITLE");
+                subtitleFormat = RM.GetString("IDS_WELCOME_INSTALL_SUBTITLE");
             }
             else if (GD.InstallationMode == GlobalData.InstallMode.Reinstall)
             {
-                titleId = RM.GetString("IDS_WELCOME_REINSTALL_TITLE");
-                subtitleId = RM.GetString("IDS_WELCOME_REINSTALL_SUBTITLE");
+                titleFormat = RM.GetString("IDS_WELCOME_REINSTALL_TITLE");
+                subtitleFormat = RM.GetString("IDS_WELCOME_REINSTALL_SUBTITLE");
             }
             else if (GD.InstallationMode == GlobalData.InstallMode.Upgrade)
             {
-                titleId = RM.GetString("IDS_WELCOME_UPGRADE_TITLE");
-                subtitleId = RM.GetString("IDS_WELCOME_UPGRADE_SUBTITLE");
+                titleFormat = RM.GetString("IDS_WELCOME_UPGRADE_TITLE");
+                subtitleFormat = RM.GetString("IDS_WELCOME_UPGRADE_SUBTITLE");
             }
             else if (GD.InstallationMode == GlobalData.InstallMode.Uninstall)
             {
-                titleId = RM.GetString("IDS_WELCOME_REMOVE_TITLE");
-                subtitleId = RM.GetString("IDS_WELCOME_REMOVE_SUBTITLE");
-                messageId = RM.GetString("IDS_WELCOME_REMOVE_MESSAGE");
-                nextMessageId = RM.GetString("IDS_WELCOME_REMOVE_NEXT");
+                titleFormat = RM.GetString("IDS_WELCOME_REMOVE_TITLE");
+                subtitleFormat = RM.GetString("IDS_WELCOME_REMOVE_SUBTITLE");
+                messageText = RM.GetString("IDS_WELCOME_REMOVE_MESSAGE");
+                nextPromptText = RM.GetString("IDS_WELCOME_REMOVE_NEXT");
             }
 
             StringBuilder text = new StringBuilder();
             // The title text is used as a format string with the product name as its only
             // argument. The subtitle text takes the version the same way.
-            text.AppendFormat(titleId, GD.ProductName);
+            text.AppendFormat(titleFormat, GD.ProductName);
             this.titleLabel.Text = text.ToString();
 
             text = new StringBuilder();
-            text.AppendFormat(subtitleId, GD.Version);
+            text.AppendFormat(subtitleFormat, GD.Version);
             this.subtitleLabel.Text = text.ToString();
 
             // The message and Next prompt are shown exactly as looked up, with no formatting
             // applied.
-            this.messageLabel.Text = messageId;
-            this.pressNextLabel.Text = nextMessageId;
+            this.messageLabel.Text = messageText;
+            this.pressNextLabel.Text = nextPromptText;
         }
 
         /// <summary>
