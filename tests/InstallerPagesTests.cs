@@ -24,7 +24,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         public InstallerPagesTests()
         {
             Started.Controller("Install");
-            StatusCode.Instance.Code = 0;
+            StatusCode.Instance.Code = StatusCode.Success;
             StatusCode.Instance.StatusRecords.Clear();
             GD.InstallationMode = GlobalData.InstallMode.Install;
             GD.Configuration = GlobalData.Config.None;
@@ -106,7 +106,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J1_StartReadsCommandLineAndIniAndCancelEndsOnFinish()
+        public void StartReadsCommandLineAndIniAndCancelEndsOnFinish()
         {
             GD.InstallationSourceDirectory = String.Empty;
             Program.IU.ParseCommandLine(new string[] { "/SD:/media/CDCalveLor01/", "/TD:/TD-of-a-try" });
@@ -117,7 +117,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             Build(GD.ControllerMode);
             Go("Welcome");
             // The cancel was confirmed (1610): no question is asked again.
-            StatusCode.Instance.Code = 1610;
+            StatusCode.Instance.Code = StatusCode.Canceled;
             Press(WizardButtons.Cancel);
             Assert.Equal("Finish", Active);
             Assert.True(sheet.FinishButton.Enabled);
@@ -126,7 +126,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J2_InitializationFindsThisHostsPrerequisiteErrors()
+        public void InitializationFindsThisHostsPrerequisiteErrors()
         {
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Obrefen\Documents On Demand", false);
             Build(GlobalData.ControlMode.Main);
@@ -149,7 +149,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J2_InitializationArchivesTheLogsOfAnEarlierRun()
+        public void InitializationArchivesTheLogsOfAnEarlierRun()
         {
             string earlier = Path.Combine(GD.LogsDirectory, "2025.01.01.10.00.Install.Install.log");
             File.WriteAllText(earlier, "earlier run");
@@ -161,7 +161,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J3_StatusDisplayPagesThroughRecordsAndStopsOnAnError()
+        public void StatusDisplayPagesThroughRecordsAndStopsOnAnError()
         {
             Build(GlobalData.ControlMode.Main);
             for (int i = 0; i < 3; i++)
@@ -187,7 +187,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J4_WelcomeNamesTheRemoval()
+        public void WelcomeNamesTheRemoval()
         {
             GD.InstallationMode = GlobalData.InstallMode.Uninstall;
             Build(GlobalData.ControlMode.Main);
@@ -199,7 +199,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J5_EulaIsAgreedToWithNext()
+        public void EulaIsAgreedToWithNext()
         {
             Build(GlobalData.ControlMode.FFPM);
             Go("Welcome");
@@ -213,7 +213,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J6_AnEnteredLicenceIsRefused()
+        public void AnEnteredLicenceIsRefused()
         {
             Build(GlobalData.ControlMode.Main);
             Go("LicenseMgr");
@@ -232,7 +232,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J7_ConfigurationsOffersNothingWithoutALicence()
+        public void ConfigurationsOffersNothingWithoutALicence()
         {
             Build(GlobalData.ControlMode.Main);
             WizardPage page = Page("Configurations");
@@ -247,7 +247,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J8_UpgradeWaitsForTheBackup()
+        public void UpgradeWaitsForTheBackup()
         {
             GD.InstallationMode = GlobalData.InstallMode.Upgrade;
             GD.PreviousVersion = "6.1";
@@ -260,7 +260,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J9_OptionsInstallWantsTheCmsServerAddress()
+        public void OptionsInstallWantsTheCmsServerAddress()
         {
             GD.Configuration = GlobalData.Config.ProcessManager;
             Build(GlobalData.ControlMode.Main);
@@ -282,7 +282,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J10_CopyrightManagementChecksTheServersPassword()
+        public void CopyrightManagementChecksTheServersPassword()
         {
             GD.Configuration = GlobalData.Config.MakeReady;
             GD.CmsDBPassword = "old";
@@ -309,7 +309,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J11_ScannersWithoutColourLicenceScanFireStar112InBlackAndWhite()
+        public void ScannersWithoutColourLicenceScanFireStar112InBlackAndWhite()
         {
             GD.Configuration = GlobalData.Config.MakeReady;
             Build(GlobalData.ControlMode.Main);
@@ -328,7 +328,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J12_PasswordAdminAndPasswordServiceTakeTheAccounts()
+        public void PasswordAdminAndPasswordServiceTakeTheAccounts()
         {
             GD.Configuration = GlobalData.Config.ProcessManager;
             // A new service account: not the one an install of another test left, whose password differs.
@@ -354,7 +354,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J13_DestinationFolderPutsTheStagingAreaOnADriveWithRoom()
+        public void DestinationFolderPutsTheStagingAreaOnADriveWithRoom()
         {
             GD.InstallDirectory = @"C:\Obrefen\CalveLor";
             Build(GlobalData.ControlMode.FFPM);
@@ -382,7 +382,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J14_ReadyToInstallSumsUpTheChoices()
+        public void ReadyToInstallSumsUpTheChoices()
         {
             string tab = "      ";
             GD.Configuration = GlobalData.Config.MakeReady;
@@ -403,7 +403,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
-        public void J24_OptionsRemoveOffersTheCmsDatabaseOfAServer()
+        public void OptionsRemoveOffersTheCmsDatabaseOfAServer()
         {
             GD.InstallationMode = GlobalData.InstallMode.Uninstall;
             RegistryKey key = Registry.LocalMachine.CreateSubKey(InstallerUtils.InstallerKeyPrivate);

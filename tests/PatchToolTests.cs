@@ -104,13 +104,13 @@ namespace Obrefen.CalveLor.Installer.Tests
             File.Copy(Path.Combine(payload, "../../../../stubs/patch/GacFiles/Obrefen.CalveLor.Rms.StringManager.dll"), Path.Combine(payload, "Resources/en/Obrefen.CalveLor.Rms.StringManager.dll"), true);
             PatchToolSheet sheet = new PatchToolSheet();
             sheet.Show();
-            StatusCode.Instance.Code = 1620;
+            StatusCode.Instance.Code = StatusCode.Failed;
 
             sheet.NextButton.PerformClick();
             RunUntil(sheet, "Finish");
 
             InstallerUtils IU = PatchProgram.IU;
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Equal(GD.Version, IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, InstallationKey, "Version"));
             Assert.Equal(1, IU.RegistryGetValue(InstallerUtils.HKey.LocalMachine, InstallationKey, "SetPageSize"));
             Assert.Equal(GD.InstallerFilesDirectory + @"\controller.exe /uninstall",
@@ -126,7 +126,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             PatchToolSheet sheet = new PatchToolSheet();
             sheet.Show();
             File.Delete(GD.ControllerXmlFile);
-            StatusCode.Instance.Code = 0;
+            StatusCode.Instance.Code = StatusCode.Success;
 
             sheet.SetActivePage(3);
             Assert.True(GD.RebootRequired);

@@ -57,7 +57,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             {
                 IU.WritePrivateProfileString("CONTROLLER", "controllermode", "Lite", ini);
                 Assert.Throws<ArgumentOutOfRangeException>(delegate { IU.ReadControllerIni(); });
-                Assert.Equal(1620, StatusCode.Instance.Code);
+                Assert.Equal(StatusCode.Failed, StatusCode.Instance.Code);
             }
             finally
             {

@@ -33,7 +33,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         {
             Started.Controller("Install");
             IU = Program.IU;
-            StatusCode.Instance.Code = 0;
+            StatusCode.Instance.Code = StatusCode.Success;
             GD.InstallationSourceDirectory = Path.Combine(Stubs, "media/CDCalveLor01");
             GD.InstallationTempDirectory = Directory.CreateDirectory(Path.Combine(Scratch, "td")).FullName;
             File.Copy(Path.Combine(Stubs, "bin/windows-program"), Path.Combine(GD.InstallationTempDirectory, "NtRights.exe"), true);
@@ -117,7 +117,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             File.WriteAllText(Path.Combine(GD.InstallationTempDirectory, "controller.exe"), "");
 
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "Preparation");
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.True(File.Exists(Path.Combine(GD.InstallerFilesDirectory, "controller.exe")));
             Assert.Equal(GD.InstallerFilesDirectory + @"\controller.exe /uninstall", Value(ArpKey, "UninstallString"));
             Assert.Contains("sysocmgr.exe /r /q /c", StubsLog());
@@ -147,7 +147,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             sheet.Pages[0].WizardNext += delegate { staged = Directory.GetFiles(GD.StagingArea, "*.exe", SearchOption.AllDirectories); };
             RunToFinish();
             Array.Sort(staged);
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Equal(new string[] { Path.Combine(GD.StagingArea, "Oracle10g/setup.exe"), Path.Combine(GD.StagingArea, "ServicePack/WindowsXP-KB936929-SP3-x86.exe") }, staged);
         }
 
@@ -160,7 +160,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             GD.PreviousVersion = "6.0.3";
 
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Upgrade, "LegacyCleaner60");
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Equal("job", File.ReadAllText(Path.Combine(GD.InstallDirectory, "Cabinets/job.pdf")));
             Assert.False(File.Exists(Path.Combine(GD.InstallDirectory, "Old.dll")));
             Assert.Contains("RemoveServer.vbs", StubsLog());
@@ -178,7 +178,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             try
             {
                 Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Upgrade, "LegacyCleaner60");
-                Assert.Equal(1620, StatusCode.Instance.Code);
+                Assert.Equal(StatusCode.Failed, StatusCode.Instance.Code);
                 Assert.True(File.Exists(Path.Combine(GD.InstallDirectory, "Old.dll")));
             }
             finally
@@ -194,7 +194,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             File.Delete(gacFile);
 
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "ProductInstall");
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Equal(NativeMethods.INSTALLSTATE_DEFAULT, NativeMethods.MsiQueryProductState(CalveLorCode));
             Assert.Equal(GD.InstallDirectory, Value(InstallationKey, "A_XDODDIR"));
             Assert.Equal(CalveLorCode, Value(InstallationKey + @"\UninstallList", (GD.MsiCount - 1) + "_RmsSA"));
@@ -217,7 +217,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             try
             {
                 Run(GlobalData.ControlMode.Express, GlobalData.InstallMode.Install, "ProductInstall");
-                Assert.Equal(0, StatusCode.Instance.Code);
+                Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
                 Assert.Equal("Express", Value(InstallationKey, "ConfigurationTxt"));
                 Assert.True(File.Exists(profile));
                 Assert.Contains("FEATURE FeatureOneXX", File.ReadAllText(licenseFile));
@@ -240,7 +240,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             LayInstalledProduct();
 
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "ProductInstall", "ProductRemove", "ProductConfigure");
-            Assert.Equal(1620, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Failed, StatusCode.Instance.Code);
             Assert.Equal(GlobalData.InstallMode.Abort, GD.InstallationMode);
             Assert.NotEqual(NativeMethods.INSTALLSTATE_DEFAULT, NativeMethods.MsiQueryProductState(CalveLorCode));
             Assert.Null(Value(ArpKey, "DisplayName"));
@@ -263,7 +263,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Reinstall, "ProductRemove");
             Assert.Throws<DirectoryNotFoundException>(() => root.Find("CMS", "IIsWebVirtualDir"));
             Assert.Throws<DirectoryNotFoundException>(() => root.Find("CMSSearch", "IIsWebVirtualDir"));
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.NotEqual(NativeMethods.INSTALLSTATE_DEFAULT, NativeMethods.MsiQueryProductState(CalveLorCode));
             Assert.Equal("CalveLor", Value(ArpKey, "DisplayName"));
             Assert.True(Directory.Exists(GD.InstallDirectory));
@@ -279,7 +279,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             GD.Configuration = GlobalData.Config.ProcessManager;
 
             Run(GlobalData.ControlMode.Main, GlobalData.InstallMode.Install, page);
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Contains(command + (int)GlobalData.DatabaseConfigMode.NewInstall + " -lf=", StubsLog());
         }
 
@@ -287,7 +287,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         public void ProductConfigureConfiguresTheStandaloneRms()
         {
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "ProductConfigure");
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Equal(1, Value(InstallationKey, "StandaloneRMS"));
             Assert.Equal(2097152, Value(@"SYSTEM\CurrentControlSet\Services\Eventlog\application", "MaxSize"));
             Assert.Contains("aspnet_regiis.exe -s W3SVC/1/Root", StubsLog());
@@ -311,10 +311,10 @@ namespace Obrefen.CalveLor.Installer.Tests
             File.WriteAllText(Path.Combine(GD.InstallationTempDirectory, "CalveLor.ico"), "");
 
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "ProductFinalize");
-            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Equal(GD.Version, Value(InstallationKey, "Version"));
             Assert.True(File.Exists(Path.Combine(GD.InstallerFilesDirectory, "CalveLor.ico")));
-            Assert.Equal(2, Value(@"SYSTEM\CurrentControlSet\Services\ImapiService", "Start"));
+            Assert.Equal(Constants.ServiceStartAutomatic, Value(@"SYSTEM\CurrentControlSet\Services\ImapiService", "Start"));
         }
 
         [Fact]
@@ -330,10 +330,10 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Theory]
-        [InlineData(0, GlobalData.InstallMode.Install, true, true)]
-        [InlineData(1620, GlobalData.InstallMode.Install, true, true)]
-        [InlineData(1610, GlobalData.InstallMode.Install, false, false)]
-        [InlineData(0, GlobalData.InstallMode.Uninstall, false, true)]
+        [InlineData(StatusCode.Success, GlobalData.InstallMode.Install, true, true)]
+        [InlineData(StatusCode.Failed, GlobalData.InstallMode.Install, true, true)]
+        [InlineData(StatusCode.Canceled, GlobalData.InstallMode.Install, false, false)]
+        [InlineData(StatusCode.Success, GlobalData.InstallMode.Uninstall, false, true)]
         public void FinishSavesTheSettingsOfAnInstallAndAsksForTheRestart(int code, GlobalData.InstallMode mode, bool saved, bool restart)
         {
             File.Delete(GD.ControllerXmlFile);
