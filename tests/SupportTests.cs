@@ -146,5 +146,25 @@ namespace Obrefen.CalveLor.Installer.Tests
             LOG.LogNetworkInfo();
             Assert.Contains("NETWORK ADAPTERS:", File.ReadAllText(LOG.LogFilePath));
         }
+
+        [Fact]
+        public void UtilsGivenNoLogWriteToALogOfTheirOwn()
+        {
+            new InstallerUtils(null);
+            string[] logs = Directory.GetFiles(Path.GetDirectoryName(LOG.LogFilePath), "*.Install.InstallerSupport.log");
+            Assert.True(Array.Exists(logs, delegate (string log) { return File.ReadAllText(log).Contains("null log parameter"); }));
+        }
+
+        [Fact]
+        public void ARegistryWriteThatFailsReturnsFalse()
+        {
+            Assert.False(IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"Software\Obrefen" + new string('x', 300), "Version", "7.0.0.0"));
+        }
+
+        [Fact]
+        public void PathEntriesWithBracesAreKeptAsText()
+        {
+            Assert.Equal(@"C:\{app};C:\b", IU.RemoveDupPathsAndStrip(@"C:\{app};C:\b;c:\B;", null));
+        }
     }
 }

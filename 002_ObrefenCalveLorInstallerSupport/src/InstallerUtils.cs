@@ -91,7 +91,7 @@ namespace Obrefen.CalveLor.Installer.Support
             }
             else
             {
-                this.LOG = new InstallerLog("InstallerSupport", LOG.TimePrefix);
+                this.LOG = new InstallerLog("InstallerSupport");
                 this.LOG.WriteLine(@"WARNING: InstallerSupport instanciated with a null log parameter");
             }
         }
@@ -2198,6 +2198,7 @@ namespace Obrefen.CalveLor.Installer.Support
             catch (Exception ex)
             {
                 LOG.WriteLine(@"RegistrySetValue()-> {0}", ex.Message);
+                returnValue = false;
             }
             finally
             {
@@ -2208,7 +2209,6 @@ namespace Obrefen.CalveLor.Installer.Support
             }
 
             LOG.WriteLine(@"");
-            // This is true whether or not the write worked. Failures only reach the log.
             return returnValue;
         }
 
@@ -2725,8 +2725,7 @@ namespace Obrefen.CalveLor.Installer.Support
             StringBuilder sb = new StringBuilder(string.Empty);
             foreach (string e in newEnv)
             {
-                // Each entry is used as the format string itself, with no arguments.
-                sb.AppendFormat(CultureInfo.InvariantCulture, e + @";", new object[] { });
+                sb.Append(e + @";");
             }
 
             // Remove the extra semi-colon.
