@@ -561,7 +561,6 @@ namespace Obrefen.CalveLor.Installer.Support
                 {
                     // The file is read back after writing so the log holds exactly what landed on
                     // disk.
-                    sr = new StreamReader(licenseFile);
                     if ((sr = File.OpenText(licenseFile)) != null)
                     {
                         string line;
