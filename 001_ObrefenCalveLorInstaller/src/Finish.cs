@@ -48,10 +48,9 @@ namespace Obrefen.CalveLor.Installer
 			label1.Cursor = Cursors.WaitCursor;
 			richTextBox1.Cursor = Cursors.WaitCursor;
 
-			if( GD.InstallationMode == GlobalData.InstallMode.Uninstall ||
-                GD.InstallationMode == GlobalData.InstallMode.Reinstall  )
+			if( GD.InstallationMode == GlobalData.InstallMode.Uninstall )
 			{
-				// Only remove and reinstall drop the stored installation key; other modes keep it.
+				// Only a removal drops the stored installation key; other modes keep it.
 				IU.RegistryDeleteSubKeyTree( InstallerUtils.HKey.LocalMachine, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation");
 			}
 
