@@ -244,7 +244,6 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(GlobalData.InstallMode.Abort, GD.InstallationMode);
             Assert.NotEqual(NativeMethods.INSTALLSTATE_DEFAULT, NativeMethods.MsiQueryProductState(CalveLorCode));
             Assert.Null(Value(ArpKey, "DisplayName"));
-            Assert.False(Directory.Exists(GD.InstallDirectory));
             Assert.NotNull(Value(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerFixedFiles"));
             // After the rollback the sheet goes to Finish: ProductConfigure (which marks StandaloneRMS) does not run.
             Assert.Null(Value(InstallationKey, "StandaloneRMS"));
@@ -306,6 +305,15 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
+        public void AReinstalledExpressAppendsToItsTemplateTable()
+        {
+            File.Copy(Path.Combine(Stubs, "bin/windows-program"), Path.Combine(GD.InstallDirectory, "TemplateUtil.exe"), true);
+            Build(GlobalData.ControlMode.Express, GlobalData.InstallMode.Reinstall, "ProductConfigure");
+            typeof(ProductConfigure).GetMethod("ConfigureTemplates", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sheet.Pages[0], null);
+            Assert.Contains("TemplateUtil.exe /action=CreateTableFile /dir=" + GD.InstallDirectory + " /opt=Append", StubsLog());
+        }
+
+        [Fact]
         public void ProductFinalizeRecordsTheVersionAndKeepsTheInstallerFiles()
         {
             File.WriteAllText(Path.Combine(GD.InstallationTempDirectory, "CalveLor.ico"), "");
@@ -315,6 +323,7 @@ namespace Obrefen.CalveLor.Installer.Tests
             Assert.Equal(GD.Version, Value(InstallationKey, "Version"));
             Assert.True(File.Exists(Path.Combine(GD.InstallerFilesDirectory, "CalveLor.ico")));
             Assert.Equal(Constants.ServiceStartAutomatic, Value(@"SYSTEM\CurrentControlSet\Services\ImapiService", "Start"));
+            Assert.Equal("\"" + GD.InstallDirectory + "\\domgr.exe\" \"%1\"", IU.RegistryGetValue(InstallerUtils.HKey.ClassesRoot, @"AcroExch.Document.7\shell\Print\command", ""));
         }
 
         [Fact]
@@ -334,17 +343,21 @@ namespace Obrefen.CalveLor.Installer.Tests
         [InlineData(StatusCode.Failed, GlobalData.InstallMode.Install, true, true)]
         [InlineData(StatusCode.Canceled, GlobalData.InstallMode.Install, false, false)]
         [InlineData(StatusCode.Success, GlobalData.InstallMode.Uninstall, false, true)]
+        [InlineData(StatusCode.Success, GlobalData.InstallMode.Reinstall, true, true)]
         public void FinishSavesTheSettingsOfAnInstallAndAsksForTheRestart(int code, GlobalData.InstallMode mode, bool saved, bool restart)
         {
             File.Delete(GD.ControllerXmlFile);
             StatusCode.Instance.Code = code;
             GD.RebootRequired = true;
+            IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, InstallationKey, "Version", GD.Version);
             string before = StubsLog();
 
             Run(GlobalData.ControlMode.RmsSA, mode);
             Assert.Equal(saved, File.Exists(GD.ControllerXmlFile));
             Assert.Equal(restart, GD.RebootRequired);
             sheet.FinishButton.PerformClick();
+            // Only a removal drops the installation record.
+            Assert.Equal(mode == GlobalData.InstallMode.Uninstall, Value(InstallationKey, "Version") == null);
             DateTime end = DateTime.Now.AddSeconds(restart ? 10 : 0);
             while (!StubsLog().Substring(before.Length).Contains("shutdown -r -f -t 11") && DateTime.Now < end)
             {

@@ -1371,7 +1371,7 @@ namespace Obrefen.CalveLor.Installer
                 }
                 else if ((GD.InstallationMode == GlobalData.InstallMode.Reinstall || GD.InstallationMode == GlobalData.InstallMode.Upgrade))
                 {
-                    cmdArguments.Append(" /opt=new");
+                    cmdArguments.Append(" /opt=Append");
                 }
 
                 IU.RunCommand(Path.Combine(GD.InstallDirectory, "TemplateUtil.exe"), cmdArguments.ToString(), GD.InstallDirectory);

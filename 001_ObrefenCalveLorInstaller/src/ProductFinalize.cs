@@ -691,7 +691,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 LOG.WriteLine("Associating PDF with domgr.exe...");
                 string commandValue = "\"" + GD.InstallDirectory + "\\domgr.exe\" \"%1\"";
-                IU.RegistrySetValue(InstallerUtils.HKey.CurrentUser, "AcroExch.Document.7\\shell\\Print\\command", "", commandValue);
+                IU.RegistrySetValue(InstallerUtils.HKey.ClassesRoot, "AcroExch.Document.7\\shell\\Print\\command", "", commandValue);
             }
 
             if (GD.IsAMakeReadyConfig)
