@@ -223,6 +223,9 @@ namespace Obrefen.CalveLor.Installer.Tests
             Enter("licenseTextBox", "ABCDEF0123456789ABCDEF01");
             Find<RadioButton>("radioButton1").Checked = true;
             Assert.True(Find<Button>("buttonSave").Enabled);
+            Enter("licenseTextBox", "ABCDEF0123456789AB");
+            Assert.False(Find<Button>("buttonSave").Enabled);
+            Enter("licenseTextBox", "ABCDEF0123456789ABCDEF01");
 
             Click("buttonSave");
             Assert.Equal(InstallerSupport.RM.GetString("IDS_LM_INVALIDLICENSEDATA"), Subtitle);

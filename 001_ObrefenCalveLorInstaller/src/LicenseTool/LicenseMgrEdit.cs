@@ -175,7 +175,7 @@ namespace Obrefen.CalveLor.Installer.LicenseTool
                 success = FlexNetSup.IsLicenseValid(featurename);
 
                 // The merge happens before cleanup; a cleanup failure after a successful merge
-                // still lands in the outer catch and returns true.
+                // still lands in the outer catch and returns false.
                 if (success)
                 {
                     // yep, it's good ... merge it with our permanent license file
@@ -203,6 +203,7 @@ namespace Obrefen.CalveLor.Installer.LicenseTool
                 LOG.WriteLine("ERROR: During edit license.");
                 LOG.WriteLine(ex.ToString());
 
+                success = false;
                 StatusCode.Instance.Code = StatusCode.Failed;
                 StatusCode.Instance.Message = ex.ToString();
 
@@ -427,13 +428,9 @@ namespace Obrefen.CalveLor.Installer.LicenseTool
 
         private void LicenseTextBox_TextChanged(object sender, EventArgs e)
         {
-            // A key of 18 characters or fewer never sets keyEntered. Shortening the key later does
-            // not clear the flag.
-            if (licenseTextBox.Text.Length > 18)
-            {
-                keyEntered = true;
-                buttonSave.Enabled = EnableApplyButton();
-            }
+            // Only a key longer than 18 characters counts as entered; Save follows each change.
+            keyEntered = licenseTextBox.Text.Length > 18;
+            buttonSave.Enabled = EnableApplyButton();
         }
 
         private bool EnableApplyButton()
