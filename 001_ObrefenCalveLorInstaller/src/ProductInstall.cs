@@ -660,7 +660,7 @@ namespace Obrefen.CalveLor.Installer
                 if( GD.IsAExpressConfig )
                 {
                     // Check for valid license file
-                    if( !FlexNetSup.IsLicenseValid( "ExpressToPrintXX" ) || !FlexNetSup.IsLicenseValid( "ExpressToPrintNfrXX" ) )
+                    if( !FlexNetSup.IsLicenseValid( "ExpressToPrintXX" ) && !FlexNetSup.IsLicenseValid( "ExpressToPrintNfrXX" ) )
                     {
                         // no valid license present
                         IU.RegistrySetValue( InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation", "ConfigurationVal", (int)GD.Configuration );
