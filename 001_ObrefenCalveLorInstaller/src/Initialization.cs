@@ -955,7 +955,7 @@ namespace Obrefen.CalveLor.Installer
                 LOG.WriteLine("Found CalveLor Version: " + GD.PreviousVersion);
                 if (GD.PreviousVersion.StartsWith("6.0", System.StringComparison.OrdinalIgnoreCase)
                     || GD.PreviousVersion.StartsWith("6.1", System.StringComparison.OrdinalIgnoreCase)
-                    || GD.PreviousVersion.StartsWith("7.0", System.StringComparison.OrdinalIgnoreCase))
+                    || (GD.PreviousVersion.StartsWith("7.0", System.StringComparison.OrdinalIgnoreCase) && !IU.Oracle11gExists()))
                 {
                     LOG.WriteLine("Found compatible version: " + GD.PreviousVersion);
                     incompatibleProductFound = false;
