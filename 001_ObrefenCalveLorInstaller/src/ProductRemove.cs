@@ -411,7 +411,7 @@ namespace Obrefen.CalveLor.Installer
             UpdateStatusDetail("");
 
             LOG.WriteLine("****** Start Database Remove ******");
-            LOG.WriteLine("Expected log name: " + LOG.CreateALogName("Database.Install"));
+            LOG.WriteLine("Expected log name: " + LOG.CreateALogName("Database.Remove"));
 
             Process uninstallProcess = null;
             try
