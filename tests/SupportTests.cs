@@ -158,7 +158,7 @@ namespace Obrefen.CalveLor.Installer.Tests
         [Fact]
         public void ARegistryWriteThatFailsReturnsFalse()
         {
-            Assert.False(IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"Software\Obrefen" + new string('x', 300), "Version", "7.0.0.0"));
+            Assert.False(IU.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"Software\Obrefen\" + new string('x', 300), "Version", "7.0.0.0"));
         }
 
         [Fact]
