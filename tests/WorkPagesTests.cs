@@ -317,8 +317,12 @@ namespace Obrefen.CalveLor.Installer.Tests
         public void ProductFinalizeRecordsTheVersionAndKeepsTheInstallerFiles()
         {
             File.WriteAllText(Path.Combine(GD.InstallationTempDirectory, "CalveLor.ico"), "");
+            File.Copy(Path.Combine(Stubs, "bin/windows-program"), Path.Combine(GD.InstallDirectory, "FxConfig.exe"), true);
 
             Run(GlobalData.ControlMode.RmsSA, GlobalData.InstallMode.Install, "ProductFinalize");
+            // FxConfig.exe is handed the passwords in fxConfig.xml, which is not left behind.
+            Assert.Contains("FxConfig.exe", StubsLog());
+            Assert.False(File.Exists(Path.Combine(GD.InstallDirectory, "fxConfig.xml")));
             Assert.Equal(StatusCode.Success, StatusCode.Instance.Code);
             Assert.Equal(GD.Version, Value(InstallationKey, "Version"));
             Assert.True(File.Exists(Path.Combine(GD.InstallerFilesDirectory, "CalveLor.ico")));

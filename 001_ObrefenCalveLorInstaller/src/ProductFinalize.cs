@@ -235,6 +235,8 @@ namespace Obrefen.CalveLor.Installer
             {
                 GD.WriteConfigFileForFX(GD.InstallDirectory + "\\fxConfig.xml", LOG);
                 IU.RunCommand(GD.InstallDirectory + "\\FxConfig.exe", GD.InstallDirectory + "\\fxConfig.xml");
+                // The file holds the passwords in clear text, so it goes once FxConfig.exe has read it.
+                File.Delete(GD.InstallDirectory + "\\fxConfig.xml");
             }
 
             IU.DeleteTempDirectories();

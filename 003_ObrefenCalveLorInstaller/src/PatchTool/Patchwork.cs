@@ -244,6 +244,8 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 				this.ProgressBarStep();
 				GD.WriteConfigFileForFX(GD.InstallDirectory + "\\fxConfig.xml", this.LOG);
 				IU.RunCommand(GD.InstallDirectory + "\\FxConfig.exe", GD.InstallDirectory + "\\fxConfig.xml");
+				// The file holds the passwords in clear text, so it goes once FxConfig.exe has read it.
+				File.Delete(GD.InstallDirectory + "\\fxConfig.xml");
 				this.UpdateStatusDetail(Resources.IDS_PATCHING);
 			}
 
