@@ -152,6 +152,17 @@ namespace Obrefen.CalveLor.Installer.Tests
         }
 
         [Fact]
+        public void CopyDiskFilesThatCannotCopyAFileEndsOnFinishAsFailed()
+        {
+            GD.DatabaseConfigurationMode = GlobalData.DatabaseConfigMode.NewInstall;
+            // A folder in the place of disk 2's setup.exe (holding another, as Mono copies into a folder).
+            Directory.CreateDirectory(Path.Combine(GD.StagingArea, "Oracle10g/setup.exe/setup.exe"));
+
+            Run(GlobalData.ControlMode.Main, GlobalData.InstallMode.Install, "CopyDiskFiles");
+            Assert.Equal(StatusCode.Failed, StatusCode.Instance.Code);
+        }
+
+        [Fact]
         public void LegacyCleaner60RemovesTheOldReleaseAndKeepsItsUserData()
         {
             Directory.CreateDirectory(Path.Combine(GD.InstallDirectory, "Cabinets"));

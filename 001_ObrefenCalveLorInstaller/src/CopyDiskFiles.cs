@@ -629,10 +629,14 @@ namespace Obrefen.CalveLor.Installer
                     }
                     catch (Exception e)
                     {
-                        // A file that fails to copy is logged and skipped. The copy goes on and
-                        // the returned result is not changed.
+                        // A file that fails to copy is logged. Unless an earlier copy of it is
+                        // already there, the error is rethrown and fails the page.
                         LOG.WriteLine("Error on file copy: {0}", s);
                         LOG.WriteLine("Exception: " + e.ToString());
+                        if (!File.Exists(dest + Path.GetFileName(s)))
+                        {
+                            throw;
+                        }
                     }
                 }
             }
