@@ -406,6 +406,11 @@ namespace Obrefen.CalveLor.Installer
                         labelFile = "sarms1.label";
                         message = RM.GetString("IDS_COPYFILES_INSERT_SARMS");
                     }
+                    else if (GD.ControllerMode == GlobalData.ControlMode.Express)
+                    {
+                        labelFile = "Express1.label";
+                        message = RM.GetString("IDS_COPYFILES_INSERT01");
+                    }
                     else
                     {
                         labelFile = "CalveLor1.label";
