@@ -108,7 +108,6 @@ namespace Obrefen.CalveLor.Installer
                     // If only doing a remove, it is done now so go to the next page (finish).
                     if (GD.InstallationMode == GlobalData.InstallMode.Uninstall)
                     {
-                        StatusCode.Instance.Code = StatusCode.Failed;
                         SetActivePage("Finish");
                     }
                     else
