@@ -234,7 +234,12 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 
 			this.UpdateStatus(Resources.IDS_STATUS11);
 			this.ProgressBarStep();
-			returnCode = this.CleanUpAndFinalize();
+			// Clean-up runs after a failed step too; its result counts only when every step before it succeeded.
+			int cleanUpCode = this.CleanUpAndFinalize();
+			if (returnCode == StatusCode.Success)
+			{
+				returnCode = cleanUpCode;
+			}
 			this.UpdateStatusDetail(Resources.IDS_PATCHING);
 
 			// If success, run the FX configuration utility.
