@@ -2315,9 +2315,9 @@ namespace Obrefen.CalveLor.Installer.PatchTool
 
 				// Run WFUtil.exe /CreateDefaultWorkflows...
 				wfUtil.StartInfo.FileName = "CMD.EXE";
-				wfUtil.StartInfo.Arguments = "/C " + GD.InstallDirectory + "\\WFUtil.exe";
+				wfUtil.StartInfo.Arguments = "/C \"\"" + GD.InstallDirectory + "\\WFUtil.exe\"";
 				wfUtil.StartInfo.Arguments += " /CreateDefaultWorkflows";
-				wfUtil.StartInfo.Arguments += " >> " + wfUtilLog.LogFileShortPath;
+				wfUtil.StartInfo.Arguments += " >> " + wfUtilLog.LogFileShortPath + "\"";
 				wfUtil.StartInfo.UseShellExecute = false;
 				wfUtil.StartInfo.WorkingDirectory = GD.InstallDirectory;
 				wfUtil.StartInfo.CreateNoWindow = true;
